@@ -1,0 +1,9 @@
+namespace ZalneLia
+{
+    public enum LicenseType
+    {
+        Bronze,
+        Silver,
+        Gold
+    }
+}
