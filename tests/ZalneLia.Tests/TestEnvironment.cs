@@ -1,0 +1,70 @@
+using System;
+using System.ComponentModel;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ZalneLia.Tests
+{
+    /// <summary>
+    /// The machine the tests run on: the SQL Server stand-in loaded with sample.sql, the settings pointing at it,
+    /// and the folders a first start of the add-in makes under the (temporary) home folder.
+    /// </summary>
+    public static class TestEnvironment
+    {
+        static SqlServerStandIn.TdsServer server;
+
+        public static string AppData
+        {
+            get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "ZalneLia"); }
+        }
+
+        /// <summary>
+        /// Starts the server once, forgets the settings files of an earlier test and points the settings at the server.
+        /// </summary>
+        public static void Reset()
+        {
+            if (server == null)
+            {
+                server = new SqlServerStandIn.TdsServer(0, "zalnelia", "zalnelia");
+                server.LoadScript(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "sample.sql"));
+                server.Start();
+            }
+            Directory.CreateDirectory(AppData);
+            File.Delete(Path.Combine(AppData, "settings.txt"));
+            var settings = ZalneLia.Properties.Settings.Default;
+            settings.Reset();
+            settings.ServerName = "127.0.0.1," + server.Port;
+            settings.PrivateFolder = NewFolder("private");
+            settings.SharedFolder = NewFolder("shared");
+            settings.Save();
+        }
+
+        /// <summary>
+        /// A new empty folder under the temporary home folder.
+        /// </summary>
+        public static string NewFolder(string name)
+        {
+            string path = Path.Combine(Path.GetTempPath(), "zalnelia-tests", name + "-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(path);
+            return path;
+        }
+
+        /// <summary>
+        /// Waits for the add-in's version check, which every ExcelApp starts on the same background worker.
+        /// </summary>
+        public static void WaitForBackground()
+        {
+            var worker = (BackgroundWorker)typeof(ExcelApp).GetField("_bw", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            DateTime end = DateTime.Now.AddSeconds(30);
+            while (worker.IsBusy && DateTime.Now < end)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+        }
+    }
+}
