@@ -902,7 +902,7 @@ namespace ZalneLia
                 toolTip1.SetToolTip(this.btnExcelData, "You can add the dataset into the Excel Data Connection and run it directly from Excel");
                 string msg = "Select fields by clicking from the availbale fields then click on (>) button";
                 checkBox1.Checked = Settings.Default.ShortCuts.Contains(Reportpath);
-                DataReportName = Reportpath.Substring(Reportpath.LastIndexOf("\\") + 1).Replace(".xml", "");
+                DataReportName = Reportpath.Substring(Reportpath.LastIndexOfAny(new[] { '\\', '/' }) + 1).Replace(".xml", "");
                 this.Text = DataReportName;
                 label3.Text = string.Format(msg, "("+DataReportName+")");
                 if (Settings.Default.CompanyName == "Demo")
@@ -919,7 +919,7 @@ namespace ZalneLia
 
                 MainQuery = xmlb.MainQuery;
                 ParametersAdd();
-                docname = Reportpath.Substring(Reportpath.LastIndexOf('\\') + 1).Replace(".xml", "") + "_";
+                docname = Reportpath.Substring(Reportpath.LastIndexOfAny(new[] { '\\', '/' }) + 1).Replace(".xml", "") + "_";
                 loadData("");
                 QueryBuilder bld = new QueryBuilder(MainQuery);
                 Qread = bld;
@@ -1026,7 +1026,7 @@ namespace ZalneLia
             int indx = 0;
             foreach (string template in templates.Where(lst => lst.EndsWith("lre") && lst.IndexOf(docname) > 0))
             {
-                string item = template.Replace(".lre", "").Replace(path, "");
+                string item = template.Substring(template.LastIndexOfAny(new[] { '\\', '/' }) + 1).Replace(".lre", "");
                 if (!item.StartsWith(docname)) continue;
 
                 item = item.Replace(docname, "");
@@ -1554,7 +1554,7 @@ namespace ZalneLia
             string fileName = openFileDialog1.FileName;
             if (!fileName.Equals(""))
             {
-                string file = fileName.Substring(fileName.LastIndexOf("\\") + 1);
+                string file = fileName.Substring(fileName.LastIndexOfAny(new[] { '\\', '/' }) + 1);
                 file = Settings.Default.PrivateFolder + "\\" + file;
                 if (File.Exists(file))
                 {
