@@ -71,7 +71,14 @@ namespace ADODB
     public class Parameters
     {
         internal readonly List<Parameter> list = new List<Parameter>();
-        public void Append(object Object) { list.Add((Parameter)Object); }
+        /// <summary>Adds a parameter; as in ADO, a text parameter needs its Size set first.</summary>
+        public void Append(object Object)
+        {
+            var p = (Parameter)Object;
+            if (p.sql.SqlDbType == SqlDbType.NVarChar && p.sql.Size == 0)
+                throw new System.Runtime.InteropServices.COMException("Parameter object is improperly defined. Inconsistent or incomplete information was provided.", unchecked((int)0x800A0E7C));
+            list.Add(p);
+        }
     }
 
     public class Recordset

@@ -24,7 +24,7 @@ namespace Microsoft.Office.Interop.Excel
 
     public class Window
     {
-        public object SplitRow { get; set; }
+        public int SplitRow { get; set; }
         public bool FreezePanes { get; set; }
     }
 
