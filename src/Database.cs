@@ -30,7 +30,7 @@ namespace ZalneLia
                 query = query.Remove(Value1indexof, 1);
                 query = query.Insert(Value1indexof, " " + replacer1 + " ");
 
-                string ConnectionString = Properties.Settings.Default.UseConncetionString ? Properties.Settings.Default.ConString : Helper.GetConnectionString(Properties.Settings.Default.ServerName , Properties.Settings.Default.DatabaseName , Properties.Settings.Default.Trusted , Properties.Settings.Default.DBUname , Properties.Settings.Default.DBPwd );
+                string ConnectionString = Properties.Settings.Default.UseConncetionString ? Properties.Settings.Default.ConString : Helper.GetConnectionStringReader(Properties.Settings.Default.ServerName , Properties.Settings.Default.DatabaseName , Properties.Settings.Default.Trusted , Properties.Settings.Default.DBUname , Properties.Settings.Default.DBPwd );
                 using (SqlConnection Con = new SqlConnection(ConnectionString))
                 {
                     string PREP1 = "";

@@ -64,7 +64,7 @@ namespace ZalneLia.Forms
             for (int i = 0; i < filelist.Count; i++)
             {
                 string item = filelist[i];
-                item = item.Replace(".xml", "").Replace(Properties.Settings.Default.SharedFolder + @"\", "");
+                item = item.Replace(".xml", "").Replace(Properties.Settings.Default.SharedFolder + @"\", "").Replace(Properties.Settings.Default.SharedFolder + "/", "");
                 filelist[i] = item;
             }
             lstViews.DataSource = filelist;
