@@ -66,7 +66,7 @@ namespace ZalneLia
             Security sec = Security.Instance();
             bool onlyAssigned = sec.IsEnabled() && sec.IsSecurityEnabled && !sec.IsAutorized;
             lstViews.Items.Clear();
-            foreach (string path in XMLDataObject.GetReportList(Settings.Default.SharedFolder))
+            foreach (string path in XMLDataObject.GetReportList(Settings.Default.SharedFolder).OrderBy(p => p))
             {
                 string name = path.Substring(path.LastIndexOfAny(new char[] { '\\', '/' }) + 1).Replace(".xml", "");
                 if (onlyAssigned && !sec.ViewUserList.Any(v => v.Value == name && v.Name.Equals(Environment.UserName, StringComparison.OrdinalIgnoreCase)))
