@@ -46,10 +46,10 @@ namespace ZalneLia.Tests
         public void J6_ModifyOpensTheTemplateAndDeleteKeepsItsFile()
         {
             ExcelApp app = Start();
-            System.Xml.Linq.XElement told = null;
+            int shortcuts = -1;
             app.ChangeReb += list => { };
             app.ChangeRebBuy += type => { };
-            app.ChangeRebQuery += el => told = el;
+            app.ChangeRebQuery += el => shortcuts = el.Elements().Count();
             var set = Properties.Settings.Default;
             string view = Path.Combine(set.SharedFolder, "Sales.xml");
             File.WriteAllText(view, "<Data><DataSet Name=\"Sales\" IsText=\"True\"><Query>select Name, City from Members</Query>"
@@ -88,7 +88,7 @@ namespace ZalneLia.Tests
             Assert.Equal(new[] { "Error: Select a template" }, seen);
             Assert.Equal("Sales", opened.Text);
             Assert.Equal("Q1", opened.TempName);
-            Assert.Empty(told.Elements());
+            Assert.Equal(0, shortcuts);
             string saved = File.ReadAllText(Path.Combine(TestEnvironment.AppData, "Zalnelia_UserSettings.xml"));
             Assert.DoesNotContain("TempShortCut ", saved);
             Assert.True(File.Exists(template));
