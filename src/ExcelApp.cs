@@ -92,6 +92,7 @@ namespace ZalneLia
         {
             string CommonSttService = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
             string settingsservFilPath = CommonSttService + @"\ZalneLia\Andresettings.txt";
+            System.IO.Directory.CreateDirectory(CommonSttService + @"\ZalneLia");
             if (!System.IO.File.Exists(settingsservFilPath))
             {
                 Helper.SaveAppSettings("Free", "Bronze", "XXXXX-XXXXX-XXXXX-XXXXX-XXXXX");
@@ -106,7 +107,7 @@ namespace ZalneLia
                 string s1 = System.Windows.Forms.Application.UserAppDataPath;
                 // UserAppDataPath ends in a version folder. Dropping the last segment gives a
                 // private folder that stays the same across versions.
-                s1 = s1.Substring(0, s1.LastIndexOf(@"\"));
+                s1 = s1.Substring(0, s1.LastIndexOfAny(new char[] { '\\', '/' }));
                 ZalneLia.Properties.Settings.Default.PrivateFolder = s1;
                 ZalneLia.Properties.Settings.Default.Save();
             }
@@ -263,6 +264,13 @@ namespace ZalneLia
         /// <returns>true if an error occurred, otherwise false</returns>
         public bool RunReport(string Query, string Name, string TempPath, string ViewName = "")
         {
+            return RunReport(Query, Name, TempPath, ViewName, null);
+        }
+        /// <summary>
+        /// Runs the query, or the stored procedure named in Query with SpParams as its parameters, into the sheet Name
+        /// </summary>
+        private bool RunReport(string Query, string Name, string TempPath, string ViewName, Dictionary<string, object> SpParams)
+        {
             bool ok = false;
             try
             {
@@ -285,6 +293,21 @@ namespace ZalneLia
                 cn.CommandTimeout = 100;
                 // The -1 options value means the query text is run as a command, as the trailing
                 // note says.
+                if (SpParams != null)
+                {
+                    ADODB.Command cmd = new ADODB.CommandClass();
+                    cmd.ActiveConnection = cn;
+                    cmd.CommandText = Query;
+                    cmd.CommandType = ADODB.CommandTypeEnum.adCmdStoredProc;
+                    foreach (KeyValuePair<string, object> p in SpParams)
+                    {
+                        ADODB.DataTypeEnum type = p.Value is DateTime ? ADODB.DataTypeEnum.adDate : p.Value is int ? ADODB.DataTypeEnum.adInteger
+                            : p.Value is double || p.Value is decimal ? ADODB.DataTypeEnum.adDouble : ADODB.DataTypeEnum.adVarWChar;
+                        cmd.Parameters.Append(cmd.CreateParameter(p.Key, type, ADODB.ParameterDirectionEnum.adParamInput, Convert.ToString(p.Value).Length + 1, p.Value));
+                    }
+                    rs.Open(cmd, Type.Missing, ADODB.CursorTypeEnum.adOpenUnspecified, ADODB.LockTypeEnum.adLockUnspecified, -1);
+                }
+                else
                 rs.Open(Query, Type.Missing, ADODB.CursorTypeEnum.adOpenUnspecified, ADODB.LockTypeEnum.adLockUnspecified, -1); //-1 means CommandTypeEnum.adCmdText);
 
 
@@ -787,8 +810,15 @@ namespace ZalneLia
 
             }
         }
+        /// <summary>
+        /// Runs a stored procedure with the values as its parameters and fills in the sheet as RunReport does
+        /// </summary>
+        /// <param name="p1">name of the sheet</param>
+        /// <param name="p2">the stored procedure</param>
+        /// <param name="dat">parameter names and values</param>
         public void RunReportSp(string p1, string p2, Dictionary<string, object> dat)
         {
+            RunReport(p2, p1, "", "", dat);
         }
     }
 }
