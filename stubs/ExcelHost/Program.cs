@@ -43,6 +43,7 @@ namespace ExcelHost
             XElement ui = XElement.Parse(addin.GetCustomUI("Microsoft.Excel.Workbook"));
             addin.GetType().GetMethod(ui.Attribute("onLoad").Value).Invoke(addin, new object[] { this });
             ((IRibbonUI)this).Invalidate();
+            ShowSheets();
             Activated += (s, e) => ShowSheets();
         }
 
