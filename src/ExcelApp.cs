@@ -293,7 +293,9 @@ namespace ZalneLia
                 cn.CommandTimeout = 100;
                 // The -1 options value means the query text is run as a command, as the trailing
                 // note says.
-                if (SpParams != null)
+                if (SpParams == null)
+                    rs.Open(Query, Type.Missing, ADODB.CursorTypeEnum.adOpenUnspecified, ADODB.LockTypeEnum.adLockUnspecified, -1); //-1 means CommandTypeEnum.adCmdText);
+                else
                 {
                     ADODB.Command cmd = new ADODB.CommandClass();
                     cmd.ActiveConnection = cn;
@@ -307,8 +309,6 @@ namespace ZalneLia
                     }
                     rs.Open(cmd, Type.Missing, ADODB.CursorTypeEnum.adOpenUnspecified, ADODB.LockTypeEnum.adLockUnspecified, -1);
                 }
-                else
-                rs.Open(Query, Type.Missing, ADODB.CursorTypeEnum.adOpenUnspecified, ADODB.LockTypeEnum.adLockUnspecified, -1); //-1 means CommandTypeEnum.adCmdText);
 
 
                 int f = rs.Fields.Count;
