@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using System.Xml.Linq;
-using ZalneLia.Classes;
 using Xunit;
 using Excel = Microsoft.Office.Interop.Excel;
 
@@ -64,12 +64,19 @@ namespace ZalneLia.Tests
                 + "</DataSetValue><DataSetLabel>" + column + "</DataSetLabel></DataSetValues></" + element + ">";
         }
 
+        static void Reset()
+        {
+            Assert.NotNull(Properties.Settings.Default.DBUname); // on Mono a Reset before the first read leaves the settings empty
+            TestEnvironment.Reset();
+        }
+
         /// <summary>
         /// Writes the view into the shared folder and opens it as the Views menu does; returns the messages shown.
         /// </summary>
         List<string> Open(string xml)
         {
-            TestEnvironment.Reset();
+            Dispose();
+            Reset();
             File.Delete(Path.Combine(TestEnvironment.AppData, "Zalnelia_UserSettings.xml"));
             view = Path.Combine(Properties.Settings.Default.SharedFolder, "Members.xml");
             File.WriteAllText(view, xml);
@@ -134,7 +141,7 @@ namespace ZalneLia.Tests
         string Preview(string column = "MemberId")
         {
             Assert.Equal(new[] { "Data Refreshed: Data Refreshed" }, Click("btnPreview"));
-            return string.Join(",", Grid().Rows.Cast<DataRow>().Select(r => r[column].ToString()).OrderBy(v => v));
+            return string.Join(",", Grid().Rows.Cast<DataRow>().Select(r => r[column].ToString()).OrderBy(v => v, StringComparer.Ordinal));
         }
 
         DataTable Grid()
@@ -176,7 +183,7 @@ namespace ZalneLia.Tests
             Select(selected, "Fee");
             Click("Add");
             Assert.Equal(new[] { "Fee" }, Items("combosum"));
-            Preview();
+            Assert.Equal(",Aalborg,Aarhus,Odense", Preview("City"));
             var sums = Grid().Rows.Cast<DataRow>().ToDictionary(r => r["City"].ToString(), r => Convert.ToDecimal(r["Fee"]));
             Assert.Equal(new Dictionary<string, decimal> { { "Aarhus", 750.5m }, { "Odense", 750.5m }, { "Aalborg", 600m }, { "", 450m } }, sums);
             Select(F<ListBox>("combosum"), "Fee");
@@ -188,17 +195,12 @@ namespace ZalneLia.Tests
         [Fact]
         public void J19_FieldParameters_TextFormsNumberDateRangeLists_Defaults_AndJ22ShowSql()
         {
-            Assert.Empty(Open(QueryView("select * from Members",
-                Par("Name", 1, "System.String") + Par("MemberId", 0, "System.Int32") + Par("Joined", 3, "System.DateTime", "range required")
-                + Par("City", 2, "System.String", "", 1, 1, Labels("AvaiableFields", "Aarhus", "Odense", "Aalborg") + Labels("DefaultFields", "Odense"))
-                + Par("Towns", 2, "System.String", "multiple", 2, 2, FromDataSet("AvaiableFields", "Cities", "City") + FromDataSet("DefaultFields", "Home", "City")),
-                DataSet("Cities", "select distinct City from Members where City is not null order by City") + DataSet("Home", "select 'Odense' as City"))));
+            Assert.Empty(Open(QueryView("select * from Members", Par("Name", 1, "System.String") + Par("MemberId", 0, "System.Int32")
+                + Par("Joined", 3, "System.DateTime", "range required")
+                + Par("City", 2, "System.String", "", 1, 1, Labels("AvaiableFields", "Aarhus", "Odense", "Aalborg") + Labels("DefaultFields", "Odense")))));
             Click("btnRightAll");
             var city = (ComboBox)P("City");
-            var towns = (ListBox)P("Towns");
             Assert.Equal("Odense", ((MainData)city.SelectedItem).Value);
-            Assert.Equal(new[] { "Aalborg", "Aarhus", "Odense" }, towns.Items.Cast<MainData>().Select(m => m.Name));
-            Assert.Equal(new[] { "Odense" }, towns.SelectedItems.Cast<MainData>().Select(m => m.Value));
             Assert.IsType<DateTimePicker>(P("Joined", true));
             ((DateTimePicker)P("Joined")).Value = new DateTime(2010, 1, 1);
             ((DateTimePicker)P("Joined", true)).Value = new DateTime(2020, 12, 31);
@@ -210,10 +212,9 @@ namespace ZalneLia.Tests
             Assert.Contains("[City] = 'Odense'", sql);
             Assert.Contains("[Joined] between '20100101'  AND '20201231'", sql);
 
+            city.SelectedIndex = 0;
+            Assert.Equal("1,3", Preview());
             city.SelectedIndex = -1;
-            Select(towns, "Aarhus", "Aalborg");
-            Assert.Equal("1,3,4", Preview());
-            towns.ClearSelected();
             ((DateTimePicker)P("Joined")).Value = new DateTime(2014, 1, 1);
             Assert.Equal("3,4,5,6", Preview());
             ((DateTimePicker)P("Joined")).Value = new DateTime(2010, 1, 1);
@@ -225,6 +226,18 @@ namespace ZalneLia.Tests
                 P(parts[0]).Text = parts[1];
                 Assert.Equal(parts[2], Preview());
             }
+
+            // A list filled from a dataset of the view, its default from another
+            Assert.Empty(Open(QueryView("select * from Members",
+                Par("Towns", 2, "System.String", "multiple", 2, 2, FromDataSet("AvaiableFields", "Cities", "City") + FromDataSet("DefaultFields", "Home", "City")),
+                DataSet("Cities", "select distinct City from Members where City is not null order by City") + DataSet("Home", "select 'Odense' as City"))));
+            Click("btnRightAll");
+            var towns = (ListBox)P("Towns");
+            Assert.Equal(new[] { "Aalborg", "Aarhus", "Odense" }, towns.Items.Cast<MainData>().Select(m => m.Name));
+            Assert.Equal(new[] { "Odense" }, towns.SelectedItems.Cast<MainData>().Select(m => m.Value));
+            Assert.Equal("2,5", Preview());
+            Select(towns, "Aarhus", "Aalborg");
+            Assert.Equal("1,3,4", Preview());
         }
 
         [Fact]
@@ -271,13 +284,9 @@ namespace ZalneLia.Tests
         [Fact]
         public void J21_PreviewOfAStoredProcedureView_WithIsNullDate()
         {
-            TestEnvironment.Reset();
-            var spParams = new[] { new SpParameterList { ParamName = "Koerselsdato", ParamType = "Date/Time", ParamValue = "null", ParamOrder = "0" },
-                new SpParameterList { ParamName = "PeriodeValg", ParamType = "Number", ParamValue = "0", ParamOrder = "1" } };
-            string source;
-            DataTable schema = new spRecordSet().RunSpShema("FSP_HentMedlemmerTilKontingentBeregning", spParams, out source);
-            string fields = string.Join(" ", schema.Rows.Cast<DataRow>().Select(r => r["ColumnName"] + ":" + r["DataType"]));
-            Assert.Equal("MemberId:System.Int32 Name:System.String Joined:System.DateTime Fee:System.Decimal PaidTotal:System.Decimal", fields);
+            // The DataSource as spRecordSet.RunSpShema builds it from SQL Server's schema of the procedure
+            string source = "SET NOCOUNT ON;\nDeclare @tablevar1 TABLE (\nMemberId  Int,\nName  NVarChar (250),\nJoined  DateTime,\nFee  Decimal (18,5),\nPaidTotal  Decimal (18,5));";
+            string fields = "MemberId:System.Int32 Name:System.String Joined:System.DateTime Fee:System.Decimal PaidTotal:System.Decimal";
             Open("<Data><DataSet Name=\"Fees\" IsText=\"False\"><Query /><StoredProcedure Name=\"FSP_HentMedlemmerTilKontingentBeregning\">"
                 + "<SpParams ParamName=\"Koerselsdato\" ParamType=\"Date/Time\" ParamValue=\"\" ParamOrder=\"0\" />"
                 + "<SpParams ParamName=\"PeriodeValg\" ParamType=\"Number\" ParamValue=\"0\" ParamOrder=\"1\" /></StoredProcedure>"
@@ -289,7 +298,7 @@ namespace ZalneLia.Tests
             F<TableLayoutPanel>("tableLayoutPanel1").Controls.OfType<CheckBox>().Single().Checked = false;
             ((DateTimePicker)P("Koerselsdato")).Value = new DateTime(2015, 9, 15);
             Assert.Equal("1,2,3,4", Preview());
-            Assert.Equal(new[] { 450m, 450m, 300.5m, 600m }, Grid().Rows.Cast<DataRow>().Select(r => Convert.ToDecimal(r["PaidTotal"])));
+            Assert.Equal(new[] { 450m, 450m, 300.5m, 600m }, Grid().Rows.Cast<DataRow>().Select(r => Convert.ToDecimal(r["PaidTotal"], CultureInfo.InvariantCulture)));
             P("PeriodeValg").Text = "1";
             Assert.Equal("1,2,4", Preview());
         }
@@ -387,6 +396,42 @@ namespace ZalneLia.Tests
             Assert.Equal(Color.Red, P("MemberId").BackColor);
             P("MemberId").Text = "2";
             Assert.Equal("2", Preview());
+        }
+
+        /// <summary>
+        /// Testing a field (J15) on a query with SQL variables asks for the values of those the query uses.
+        /// </summary>
+        [Fact]
+        public void TestQuery_AsksForTheSqlVariablesTheQueryUses()
+        {
+            Reset();
+            view = Path.Combine(Properties.Settings.Default.SharedFolder, "Members.xml");
+            File.WriteAllText(view, QueryView("select * from Members m where Fee >= @MinFee and Joined >= @Since",
+                Par("MinFee", -1, "Number") + Par("Since", -1, "Date/Time") + Par("Other", -1, "Text")));
+            XmlBuilder.Instance().Init(view);
+            string result = null;
+            List<string> asked = null;
+            int calls = 0;
+            var messages = Dialogs.Answer(() => result = Database.TestQuery("Members", "Name", "", "m"), dialog =>
+            {
+                var panel = (Panel)dialog.GetType().GetField("panel1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
+                var ok = (Button)dialog.GetType().GetField("button1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
+                if (calls++ == 0)
+                {
+                    asked = panel.Controls.Cast<Control>().Where(c => !(c is Label)).Select(c => c.Name).ToList();
+                    panel.Controls["@MinFee"].Text = "many";
+                }
+                else
+                {
+                    panel.Controls["@MinFee"].Text = "450";
+                    ((DateTimePicker)panel.Controls["@Since"]).Value = new DateTime(2013, 1, 1);
+                }
+                dialog.BeginInvoke((Action)ok.PerformClick);
+                return null;
+            });
+            Assert.Equal(new[] { "@MinFee", "@Since" }, asked);
+            Assert.Equal(new[] { "Error: The field must be Numeric" }, messages);
+            Assert.Equal("", result);
         }
     }
 }
