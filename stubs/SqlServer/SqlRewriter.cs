@@ -11,7 +11,7 @@ namespace SqlServerStandIn
     /// <summary>
     /// One result set: column names, their SQL Server types ('i' bigint, 'f' float, 's' nvarchar, 'd' datetime, 'b' bit) and rows.
     /// </summary>
-    public class Result
+    class Result
     {
         public string[] Names;
         public char[] Types;
@@ -21,7 +21,7 @@ namespace SqlServerStandIn
     /// <summary>
     /// What a client connection keeps between batches: SET FMTONLY, and where its result sets go.
     /// </summary>
-    public class Session
+    class Session
     {
         public bool FmtOnly;
         public Action<Result> Output;
@@ -30,7 +30,7 @@ namespace SqlServerStandIn
     /// <summary>
     /// Splits T-SQL into statements, rewrites each for SQLite and runs it. Dates are kept as text YYYYMMDD[ hh:mm:ss].
     /// </summary>
-    public class SqlRewriter
+    class SqlRewriter
     {
         static readonly Regex Token = new Regex(@"\s+|--[^\n]*|/\*.*?\*/|'(?:[^']|'')*'|\[(?:[^\]]|\]\])*\]|""[^""]*""|[\w@#$.]+|[<>!]=|<>|.", RegexOptions.Singleline);
         static readonly string[] Starts = { "DECLARE", "SET", "INSERT", "SELECT", "EXEC", "EXECUTE", "CREATE", "UPDATE", "DELETE", "DROP" };

@@ -226,21 +226,24 @@ namespace SqlServerStandIn
             /// </summary>
             void Rpc(byte[] m)
             {
-                int p = BitConverter.ToInt32(m, 0), n = BitConverter.ToUInt16(m, p);
-                string proc = n == 0xFFFF ? (BitConverter.ToUInt16(m, p + 2) == 10 ? "sp_executesql" : "") : Encoding.Unicode.GetString(m, p + 2, n * 2);
-                p += (n == 0xFFFF ? 4 : 2 + n * 2) + 2;
-                var args = new List<object[]>();
-                while (p < m.Length)
+                Answer(0xFF, () =>
                 {
-                    n = m[p];
-                    string name = Encoding.Unicode.GetString(m, p + 1, n * 2);
-                    p += 2 + n * 2;
-                    args.Add(new[] { n > 0 ? name : null, Value(m, ref p) });
-                }
-                if (proc.EndsWith("sp_executesql", StringComparison.OrdinalIgnoreCase))
-                    Answer(0xFF, () => server.engine.Execute((string)args[0][1], args.Skip(2).ToDictionary(a => (string)a[0], a => a[1]), session));
-                else
-                    Answer(0xFF, () => server.engine.ExecuteProc(proc, args, session));
+                    int p = BitConverter.ToInt32(m, 0), n = BitConverter.ToUInt16(m, p);
+                    string proc = n == 0xFFFF ? (BitConverter.ToUInt16(m, p + 2) == 10 ? "sp_executesql" : "") : Encoding.Unicode.GetString(m, p + 2, n * 2);
+                    p += (n == 0xFFFF ? 4 : 2 + n * 2) + 2;
+                    var args = new List<object[]>();
+                    while (p < m.Length)
+                    {
+                        n = m[p];
+                        string name = Encoding.Unicode.GetString(m, p + 1, n * 2);
+                        p += 2 + n * 2;
+                        args.Add(new[] { n > 0 ? name : null, Value(m, ref p) });
+                    }
+                    if (proc.EndsWith("sp_executesql", StringComparison.OrdinalIgnoreCase))
+                        server.engine.Execute((string)args[0][1], args.Skip(2).ToDictionary(a => (string)a[0], a => a[1]), session);
+                    else
+                        server.engine.ExecuteProc(proc, args, session);
+                });
             }
 
             /// <summary>
@@ -263,6 +266,7 @@ namespace SqlServerStandIn
                 }
                 catch (Exception e)
                 {
+                    session.FmtOnly = false;
                     Error(50000, 16, e.Message.Split('\n').Last().Trim());
                     Done(last, 2, 0, 0);
                 }
@@ -331,7 +335,7 @@ namespace SqlServerStandIn
                 int n, at;
                 switch (t)
                 {
-                    case 0x26: case 0x68: case 0x6D: case 0x6E: case 0x6F: case 0x24:
+                    case 0x26: case 0x68: case 0x6D: case 0x6F:
                         n = m[p + 1];
                         at = p + 2;
                         p = at + n;
@@ -339,8 +343,6 @@ namespace SqlServerStandIn
                         if (t == 0x26) return n == 1 ? m[at] : n == 2 ? BitConverter.ToInt16(m, at) : n == 4 ? BitConverter.ToInt32(m, at) : BitConverter.ToInt64(m, at);
                         if (t == 0x68) return m[at] != 0;
                         if (t == 0x6D) return n == 4 ? BitConverter.ToSingle(m, at) : BitConverter.ToDouble(m, at);
-                        if (t == 0x6E) return n == 4 ? BitConverter.ToInt32(m, at) / 10000.0 : ((long)BitConverter.ToInt32(m, at) << 32 | BitConverter.ToUInt32(m, at + 4)) / 10000.0;
-                        if (t == 0x24) return new Guid(m.Skip(at).Take(16).ToArray()).ToString();
                         return n == 4 ? new DateTime(1900, 1, 1).AddDays(BitConverter.ToUInt16(m, at)).AddMinutes(BitConverter.ToUInt16(m, at + 2))
                             : new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(m, at)).AddMilliseconds(Math.Round(BitConverter.ToUInt32(m, at + 4) / 0.3));
                     case 0x6A: case 0x6C:
@@ -361,9 +363,9 @@ namespace SqlServerStandIn
                         n = BitConverter.ToInt32(m, p);
                         p += 4 + Math.Max(n, 0);
                         return n < 0 ? null : Text(t, m.Skip(p - n).Take(n).ToArray());
-                    case 0xE7: case 0xA7: case 0xEF: case 0xAF: case 0xA5: case 0xAD:
+                    case 0xE7: case 0xA7: case 0xEF: case 0xAF:
                         int max = BitConverter.ToUInt16(m, p);
-                        p += t == 0xA5 || t == 0xAD ? 2 : 7;
+                        p += 7;
                         var data = new MemoryStream();
                         if (max != 0xFFFF)
                         {
@@ -387,9 +389,8 @@ namespace SqlServerStandIn
                 }
             }
 
-            static object Text(byte t, byte[] data)
+            static string Text(byte t, byte[] data)
             {
-                if (t == 0xA5 || t == 0xAD) return data;
                 return t == 0xE7 || t == 0xEF || t == 0x63 ? Encoding.Unicode.GetString(data) : Encoding.GetEncoding(28591).GetString(data);
             }
 

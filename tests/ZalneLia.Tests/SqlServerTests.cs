@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.Linq;
+using Xunit;
+using ZalneLia.Classes;
+
+namespace ZalneLia.Tests
+{
+    /// <summary>
+    /// The add-in's SQL against the SQL Server stand-in, through the add-in's own database code.
+    /// </summary>
+    public class SqlServerTests
+    {
+        static string ConnectionString()
+        {
+            var s = ZalneLia.Properties.Settings.Default;
+            return Helper.GetConnectionStringReader(s.ServerName, s.DatabaseName, s.Trusted, s.DBUname, s.DBPwd);
+        }
+
+        [Fact]
+        public void QueryBuilderBatch_FiltersByListAndDateRange_WithTypesFromData()
+        {
+            TestEnvironment.Reset();
+            string sql = XMLDataObject.CreateTsqlParam(new List<string> { "Aarhus", "Odense" }, "@City")
+                + "Declare @From  varchar(10);\nSet @From='20140120';\n"
+                + "Select top 1000 * From (select  Distinct  m.[Name] as  [Member] \n, m.[Joined] as  [Joined] \n, m.[Fee] as  [Fee] \n, m.[Active] as  [Active] "
+                + "from Members m where m.City in (Select Value from @City_tmp) and m.Joined >= @From) as Main  WHERE [Joined] between '20120101' AND '20160211'";
+
+            DataTable dt = Database.SqlCommandDataReader(ConnectionString(), sql);
+
+            Assert.Equal(new[] { typeof(string), typeof(DateTime), typeof(double), typeof(bool) }, dt.Columns.Cast<DataColumn>().Select(c => c.DataType));
+            DataRow[] rows = dt.Select("", "Member");
+            Assert.Equal(new[] { "Carl O'Neil", "Erik Berg" }, rows.Select(r => (string)r["Member"]));
+            Assert.Equal(new object[] { new DateTime(2014, 1, 20), 300.5, false }, rows[0].ItemArray.Skip(1));
+        }
+
+        [Fact]
+        public void StoredProcedureSchema_GivesDatasetThatRunsTheProcedure()
+        {
+            TestEnvironment.Reset();
+            const string name = "FSP_HentMedlemmerTilKontingentBeregning";
+            var parameters = new List<SpParameterList>
+            {
+                new SpParameterList { ParamName = "Koerselsdato", ParamType = "Date/Time", ParamValue = "2015-09-15" },
+                new SpParameterList { ParamName = "PeriodeValg", ParamType = "Number", ParamValue = "0" }
+            };
+            DataTable schema = null;
+            string dataset = null;
+
+            List<string> messages = Dialogs.Answer(() => schema = new spRecordSet().RunSpShema(name, parameters, out dataset));
+
+            Assert.Empty(messages);
+            Assert.Equal(new[] { "MemberId", "Name", "Joined", "Fee", "PaidTotal" }, schema.Rows.Cast<DataRow>().Select(r => (string)r["ColumnName"]));
+            Assert.Equal(string.Join(Environment.NewLine, "SET NOCOUNT ON;", "Declare @tablevar1 TABLE (", "MemberId  BigInt,", "Name  NVarChar (250),",
+                "Joined  DateTime,", "Fee  Float,", "PaidTotal  Float);"), dataset);
+
+            XmlBuilder builder = XmlBuilder.Instance();
+            builder.DataSource = dataset;
+            builder.StoreProcedure = name;
+            builder.ParamList = parameters;
+            DataTable dt = Database.SqlCommandDataReader(ConnectionString(), new spRecordSet().CreateSPQuery(parameters));
+            Assert.Equal(new object[] { 1L, 2L, 3L, 4L }, dt.Rows.Cast<DataRow>().Select(r => r["MemberId"]));
+            Assert.Equal(new object[] { 450.0, 450.0, 300.5, 600.0 }, dt.Rows.Cast<DataRow>().Select(r => r["PaidTotal"]));
+        }
+
+        [Fact]
+        public void FailingStatement_RaisesTheServersMessage()
+        {
+            TestEnvironment.Reset();
+            var e = Assert.Throws<SqlException>(() => Database.SqlCommandDataReader(ConnectionString(), "select m.[Nope] from Members m"));
+            Assert.Contains("no such column: m.Nope", e.Message);
+        }
+    }
+}
