@@ -9,7 +9,7 @@ using Mono.Data.Sqlite;
 namespace SqlServerStandIn
 {
     /// <summary>
-    /// One result set: column names, their SQL Server types ('i' bigint, 'f' float, 's' nvarchar, 'd' datetime, 'b' bit) and rows.
+    /// One result set: column names, their SQL Server types ('n' int, 'i' bigint, 'f' float, 's' nvarchar, 'd' datetime, 'b' bit) and rows.
     /// </summary>
     class Result
     {
@@ -354,6 +354,7 @@ namespace SqlServerStandIn
                     throw new ApplicationException("Conversion failed when converting date and/or time from character string.");
                 case 'f': return r.GetDouble(i);
                 case 'i': return r.GetInt64(i);
+                case 'n': return checked((int)r.GetInt64(i));
                 case 'b': return Convert.ToBoolean(r.GetValue(i));
                 case 's': return Convert.ToString(r.GetValue(i), Inv);
                 default: return r.GetValue(i);
@@ -364,7 +365,7 @@ namespace SqlServerStandIn
         {
             if (type.Contains("DATE") || type.Contains("TIME")) return 'd';
             if (type.StartsWith("BIT")) return 'b';
-            if (type.Contains("INT")) return 'i';
+            if (type.Contains("INT")) return type.StartsWith("BIGINT") ? 'i' : 'n';
             if (Regex.IsMatch(type, "REAL|FLOA|DOUB|DEC|NUM|MONEY")) return 'f';
             return type.Length > 0 ? 's' : '\0';
         }

@@ -122,6 +122,9 @@ namespace SqlServerStandIn
                 }
             }
 
+            /// <summary>
+            /// Reads one message; a pooled connection's reset flag ends its SET FMTONLY ON, as on SQL Server.
+            /// </summary>
             byte[] Receive(out byte type)
             {
                 var msg = new MemoryStream();
@@ -131,6 +134,7 @@ namespace SqlServerStandIn
                     byte[] h = Read(8);
                     if (h == null) return null;
                     type = h[0];
+                    if ((h[1] & 0x18) != 0) session.FmtOnly = false;
                     byte[] body = Read((h[2] << 8 | h[3]) - 8);
                     if (body == null) return null;
                     msg.Write(body, 0, body.Length);
@@ -285,6 +289,7 @@ namespace SqlServerStandIn
                     w.Write((ushort)1);
                     switch (r.Types[i])
                     {
+                        case 'n': w.Write(new byte[] { 0x26, 4 }); break;
                         case 'i': w.Write(new byte[] { 0x26, 8 }); break;
                         case 'f': w.Write(new byte[] { 0x6D, 8 }); break;
                         case 'd': w.Write(new byte[] { 0x6F, 8 }); break;
@@ -311,6 +316,7 @@ namespace SqlServerStandIn
                                 if (s != null) w.Write(s);
                             }
                             else if (v == null) w.Write((byte)0);
+                            else if (r.Types[i] == 'n') { w.Write((byte)4); w.Write(Convert.ToInt32(v)); }
                             else if (r.Types[i] == 'i') { w.Write((byte)8); w.Write(Convert.ToInt64(v)); }
                             else if (r.Types[i] == 'f') { w.Write((byte)8); w.Write(Convert.ToDouble(v)); }
                             else if (r.Types[i] == 'b') { w.Write((byte)1); w.Write(Convert.ToBoolean(v)); }

@@ -53,7 +53,7 @@ namespace ZalneLia.Tests
 
             Assert.Empty(messages);
             Assert.Equal(new[] { "MemberId", "Name", "Joined", "Fee", "PaidTotal" }, schema.Rows.Cast<DataRow>().Select(r => (string)r["ColumnName"]));
-            Assert.Equal(string.Join(Environment.NewLine, "SET NOCOUNT ON;", "Declare @tablevar1 TABLE (", "MemberId  BigInt,", "Name  NVarChar (250),",
+            Assert.Equal(string.Join(Environment.NewLine, "SET NOCOUNT ON;", "Declare @tablevar1 TABLE (", "MemberId  Int,", "Name  NVarChar (250),",
                 "Joined  DateTime,", "Fee  Float,", "PaidTotal  Float);"), dataset);
 
             XmlBuilder builder = XmlBuilder.Instance();
@@ -61,7 +61,7 @@ namespace ZalneLia.Tests
             builder.StoreProcedure = name;
             builder.ParamList = parameters;
             DataTable dt = Database.SqlCommandDataReader(ConnectionString(), new spRecordSet().CreateSPQuery(parameters));
-            Assert.Equal(new object[] { 1L, 2L, 3L, 4L }, dt.Rows.Cast<DataRow>().Select(r => r["MemberId"]));
+            Assert.Equal(new object[] { 1, 2, 3, 4 }, dt.Rows.Cast<DataRow>().Select(r => r["MemberId"]));
             Assert.Equal(new object[] { 450.0, 450.0, 300.5, 600.0 }, dt.Rows.Cast<DataRow>().Select(r => r["PaidTotal"]));
         }
 
