@@ -37,7 +37,6 @@ namespace ZalneLia.Tests
             File.Delete(Path.Combine(AppData, "settings.txt"));
             var settings = ZalneLia.Properties.Settings.Default;
             // Under Mono, Reset before any setting was read leaves them all empty.
-            settings.Reload();
             settings.ServerName.ToString();
             settings.Reset();
             settings.ServerName = "127.0.0.1," + server.Port;
