@@ -90,7 +90,6 @@ namespace ZalneLia
                 cmbDataSet.Text = "Main";
                 if (cmbDataSet.Items.Count > 0) cmbDataSet.SelectedIndex = 0;
                 else LoadDataSet();
-                LoadParameters();
             });
         }
 
@@ -197,16 +196,17 @@ namespace ZalneLia
 
         #region Fields
         /// <summary>
-        /// Lists the dataset's fields: Value is the original column name, Name the name shown.
+        /// Lists the dataset's fields (Value the original column name, Name the name shown), then the parameters.
         /// </summary>
         void LoadFields(string select)
         {
             lstFields.Items.Clear();
             XElement ds = XmlBuilder.Instance().GetDataSet("DataSet", cmbDataSet.Text);
-            if (ds == null) return;
-            foreach (XElement f in ds.Elements("DataFields").Elements())
-                lstFields.Items.Add(new MainData((string)f.Attribute("Name"), f.Name.LocalName.Replace("_7_", " ")));
+            if (ds != null)
+                foreach (XElement f in ds.Elements("DataFields").Elements())
+                    lstFields.Items.Add(new MainData((string)f.Attribute("Name"), f.Name.LocalName.Replace("_7_", " ")));
             lstFields.SelectedItem = lstFields.Items.Cast<MainData>().FirstOrDefault(f => f.Value == select);
+            LoadParameters();
         }
 
         MainData Field()

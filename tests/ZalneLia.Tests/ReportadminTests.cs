@@ -35,7 +35,22 @@ namespace ZalneLia.Tests
             Button b = Field<Button>(form, button);
             for (Control c = b; c != null; c = c.Parent)
                 if (c is TabPage) ((TabControl)c.Parent).SelectedTab = (TabPage)c;
-            return Dialogs.Answer(() => b.PerformClick(), handler);
+            return Answer(() => b.PerformClick(), handler);
+        }
+
+        /// <summary>
+        /// Dialogs.Answer; a failure in the handler closes the dialog and is thrown once the step is over.
+        /// </summary>
+        static List<string> Answer(Action step, Func<Form, DialogResult?> handler)
+        {
+            ExceptionDispatchInfo error = null;
+            List<string> seen = Dialogs.Answer(step, handler == null ? null : new Func<Form, DialogResult?>(f =>
+            {
+                try { return handler(f); }
+                catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); return DialogResult.Cancel; }
+            }));
+            if (error != null) error.Throw();
+            return seen;
         }
 
         /// <summary>
@@ -62,19 +77,16 @@ namespace ZalneLia.Tests
         /// </summary>
         static void Admin(ExcelApp app, Action<Form> act)
         {
-            ExceptionDispatchInfo error = null;
             bool seen = false;
-            Dialogs.Answer(app.MyReports, form =>
+            Answer(app.MyReports, form =>
             {
                 if (seen || !(form is Reportadmin)) return null;
                 seen = true;
-                try { act(form); }
-                catch (Exception e) { error = ExceptionDispatchInfo.Capture(e); }
+                act(form);
                 return DialogResult.Cancel;
             });
             TestEnvironment.WaitForBackground();
             Assert.True(seen);
-            if (error != null) error.Throw();
         }
 
         static List<string> NewView(Form admin, string name)
@@ -82,10 +94,16 @@ namespace ZalneLia.Tests
             return Click(admin, "btnNew", f => { Set(f, "txtName", name); return DialogResult.OK; });
         }
 
-        static List<string> SaveQuery(Form admin, string query)
+        static List<string> SaveQuery(Form admin, string query, Func<Form, DialogResult?> handler = null)
         {
             Set(admin, "txtQuery", query);
-            return Click(admin, "btnSaveDataSet");
+            return Click(admin, "btnSaveDataSet", handler);
+        }
+
+        static void OneError(List<string> seen)
+        {
+            Assert.Single(seen);
+            Assert.StartsWith("Error: ", seen[0]);
         }
 
         static IEnumerable<string> Views(Form admin)
@@ -149,9 +167,7 @@ namespace ZalneLia.Tests
                 Assert.Empty(NewView(admin, "Members"));
                 Assert.Equal(new[] { "Error: Report with the same name already Exits" }, NewView(admin, "Members"));
                 Assert.Equal(new[] { "Members" }, Views(admin));
-                List<string> seen = SaveQuery(admin, "select * fromm Members m");
-                Assert.Single(seen);
-                Assert.StartsWith("Error: ", seen[0]);
+                OneError(SaveQuery(admin, "select * fromm Members m"));
                 Assert.Equal(new[] { ": Saved" }, SaveQuery(admin, "select * from Members m"));
                 Assert.Equal(6, Field<ListBox>(admin, "lstFields").Items.Count);
                 Click(admin, "btnOpen");
@@ -185,9 +201,7 @@ namespace ZalneLia.Tests
                 DataGridView grid = Field<DataGridView>(admin, "dgSpParams");
                 grid.Rows.Add("Koerselsdato", "Date/Time", "15-09-2015", "1");
                 grid.Rows.Add("PeriodeValg", "Number", "0", "");
-                List<string> seen = Click(admin, "btnSaveDataSet");
-                Assert.Single(seen);
-                Assert.StartsWith("Error: ", seen[0]);
+                OneError(Click(admin, "btnSaveDataSet"));
                 Assert.Null(View("Fees").Element("DataSet"));
                 Set(admin, "txtSp", "FSP_HentMedlemmerTilKontingentBeregning");
                 Assert.Equal(new[] { ": Saved" }, Click(admin, "btnSaveDataSet"));
@@ -221,9 +235,7 @@ namespace ZalneLia.Tests
                 Set(admin, "txtFieldName", "Fee Twice");
                 Assert.Empty(Click(admin, "btnAddField"));
                 Set(admin, "txtCustom", "m.NoSuchColumn * 2");
-                List<string> seen = Click(admin, "btnTest");
-                Assert.Single(seen);
-                Assert.StartsWith("Error: ", seen[0]);
+                OneError(Click(admin, "btnTest"));
                 Set(admin, "txtCustom", "m.Fee * 2");
                 Assert.Equal(new[] { "Test: The field works" }, Click(admin, "btnTest"));
                 Click(admin, "btnSaveField");
@@ -270,6 +282,14 @@ namespace ZalneLia.Tests
                 Field<ComboBox>(admin, "cmbAvailable").SelectedIndex = 1;
                 Assert.Empty(Click(admin, "btnSaveParam"));
                 Assert.Equal(new[] { "Town", "Since" }, Field<ListBox>(admin, "lstParams").Items.Cast<string>());
+                bool asked = false;
+                Assert.Equal(new[] { ": Saved" }, SaveQuery(admin, "select * from Members m where m.Joined >= @Since", f =>
+                {
+                    asked = f is ParamaterSqlRun;
+                    Field<Button>(f, "button1").PerformClick();
+                    return DialogResult.OK;
+                }));
+                Assert.True(asked);
             });
             List<XElement> ps = View("Members").Elements("Parameter").ToList();
             Assert.Equal(new[] { "Town", "1", "0" }, new[] { (string)ps[0].Attribute("Name"), (string)ps[0].Attribute("AvailableSelection"), (string)ps[0].Attribute("DefaultSelection") });
@@ -303,6 +323,7 @@ namespace ZalneLia.Tests
                 Click(admin, "btnViewSecurity", f =>
                 {
                     ListBox views = Field<ListBox>(f, "lstViews");
+                    views.ClearSelected();
                     views.SetSelected(views.Items.IndexOf("Members"), true);
                     Field<ListBox>(f, "lstUsers").SetSelected(0, true);
                     saved = Dialogs.Answer(() =>
