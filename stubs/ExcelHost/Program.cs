@@ -112,7 +112,7 @@ namespace ExcelHost
         /// </summary>
         void ShowSheets()
         {
-            int selected = sheets.SelectedIndex;
+            int selected = sheets.SelectedIndex, count = sheets.TabCount;
             sheets.TabPages.Clear();
             for (int i = 1; i <= excel.Worksheets.Count; i++)
             {
@@ -133,7 +133,8 @@ namespace ExcelHost
                 page.Controls.Add(grid);
                 sheets.TabPages.Add(page);
             }
-            sheets.SelectedIndex = Math.Min(selected, sheets.TabCount - 1);
+            // a new sheet is shown, as Excel activates it
+            sheets.SelectedIndex = sheets.TabCount > count ? sheets.TabCount - 1 : selected;
         }
 
         [STAThread]
