@@ -9,9 +9,9 @@ using Mono.Data.Sqlite;
 namespace SqlServerStandIn
 {
     /// <summary>
-    /// One result set: column names, their SQL Server types ('i' bigint, 'f' float, 's' nvarchar, 'd' datetime, 'b' bit) and rows.
+    /// One result set: column names, their SQL Server types ('n' int, 'i' bigint, 'f' float, 's' nvarchar, 'd' datetime, 'b' bit) and rows.
     /// </summary>
-    public class Result
+    class Result
     {
         public string[] Names;
         public char[] Types;
@@ -21,7 +21,7 @@ namespace SqlServerStandIn
     /// <summary>
     /// What a client connection keeps between batches: SET FMTONLY, and where its result sets go.
     /// </summary>
-    public class Session
+    class Session
     {
         public bool FmtOnly;
         public Action<Result> Output;
@@ -30,7 +30,7 @@ namespace SqlServerStandIn
     /// <summary>
     /// Splits T-SQL into statements, rewrites each for SQLite and runs it. Dates are kept as text YYYYMMDD[ hh:mm:ss].
     /// </summary>
-    public class SqlRewriter
+    class SqlRewriter
     {
         static readonly Regex Token = new Regex(@"\s+|--[^\n]*|/\*.*?\*/|'(?:[^']|'')*'|\[(?:[^\]]|\]\])*\]|""[^""]*""|[\w@#$.]+|[<>!]=|<>|.", RegexOptions.Singleline);
         static readonly string[] Starts = { "DECLARE", "SET", "INSERT", "SELECT", "EXEC", "EXECUTE", "CREATE", "UPDATE", "DELETE", "DROP" };
@@ -354,6 +354,7 @@ namespace SqlServerStandIn
                     throw new ApplicationException("Conversion failed when converting date and/or time from character string.");
                 case 'f': return r.GetDouble(i);
                 case 'i': return r.GetInt64(i);
+                case 'n': return checked((int)r.GetInt64(i));
                 case 'b': return Convert.ToBoolean(r.GetValue(i));
                 case 's': return Convert.ToString(r.GetValue(i), Inv);
                 default: return r.GetValue(i);
@@ -364,7 +365,7 @@ namespace SqlServerStandIn
         {
             if (type.Contains("DATE") || type.Contains("TIME")) return 'd';
             if (type.StartsWith("BIT")) return 'b';
-            if (type.Contains("INT")) return 'i';
+            if (type.Contains("INT")) return type.StartsWith("BIGINT") ? 'i' : 'n';
             if (Regex.IsMatch(type, "REAL|FLOA|DOUB|DEC|NUM|MONEY")) return 'f';
             return type.Length > 0 ? 's' : '\0';
         }
