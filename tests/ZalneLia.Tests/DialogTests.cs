@@ -16,6 +16,7 @@ namespace ZalneLia.Tests
         {
             TestEnvironment.WaitForBackground();
             TestEnvironment.Reset();
+            File.Delete(Path.Combine(TestEnvironment.AppData, "Andresettings.txt"));
             return new ExcelApp(new Microsoft.Office.Interop.Excel.Application());
         }
 
@@ -65,8 +66,9 @@ namespace ZalneLia.Tests
             {
                 if (form is ShowReport)
                 {
+                    // Its timer selects the template once, after the form shows.
                     opened = (ShowReport)form;
-                    return DialogResult.Cancel;
+                    return Get<Timer>(form, "timer1").Enabled ? (DialogResult?)null : DialogResult.Cancel;
                 }
                 if (!started)
                 {
@@ -84,10 +86,12 @@ namespace ZalneLia.Tests
                 }
                 return done ? DialogResult.OK : (DialogResult?)null;
             });
+            // xunit waits for the version check the dialog started, on a context Mono's forms replaced: let it end first.
+            TestEnvironment.WaitForBackground();
 
             Assert.Equal(new[] { "Error: Select a template" }, seen);
             Assert.Equal("Sales", opened.Text);
-            Assert.Equal("Q1", opened.TempName);
+            Assert.Equal("Q1", Get<ComboBox>(opened, "cmbReport").SelectedItem);
             Assert.Equal(0, shortcuts);
             string saved = File.ReadAllText(Path.Combine(TestEnvironment.AppData, "Zalnelia_UserSettings.xml"));
             Assert.DoesNotContain("TempShortCut ", saved);
@@ -121,6 +125,7 @@ namespace ZalneLia.Tests
                 }
                 return null;
             });
+            TestEnvironment.WaitForBackground();
             set.Reset();
             Helper.LoadSettings();
             File.Delete(Path.Combine(TestEnvironment.AppData, "settings.txt"));
@@ -179,6 +184,7 @@ namespace ZalneLia.Tests
                 company = Get<Label>(form, "lblCompany").Text;
                 return DialogResult.OK;
             });
+            TestEnvironment.WaitForBackground();
 
             Assert.Equal("ZalneLia  Version " + typeof(ExcelApp).Assembly.GetName().Version, product);
             Assert.Equal("Licensed to: Free  License: Bronze", company);
