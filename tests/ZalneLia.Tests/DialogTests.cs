@@ -17,6 +17,7 @@ namespace ZalneLia.Tests
             TestEnvironment.WaitForBackground();
             TestEnvironment.Reset();
             File.Delete(Path.Combine(TestEnvironment.AppData, "Andresettings.txt"));
+            File.Delete(Path.Combine(TestEnvironment.AppData, "Zalnelia_UserSettings.xml"));
             return new ExcelApp(new Microsoft.Office.Interop.Excel.Application());
         }
 
@@ -54,8 +55,8 @@ namespace ZalneLia.Tests
             var set = Properties.Settings.Default;
             string view = Path.Combine(set.SharedFolder, "Sales.xml");
             File.WriteAllText(view, "<Data><DataSet Name=\"Sales\" IsText=\"True\"><Query>select Name, City from Members</Query>"
-                + "<StoredProcedure Name=\"\" /><DataSource></DataSource><DataFields><Name Name=\"\">System.String</Name>"
-                + "<City Name=\"\">System.String</City></DataFields></DataSet></Data>");
+                + "<StoredProcedure Name=\"\" /><DataSource></DataSource><DataFields><Name Name=\"Name\">System.String</Name>"
+                + "<City Name=\"City\">System.String</City></DataFields></DataSet></Data>");
             string template = Path.Combine(set.PrivateFolder, "Sales_Q1.lre");
             File.WriteAllText(template, "<SavedReport><Fileds><Filed Name=\"Name\" Value=\"True\" /></Fileds><Parameters /><GroupBy /></SavedReport>");
             app.UpdateRebonQuery("Sales", "Q1", "select Name from Members", view);
