@@ -17,6 +17,8 @@ namespace ZalneLia.Tests
         /// </summary>
         public static List<string> Answer(Action step, Func<Form, DialogResult?> handler = null, DialogResult messageAnswer = DialogResult.No)
         {
+            // Mono's forms replace the test thread's synchronization context, which xunit waits on.
+            var context = System.Threading.SynchronizationContext.Current;
             var seen = new List<string>();
             var before = new HashSet<Form>(Application.OpenForms.Cast<Form>());
             var handled = new HashSet<Form>();
@@ -55,6 +57,7 @@ namespace ZalneLia.Tests
             {
                 timer.Stop();
                 timer.Dispose();
+                System.Threading.SynchronizationContext.SetSynchronizationContext(context);
             }
             return seen;
         }

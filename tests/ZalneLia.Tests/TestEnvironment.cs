@@ -34,7 +34,8 @@ namespace ZalneLia.Tests
                 server.Start();
             }
             Directory.CreateDirectory(AppData);
-            File.Delete(Path.Combine(AppData, "settings.txt"));
+            foreach (string file in new[] { "settings.txt", "Andresettings.txt", "Zalnelia_UserSettings.xml" })
+                File.Delete(Path.Combine(AppData, file));
             var settings = ZalneLia.Properties.Settings.Default;
             // Under Mono, Reset before any setting was read leaves them all empty.
             settings.ServerName.ToString();
