@@ -64,19 +64,13 @@ namespace ZalneLia.Tests
                 + "</DataSetValue><DataSetLabel>" + column + "</DataSetLabel></DataSetValues></" + element + ">";
         }
 
-        static void Reset()
-        {
-            Assert.NotNull(Properties.Settings.Default.DBUname); // on Mono a Reset before the first read leaves the settings empty
-            TestEnvironment.Reset();
-        }
-
         /// <summary>
         /// Writes the view into the shared folder and opens it as the Views menu does; returns the messages shown.
         /// </summary>
         List<string> Open(string xml)
         {
             Dispose();
-            Reset();
+            TestEnvironment.Reset();
             File.Delete(Path.Combine(TestEnvironment.AppData, "Zalnelia_UserSettings.xml"));
             view = Path.Combine(Properties.Settings.Default.SharedFolder, "Members.xml");
             File.WriteAllText(view, xml);
@@ -404,7 +398,7 @@ namespace ZalneLia.Tests
         [Fact]
         public void TestQuery_AsksForTheSqlVariablesTheQueryUses()
         {
-            Reset();
+            TestEnvironment.Reset();
             view = Path.Combine(Properties.Settings.Default.SharedFolder, "Members.xml");
             File.WriteAllText(view, QueryView("select * from Members m where Fee >= @MinFee and Joined >= @Since",
                 Par("MinFee", -1, "Number") + Par("Since", -1, "Date/Time") + Par("Other", -1, "Text")));
