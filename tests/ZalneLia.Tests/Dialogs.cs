@@ -17,17 +17,25 @@ namespace ZalneLia.Tests
         /// </summary>
         public static List<string> Answer(Action step, Func<Form, DialogResult?> handler = null, DialogResult messageAnswer = DialogResult.No)
         {
-            // Mono's forms replace the test thread's synchronization context, which xunit waits on.
-            var context = System.Threading.SynchronizationContext.Current;
             var seen = new List<string>();
             var before = new HashSet<Form>(Application.OpenForms.Cast<Form>());
             var handled = new HashSet<Form>();
+            var stuck = new List<string>();
+            DateTime deadline = DateTime.Now.AddMinutes(2);
             var timer = new Timer { Interval = 150 };
             timer.Tick += (s, e) =>
             {
                 foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
                 {
                     if (before.Contains(form) || handled.Contains(form) || !form.Visible) continue;
+                    if (DateTime.Now > deadline)
+                    {
+                        // A window left open would wait for a user forever: close it and fail the step.
+                        handled.Add(form);
+                        stuck.Add(form.GetType().Name + " " + form.Text);
+                        form.DialogResult = DialogResult.Cancel;
+                        continue;
+                    }
                     FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
                     if (text != null)
                     {
@@ -57,8 +65,8 @@ namespace ZalneLia.Tests
             {
                 timer.Stop();
                 timer.Dispose();
-                System.Threading.SynchronizationContext.SetSynchronizationContext(context);
             }
+            if (stuck.Count > 0) throw new TimeoutException("Left open: " + string.Join(", ", stuck));
             return seen;
         }
     }

@@ -6,9 +6,22 @@ using System.Windows.Forms;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: ZalneLia.Tests.NoFormsSynchronizationContext]
 
 namespace ZalneLia.Tests
 {
+    /// <summary>
+    /// Keeps Windows Forms from installing its synchronization context on the test thread when a control or dialog is
+    /// made there: xunit's own awaits would then wait on a context that nobody runs once the test is over.
+    /// </summary>
+    public class NoFormsSynchronizationContextAttribute : Xunit.Sdk.BeforeAfterTestAttribute
+    {
+        public override void Before(MethodInfo methodUnderTest)
+        {
+            WindowsFormsSynchronizationContext.AutoInstall = false;
+        }
+    }
+
     /// <summary>
     /// The machine the tests run on: the SQL Server stand-in loaded with sample.sql, the settings pointing at it,
     /// and the folders a first start of the add-in makes under the (temporary) home folder.
