@@ -16,8 +16,6 @@ namespace ZalneLia.Tests
         {
             TestEnvironment.WaitForBackground();
             TestEnvironment.Reset();
-            File.Delete(Path.Combine(TestEnvironment.AppData, "Andresettings.txt"));
-            File.Delete(Path.Combine(TestEnvironment.AppData, "Zalnelia_UserSettings.xml"));
             return new ExcelApp(new Microsoft.Office.Interop.Excel.Application());
         }
 
@@ -87,8 +85,6 @@ namespace ZalneLia.Tests
                 }
                 return done ? DialogResult.OK : (DialogResult?)null;
             });
-            // xunit waits for the version check the dialog started, on a context Mono's forms replaced: let it end first.
-            TestEnvironment.WaitForBackground();
 
             Assert.Equal(new[] { "Error: Select a template" }, seen);
             Assert.Equal("Sales", opened.Text);
@@ -126,7 +122,6 @@ namespace ZalneLia.Tests
                 }
                 return null;
             });
-            TestEnvironment.WaitForBackground();
             set.Reset();
             Helper.LoadSettings();
             File.Delete(Path.Combine(TestEnvironment.AppData, "settings.txt"));
@@ -185,7 +180,6 @@ namespace ZalneLia.Tests
                 company = Get<Label>(form, "lblCompany").Text;
                 return DialogResult.OK;
             });
-            TestEnvironment.WaitForBackground();
 
             Assert.Equal("ZalneLia  Version " + typeof(ExcelApp).Assembly.GetName().Version, product);
             Assert.Equal("Licensed to: Free  License: Bronze", company);

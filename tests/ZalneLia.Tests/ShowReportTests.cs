@@ -71,7 +71,6 @@ namespace ZalneLia.Tests
         {
             Dispose();
             TestEnvironment.Reset();
-            File.Delete(Path.Combine(TestEnvironment.AppData, "Zalnelia_UserSettings.xml"));
             view = Path.Combine(Properties.Settings.Default.SharedFolder, "Members.xml");
             File.WriteAllText(view, xml);
             TestEnvironment.WaitForBackground();
