@@ -113,6 +113,8 @@ namespace ExcelHost
         void ShowSheets()
         {
             int selected = sheets.SelectedIndex, count = sheets.TabCount;
+            // focus leaves the grids first: removing the focused grid's page would select the tab control with its old index
+            sheets.Select();
             sheets.TabPages.Clear();
             for (int i = 1; i <= excel.Worksheets.Count; i++)
             {
