@@ -76,7 +76,7 @@ namespace ZalneLia
                         //get the value of tb ListBox value
                         if (control.GetType().ToString().ToLower().EndsWith("listbox"))
                         {
-                            if (((ListBox)control).SelectedIndex >= 0) ControlValue = ((ListBox)control).SelectedValue.ToString();
+                            if (((ListBox)control).SelectedIndex >= 0) ControlValue = (((ListBox)control).SelectedItem as MainData).Value;
                         }
                         else
                             //get the value of tb ComboBox value
