@@ -277,6 +277,13 @@ namespace ZalneLia
             cmbField.Items.Clear();
             cmbField.Items.Add("@ SQL variable");
             foreach (MainData f in XmlBuilder.Instance().Fieldlist) cmbField.Items.Add(f.Name);
+            cmbAvailDataSet.Items.Clear();
+            cmbDefaultDataSet.Items.Clear();
+            foreach (XElement ds in XmlBuilder.Instance().XmlFile.Element("Data").Elements("DataSet"))
+            {
+                cmbAvailDataSet.Items.Add(ds.Attribute("Name").Value);
+                cmbDefaultDataSet.Items.Add(ds.Attribute("Name").Value);
+            }
             btnNewParam_Click(null, null);
         }
 
@@ -286,6 +293,7 @@ namespace ZalneLia
             txtParamName.Text = txtTitle.Text = "";
             cmbField.SelectedIndex = cmbType.SelectedIndex = cmbAvailable.SelectedIndex = cmbDefault.SelectedIndex = 0;
             chkRanged.Checked = chkBlank.Checked = chkNull.Checked = chkMultiple.Checked = false;
+            ShowValues(new XElement("Parameter"));
         }
 
         private void lstParams_SelectedIndexChanged(object sender, EventArgs e)
@@ -303,6 +311,51 @@ namespace ZalneLia
             chkBlank.Checked = (string)field.Attribute("AllowBlank") == "True";
             chkNull.Checked = (string)field.Attribute("AllowNull") == "True";
             chkMultiple.Checked = (string)field.Attribute("AllowMultiple") == "True";
+            ShowValues(p);
+        }
+
+        /// <summary>
+        /// Shows the parameter's available and default values: its label pairs and its dataset with the value and label fields.
+        /// </summary>
+        void ShowValues(XElement p)
+        {
+            ShowValues(p.Elements("AvaiableFields"), dgAvailable, cmbAvailDataSet, cmbAvailValue, cmbAvailLabel);
+            ShowValues(p.Elements("DefaultFields"), dgDefault, cmbDefaultDataSet, cmbDefaultValue, null);
+        }
+
+        void ShowValues(IEnumerable<XElement> values, DataGridView labels, ComboBox dataset, ComboBox value, ComboBox label)
+        {
+            labels.Rows.Clear();
+            foreach (XElement l in values.Elements("LableFields"))
+                labels.Rows.Add((string)l.Attribute("Value"), (string)l.Attribute("Label"));
+            XElement ds = values.Elements("DataSetValues").FirstOrDefault() ?? new XElement("DataSetValues");
+            dataset.SelectedItem = (string)ds.Element("DataSetName");
+            value.Text = (string)ds.Element("DataSetValue") ?? "";
+            if (label != null) label.Text = (string)ds.Element("DataSetLabel") ?? "";
+        }
+
+        /// <summary>
+        /// The value and label fields offered are the fields of the dataset chosen.
+        /// </summary>
+        private void cmbValuesDataSet_SelectedIndexChanged(object sender, EventArgs e)
+        {
+            ComboBox dataset = (ComboBox)sender;
+            XElement ds = XmlBuilder.Instance().GetDataSet("DataSet", (string)dataset.SelectedItem ?? "");
+            foreach (ComboBox field in dataset == cmbAvailDataSet ? new[] { cmbAvailValue, cmbAvailLabel } : new[] { cmbDefaultValue })
+            {
+                field.Items.Clear();
+                if (ds != null)
+                    foreach (XElement f in ds.Elements("DataFields").Elements()) field.Items.Add((string)f.Attribute("Name"));
+            }
+        }
+
+        /// <summary>
+        /// The value and label pairs of a grid.
+        /// </summary>
+        static List<MainData> Labels(DataGridView labels)
+        {
+            return labels.Rows.Cast<DataGridViewRow>().Where(r => !r.IsNewRow)
+                .Select(r => new MainData(Convert.ToString(r.Cells[0].Value), Convert.ToString(r.Cells[1].Value))).ToList();
         }
 
         private void btnSaveParam_Click(object sender, EventArgs e)
@@ -315,6 +368,10 @@ namespace ZalneLia
                     cmbAvailable.SelectedIndex, cmbDefault.SelectedIndex, field == -1);
                 if (message.Length > 0) throw new ApplicationException(message);
                 string name = txtParamName.Text;
+                XmlBuilder.Instance().SaveParameterValues(name, "AvaiableFields", cmbAvailable.SelectedIndex, Labels(dgAvailable),
+                    (string)cmbAvailDataSet.SelectedItem, cmbAvailValue.Text, cmbAvailLabel.Text);
+                XmlBuilder.Instance().SaveParameterValues(name, "DefaultFields", cmbDefault.SelectedIndex, Labels(dgDefault),
+                    (string)cmbDefaultDataSet.SelectedItem, cmbDefaultValue.Text, "");
                 LoadParameters();
                 lstParams.SelectedItem = name;
             });
@@ -422,6 +479,13 @@ namespace ZalneLia
         private System.Windows.Forms.CheckBox chkBlank;
         private System.Windows.Forms.CheckBox chkNull;
         private System.Windows.Forms.CheckBox chkMultiple;
+        private System.Windows.Forms.DataGridView dgAvailable;
+        private System.Windows.Forms.ComboBox cmbAvailDataSet;
+        private System.Windows.Forms.ComboBox cmbAvailValue;
+        private System.Windows.Forms.ComboBox cmbAvailLabel;
+        private System.Windows.Forms.DataGridView dgDefault;
+        private System.Windows.Forms.ComboBox cmbDefaultDataSet;
+        private System.Windows.Forms.ComboBox cmbDefaultValue;
         private System.Windows.Forms.Button btnSaveParam;
         private System.Windows.Forms.TextBox txtPassword;
         private System.Windows.Forms.Button btnPassword;
@@ -521,6 +585,13 @@ namespace ZalneLia
             this.chkBlank = new System.Windows.Forms.CheckBox();
             this.chkNull = new System.Windows.Forms.CheckBox();
             this.chkMultiple = new System.Windows.Forms.CheckBox();
+            this.dgAvailable = new System.Windows.Forms.DataGridView();
+            this.cmbAvailDataSet = new System.Windows.Forms.ComboBox();
+            this.cmbAvailValue = new System.Windows.Forms.ComboBox();
+            this.cmbAvailLabel = new System.Windows.Forms.ComboBox();
+            this.dgDefault = new System.Windows.Forms.DataGridView();
+            this.cmbDefaultDataSet = new System.Windows.Forms.ComboBox();
+            this.cmbDefaultValue = new System.Windows.Forms.ComboBox();
             this.btnSaveParam = new System.Windows.Forms.Button();
             this.txtPassword = new System.Windows.Forms.TextBox();
             this.btnPassword = new System.Windows.Forms.Button();
@@ -534,11 +605,13 @@ namespace ZalneLia
             this.btnSaveSecurity = new System.Windows.Forms.Button();
             this.btnClose = new System.Windows.Forms.Button();
             ((System.ComponentModel.ISupportInitialize)(this.dgSpParams)).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)(this.dgAvailable)).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)(this.dgDefault)).BeginInit();
             this.SuspendLayout();
             // 
             // tabControl1
             // 
-            Place(this, this.tabControl1, 8, 8, 544, 372);
+            Place(this, this.tabControl1, 8, 8, 544, 540);
             this.tabControl1.Controls.Add(this.tabViews);
             this.tabControl1.Controls.Add(this.tabDataSet);
             this.tabControl1.Controls.Add(this.tabFields);
@@ -608,8 +681,8 @@ namespace ZalneLia
             // tabParams
             // 
             this.lstParams.SelectedIndexChanged += new System.EventHandler(this.lstParams_SelectedIndexChanged);
-            Place(this.tabParams, this.lstParams, 8, 8, 160, 298);
-            Place(this.tabParams, this.btnNewParam, 8, 313, 75, 23, "New");
+            Place(this.tabParams, this.lstParams, 8, 8, 160, 466);
+            Place(this.tabParams, this.btnNewParam, 8, 481, 75, 23, "New");
             this.btnNewParam.Click += new System.EventHandler(this.btnNewParam_Click);
             NewLabel(this.tabParams, "Name:", 180, 11);
             Place(this.tabParams, this.txtParamName, 280, 8, 248, 20);
@@ -634,7 +707,30 @@ namespace ZalneLia
             Place(this.tabParams, this.chkBlank, 400, 165, 128, 21, "Allow blank");
             Place(this.tabParams, this.chkNull, 280, 190, 110, 21, "Allow null");
             Place(this.tabParams, this.chkMultiple, 400, 190, 128, 21, "Allow multiple");
-            Place(this.tabParams, this.btnSaveParam, 453, 220, 75, 23, "Save");
+            foreach (System.Windows.Forms.DataGridView labels in new[] { this.dgAvailable, this.dgDefault })
+            {
+                labels.ColumnHeadersHeightSizeMode = System.Windows.Forms.DataGridViewColumnHeadersHeightSizeMode.AutoSize;
+                labels.Columns.Add("Value", "Value");
+                labels.Columns.Add("Label", "Label");
+            }
+            NewLabel(this.tabParams, "Available labels:", 180, 223);
+            Place(this.tabParams, this.dgAvailable, 280, 220, 248, 70);
+            NewLabel(this.tabParams, "Available dataset:", 180, 299);
+            this.cmbAvailDataSet.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            this.cmbAvailDataSet.SelectedIndexChanged += new System.EventHandler(this.cmbValuesDataSet_SelectedIndexChanged);
+            Place(this.tabParams, this.cmbAvailDataSet, 280, 296, 248, 21);
+            NewLabel(this.tabParams, "Value, label field:", 180, 325);
+            Place(this.tabParams, this.cmbAvailValue, 280, 322, 122, 21);
+            Place(this.tabParams, this.cmbAvailLabel, 406, 322, 122, 21);
+            NewLabel(this.tabParams, "Default labels:", 180, 353);
+            Place(this.tabParams, this.dgDefault, 280, 350, 248, 70);
+            NewLabel(this.tabParams, "Default dataset:", 180, 429);
+            this.cmbDefaultDataSet.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
+            this.cmbDefaultDataSet.SelectedIndexChanged += new System.EventHandler(this.cmbValuesDataSet_SelectedIndexChanged);
+            Place(this.tabParams, this.cmbDefaultDataSet, 280, 426, 248, 21);
+            NewLabel(this.tabParams, "Value field:", 180, 455);
+            Place(this.tabParams, this.cmbDefaultValue, 280, 452, 248, 21);
+            Place(this.tabParams, this.btnSaveParam, 453, 481, 75, 23, "Save");
             this.btnSaveParam.Click += new System.EventHandler(this.btnSaveParam_Click);
             // 
             // tabSecurity
@@ -660,11 +756,11 @@ namespace ZalneLia
             // 
             // Reportadmin
             // 
-            Place(this, this.btnClose, 477, 388, 75, 23, "Close");
+            Place(this, this.btnClose, 477, 556, 75, 23, "Close");
             this.btnClose.Click += new System.EventHandler(this.btnClose_Click);
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.ClientSize = new System.Drawing.Size(560, 420);
+            this.ClientSize = new System.Drawing.Size(560, 588);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
@@ -672,6 +768,8 @@ namespace ZalneLia
             this.Text = "My Reports";
             this.Load += new System.EventHandler(this.Reportadmin_Load);
             ((System.ComponentModel.ISupportInitialize)(this.dgSpParams)).EndInit();
+            ((System.ComponentModel.ISupportInitialize)(this.dgAvailable)).EndInit();
+            ((System.ComponentModel.ISupportInitialize)(this.dgDefault)).EndInit();
             this.ResumeLayout(false);
             this.PerformLayout();
 

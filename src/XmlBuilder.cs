@@ -157,6 +157,22 @@ namespace ZalneLia {
             return retorno;
         }
         /// <summary>
+        /// Replaces the parameter's AvaiableFields or DefaultFields (Type) with its values, as ShowReport reads them:
+        /// Selection 1 the label pairs (Value the value, Name the label), 2 a dataset's value and label fields, 0 none.
+        /// </summary>
+        internal void SaveParameterValues(string Name, string Type, int Selection, IEnumerable<MainData> Labels,
+            string DataSetName, string DataSetValue, string DataSetLabel) {
+            XElement parameter = GetDataSet(xmlFile, "Parameter", Name);
+            parameter.Elements(Type).Remove();
+            if (Selection == 1)
+                parameter.Add(new XElement(Type, new XAttribute("Dataset", "False"),
+                    Labels.Select(l => new XElement("LableFields", new XAttribute("Value", l.Value), new XAttribute("Label", l.Name)))));
+            else if (Selection == 2)
+                parameter.Add(new XElement(Type, new XAttribute("Dataset", "True"), new XElement("DataSetValues",
+                    new XElement("DataSetName", DataSetName), new XElement("DataSetValue", DataSetValue), new XElement("DataSetLabel", DataSetLabel))));
+            Save();
+        }
+        /// <summary>
         /// Replaces any DataSet with the same name with a fresh one; existing DataFields are lost
         /// unless dtable supplies them again. Returns false on any exception.
         /// </summary>

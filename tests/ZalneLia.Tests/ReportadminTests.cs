@@ -252,7 +252,7 @@ namespace ZalneLia.Tests
         }
 
         [Fact]
-        public void J16_ParametersAddExistsAndEdit()
+        public void J16_ParametersAddExistsAndEdit_ListValuesLoadedByTheViewWindow()
         {
             ExcelApp app = Start();
             Admin(app, admin =>
@@ -279,7 +279,10 @@ namespace ZalneLia.Tests
                 Assert.True(Field<CheckBox>(admin, "chkMultiple").Checked);
                 Set(admin, "txtParamName", "Town");
                 Set(admin, "txtTitle", "Member town");
-                Field<ComboBox>(admin, "cmbAvailable").SelectedIndex = 1;
+                Field<ComboBox>(admin, "cmbAvailable").SelectedIndex = Field<ComboBox>(admin, "cmbDefault").SelectedIndex = 1;
+                Field<DataGridView>(admin, "dgAvailable").Rows.Add("Aarhus", "Aarhus town");
+                Field<DataGridView>(admin, "dgAvailable").Rows.Add("Odense", "Odense town");
+                Field<DataGridView>(admin, "dgDefault").Rows.Add("Odense", "");
                 Assert.Empty(Click(admin, "btnSaveParam"));
                 Assert.Equal(new[] { "Town", "Since" }, Field<ListBox>(admin, "lstParams").Items.Cast<string>());
                 bool asked = false;
@@ -290,14 +293,57 @@ namespace ZalneLia.Tests
                     return DialogResult.OK;
                 }));
                 Assert.True(asked);
+
+                // a list from one dataset of the view, its default from another
+                Set(admin, "cmbDataSet", "Names");
+                SaveQuery(admin, "select MemberId, Name from Members where MemberId < 4");
+                Set(admin, "cmbDataSet", "Second");
+                SaveQuery(admin, "select MemberId from Members where MemberId = 2");
+                Set(admin, "txtParamName", "Member");
+                Field<ComboBox>(admin, "cmbField").SelectedIndex = Field<ComboBox>(admin, "cmbType").SelectedIndex = 1;
+                Field<CheckBox>(admin, "chkMultiple").Checked = true;
+                Field<ComboBox>(admin, "cmbAvailable").SelectedIndex = Field<ComboBox>(admin, "cmbDefault").SelectedIndex = 2;
+                Field<ComboBox>(admin, "cmbAvailDataSet").SelectedItem = "Names";
+                Field<ComboBox>(admin, "cmbDefaultDataSet").SelectedItem = "Second";
+                Set(admin, "cmbAvailValue", "MemberId");
+                Set(admin, "cmbAvailLabel", "Name");
+                Set(admin, "cmbDefaultValue", "MemberId");
+                Assert.Empty(Click(admin, "btnSaveParam"));
+                Field<ListBox>(admin, "lstParams").SelectedItem = "Town";
+                Assert.Equal(new[] { "Aarhus:Aarhus town", "Odense:Odense town" }, Field<DataGridView>(admin, "dgAvailable").Rows.Cast<DataGridViewRow>()
+                    .Where(r => !r.IsNewRow).Select(r => r.Cells[0].Value + ":" + r.Cells[1].Value));
+                Assert.Empty(Click(admin, "btnSaveParam"));
+                Field<ListBox>(admin, "lstParams").SelectedItem = "Member";
+                Assert.Equal(new[] { "Names", "MemberId", "Name", "Second", "MemberId" }, new[] { "cmbAvailDataSet", "cmbAvailValue", "cmbAvailLabel",
+                    "cmbDefaultDataSet", "cmbDefaultValue" }.Select(c => Field<ComboBox>(admin, c).Text));
             });
             List<XElement> ps = View("Members").Elements("Parameter").ToList();
-            Assert.Equal(new[] { "Town", "1", "0" }, new[] { (string)ps[0].Attribute("Name"), (string)ps[0].Attribute("AvailableSelection"), (string)ps[0].Attribute("DefaultSelection") });
+            Assert.Single(ps[0].Elements("AvaiableFields"));
+            Assert.Equal(new[] { "Town", "1", "1" }, new[] { (string)ps[0].Attribute("Name"), (string)ps[0].Attribute("AvailableSelection"), (string)ps[0].Attribute("DefaultSelection") });
             XElement town = ps[0].Element("TableField"), since = ps[1].Element("TableField");
             Assert.Equal(new[] { "2", "Member town", "Text", "False", "True", "False" }, new[] { town.Value, (string)town.Attribute("Name"),
                 (string)town.Attribute("DataType"), (string)town.Attribute("UserdeinedDataType"), (string)town.Attribute("AllowMultiple"), (string)town.Attribute("Ranged") });
             Assert.Equal(new[] { "-1", "Date/Time", "True", "True" }, new[] { since.Value, (string)since.Attribute("DataType"),
                 (string)since.Attribute("UserdeinedDataType"), (string)since.Attribute("AllowNull") });
+
+            // the view window fills both lists, selects their defaults and filters on them (Since a date before them)
+            Assert.Empty(Dialogs.Answer(() => Assert.True(app.OpenReport(Path.Combine(Settings.Default.SharedFolder, "Members.xml")))));
+            ShowReport report = Application.OpenForms.OfType<ShowReport>().Single();
+            List<Control> controls = Field<TableLayoutPanel>(report, "tableLayoutPanel1").Controls.Cast<Control>().ToList();
+            Func<string, ListBox> list = name => (ListBox)controls.Single(c => c.Name.StartsWith(name + "_CTRL_"));
+            Assert.Equal(new[] { "Aarhus town", "Odense town" }, list("Town").Items.Cast<MainData>().Select(m => m.Name));
+            Assert.Equal(new[] { "Odense" }, list("Town").SelectedItems.Cast<MainData>().Select(m => m.Value));
+            Assert.Equal(new[] { "Anna Holm", "Bo Jensen", "Carl O'Neil" }, list("Member").Items.Cast<MainData>().Select(m => m.Name));
+            Assert.Equal(new[] { "2" }, list("Member").SelectedItems.Cast<MainData>().Select(m => m.Value));
+            controls.OfType<DateTimePicker>().Single().Value = new DateTime(2010, 1, 1);
+            Assert.Equal(new[] { "Data Refreshed: Data Refreshed" }, Dialogs.Answer(() =>
+            {
+                Field<Button>(report, "btnRightAll").PerformClick();
+                Field<Button>(report, "btnPreview").PerformClick();
+            }));
+            Assert.Equal(new[] { "2" }, Field<DataGridView>(report, "dataGridView1").Rows.Cast<DataGridViewRow>()
+                .Where(r => !r.IsNewRow).Select(r => r.Cells["MemberId"].Value.ToString()));
+            report.Close();
         }
 
         [Fact]
