@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Security;
 using System.Windows.Forms;
 using System.Xml;
 using System.Xml.Linq;
@@ -46,7 +48,7 @@ namespace ZalneLia
             Xmldata += "<MainData>";
             foreach (var data in SavedFields)
             {
-                Xmldata += "<Data Value='" + data.Value + "' Name='" + data.Name + "' />";
+                Xmldata += "<Data Value='" + SecurityElement.Escape(data.Value) + "' Name='" + SecurityElement.Escape(data.Name) + "' />";
 
             }
             Xmldata += "</MainData>";
@@ -54,7 +56,7 @@ namespace ZalneLia
             Xmldata += "<GroupBy>";
             foreach (var data in GroupBy)
             {
-                Xmldata += "<Group Value='" + data.Value + "' Name='" + data.Name + "' />";
+                Xmldata += "<Group Value='" + SecurityElement.Escape(data.Value) + "' Name='" + SecurityElement.Escape(data.Name) + "' />";
 
             }
             Xmldata += "</GroupBy>";
@@ -63,7 +65,7 @@ namespace ZalneLia
             foreach (string data in SelectedCompanyFields)
             {
 
-                Xmldata += "<Country Value='" + data + "' />";
+                Xmldata += "<Country Value='" + SecurityElement.Escape(data) + "' />";
 
             }
             Xmldata += "</CountryData>";
@@ -80,7 +82,7 @@ namespace ZalneLia
                 GroupBy.Clear();
                 var settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null, IgnoreWhitespace = true };
                 XDocument xmldocs;
-                using (var reader = XmlReader.Create(Xml, settings))
+                using (var reader = XmlReader.Create(new StringReader(Xml), settings))
                 {
                     xmldocs = XDocument.Load(reader);
                 }
@@ -116,7 +118,7 @@ namespace ZalneLia
             }
             catch (Exception ex)
             {
-                string test = ex.Message;
+                throw new ApplicationException("The report data could not be read: " + ex.Message, ex);
             }
         }
 

@@ -164,7 +164,7 @@ namespace ZalneLia
                     if (dt == null) return;
                 }
                 else dt = QuerySchema(txtQuery.Text);
-                if (!builder.SaveDataSet(name, name, rbSp.Checked ? "" : txtQuery.Text, !rbSp.Checked, rbSp.Checked ? txtSp.Text.Trim() : "",
+                if (!builder.SaveDataSet(name, name, rbSp.Checked ? "" : txtQuery.Text, rbSp.Checked, rbSp.Checked ? txtSp.Text.Trim() : "",
                     spParams, dataSource, dt, true))
                     throw new ApplicationException("The dataset could not be saved");
                 if (!cmbDataSet.Items.Contains(name)) cmbDataSet.Items.Add(name);

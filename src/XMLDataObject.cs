@@ -48,8 +48,8 @@ namespace ZalneLia {
                
 
             }
-            catch (Exception jj) {
-                string Em = jj.Message;
+            catch (Exception) {
+                throw;
             }
         }
 

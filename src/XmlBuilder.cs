@@ -173,7 +173,7 @@ namespace ZalneLia {
             Save();
         }
         /// <summary>
-        /// Replaces any DataSet with the same name with a fresh one; existing DataFields are lost
+        /// Replaces any DataSet with the same name with a fresh one in its place; existing DataFields are lost
         /// unless dtable supplies them again. Returns false on any exception.
         /// </summary>
         internal bool SaveDataSet(string Name, string textname, string Query, bool isSp,
@@ -182,13 +182,12 @@ namespace ZalneLia {
             try {
                 if (Name.Length == 0) Name = textname;
                 XElement datasets = xmlFile.Element("Data");
-                XElement dataset = GetDataSet(xmlFile, "DataSet", Name);
-                if (dataset != null) dataset.Remove();
-                dataset = new XElement("DataSet");
+                XElement old = GetDataSet(xmlFile, "DataSet", Name);
+                XElement dataset = new XElement("DataSet");
 
                 XAttribute datasetAttribute = new XAttribute("Name", Name);
                 dataset.Add(datasetAttribute);
-                datasetAttribute = new XAttribute("IsText", isSp.ToString());
+                datasetAttribute = new XAttribute("IsText", (!isSp).ToString());
                 dataset.Add(datasetAttribute);
                 XElement SqlQuery = new XElement("Query", Query);
                 dataset.Add(SqlQuery);
@@ -205,7 +204,8 @@ namespace ZalneLia {
                 dataset.Add(querySrc);
 
 
-                datasets.Add(dataset);
+                if (old != null) old.ReplaceWith(dataset);
+                else datasets.Add(dataset);
                 // Fields are written after the dataset is attached, because SaveFeilds searches
                 // the document for it by name.
                 if (dtable != null) {
@@ -225,7 +225,7 @@ namespace ZalneLia {
 
 
                 // dt is expected to be a schema table with ColumnName and DataType columns; a row
-                // without DataType makes strType null and ends the whole loop through the catch.
+                // without DataType, or a name not valid in XML, ends the save with the exception.
                 XElement dataset = xmlFile.Element("Data").Elements("DataSet").First(att => att.Attribute("Name").Value == DataSetName);
                 XElement datafields = dataset.Element("DataFields");
                 if (datafields == null) {
@@ -257,8 +257,8 @@ namespace ZalneLia {
                     }
                 }
             }
-            catch (Exception sh) {
-                string dd = sh.Message;
+            catch (Exception) {
+                throw;
             }
         }
         internal XElement GetFeildName(string DataSetName, string OriginalName) {
@@ -336,8 +336,7 @@ namespace ZalneLia {
             IsStoreProcedure = false;
             StoreProcedure = "";
             DataSource = "";
-            // IsText holds isSp.ToString(), so "False" is what marks a stored procedure dataset
-            // here; only the first DataSet is examined.
+            // IsText "False" marks a stored procedure dataset; only the first DataSet is examined.
             if (att != null) { if(att.Value == "False") IsStoreProcedure = true; }
             if (IsStoreProcedure) {
                 StoreProcedure = xmlFile.Element("Data").Element("DataSet").Element("StoredProcedure").Attribute("Name").Value;
@@ -351,8 +350,7 @@ namespace ZalneLia {
                     string order= p.Attribute("ParamOrder").Value;
                     splist.Add(new SpParameterList() { ParamName = name, ParamType = type, ParamValue = value ,ParamOrder=order});
                 }
-                // ParamOrder is compared as a string, so "10" sorts before "2".
-                ParamList = splist.OrderBy(pa => pa.ParamOrder);
+                ParamList = splist.OrderBy(pa => Convert.ToInt32(pa.ParamOrder));
             }
             IEnumerable<XElement> primaria = from c in xmlFile.Descendants("DataSet") select c;
             foreach (XElement c in primaria) {

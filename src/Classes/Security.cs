@@ -58,6 +58,7 @@ namespace ZalneLia.Classes
         public readonly bool IsAdmin = false;
         bool isAutorized = false;
         string Password = "";
+        string Salt = null;
 
 
         List<MainData> userlist = new List<MainData>();
@@ -86,9 +87,11 @@ namespace ZalneLia.Classes
             try
             {
                 XDocument securityDoc = new XDocument();
+                string salt = Guid.NewGuid().ToString("N");
                 XElement sec = new XElement("Sec",
                  new XElement("Password",
-                     new XAttribute("Code", password)
+                     new XAttribute("Code", HashPassword(password, salt)),
+                     new XAttribute("Salt", salt)
                  ),
                  new XElement("Users"),
                  new XElement("UsersRights"),
@@ -120,6 +123,7 @@ namespace ZalneLia.Classes
 
                 XElement xelPassword = securityDoc.Element("Sec").Element("Password");
                 Password = xelPassword.Attribute("Code").Value;
+                Salt = (string)xelPassword.Attribute("Salt");
 
                 var xelUsers = securityDoc.Descendants("Sec").Elements("Users");
                 foreach (var user in xelUsers.Elements())
@@ -166,8 +170,18 @@ namespace ZalneLia.Classes
         public bool CheckPassword(string password)
         {
             LoadSettings();
-            isAutorized = (password == Password);
+            // A file written before passwords were hashed has no Salt and holds the password itself.
+            isAutorized = ((Salt == null ? password : HashPassword(password, Salt)) == Password);
             return isAutorized;
+        }
+
+        /// <summary>
+        /// The password as it is kept in the security file: PBKDF2 with the file's own salt.
+        /// </summary>
+        static string HashPassword(string password, string salt)
+        {
+            using (Rfc2898DeriveBytes kdf = new Rfc2898DeriveBytes(password, System.Text.Encoding.UTF8.GetBytes(salt), 10000))
+                return Convert.ToBase64String(kdf.GetBytes(32));
         }
         public bool IsEnabled()
         {

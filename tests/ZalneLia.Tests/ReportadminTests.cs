@@ -134,6 +134,7 @@ namespace ZalneLia.Tests
 
             Security sec = Security.Instance();
             sec.CreateSecurityFile("secret");
+            Assert.DoesNotContain("secret", File.ReadAllText(Path.Combine(shared, "Sec.sec")));
             sec.UserList.Add(new MainData(Environment.UserName, "Test User"));
             sec.ViewUserList.Add(new MainData("Members", Environment.UserName));
             sec.ViewUserList.Add(new MainData("Fees", "someone"));
@@ -168,6 +169,12 @@ namespace ZalneLia.Tests
                 Assert.Equal(new[] { "Error: Report with the same name already Exits" }, NewView(admin, "Members"));
                 Assert.Equal(new[] { "Members" }, Views(admin));
                 OneError(SaveQuery(admin, "select * fromm Members m"));
+                OneError(SaveQuery(admin, "select Name, City as [Town (main)] from Members m"));
+                Assert.Equal(new[] { ": Saved" }, SaveQuery(admin, "select * from Members m"));
+                // saved again after a second dataset, the first stays first
+                Set(admin, "cmbDataSet", "Cities");
+                SaveQuery(admin, "select City from Members");
+                Set(admin, "cmbDataSet", "Main");
                 Assert.Equal(new[] { ": Saved" }, SaveQuery(admin, "select * from Members m"));
                 Assert.Equal(6, Field<ListBox>(admin, "lstFields").Items.Count);
                 Click(admin, "btnOpen");
@@ -199,7 +206,7 @@ namespace ZalneLia.Tests
                 Field<RadioButton>(admin, "rbSp").Checked = true;
                 Set(admin, "txtSp", "FSP_NoSuchProcedure");
                 DataGridView grid = Field<DataGridView>(admin, "dgSpParams");
-                grid.Rows.Add("Koerselsdato", "Date/Time", "15-09-2015", "1");
+                grid.Rows.Add("Koerselsdato", "Date/Time", "15-09-2015", "10");
                 grid.Rows.Add("PeriodeValg", "Number", "0", "");
                 OneError(Click(admin, "btnSaveDataSet"));
                 Assert.Null(View("Fees").Element("DataSet"));
@@ -210,7 +217,7 @@ namespace ZalneLia.Tests
             builder.Init(Path.Combine(Settings.Default.SharedFolder, "Fees.xml"));
             Assert.True(builder.IsStoreProcedure);
             Assert.Equal("FSP_HentMedlemmerTilKontingentBeregning", builder.StoreProcedure);
-            Assert.Equal(new[] { "Koerselsdato:Date/Time:15-09-2015:1", "PeriodeValg:Number:0:2" },
+            Assert.Equal(new[] { "PeriodeValg:Number:0:2", "Koerselsdato:Date/Time:15-09-2015:10" },
                 builder.ParamList.Select(p => p.ParamName + ":" + p.ParamType + ":" + p.ParamValue + ":" + p.ParamOrder));
             Assert.StartsWith("SET NOCOUNT ON;", builder.DataSource);
             Assert.Contains("Declare @tablevar1 TABLE (", builder.DataSource);
