@@ -104,7 +104,8 @@ namespace ZalneLia
             string groupPart = "";
             if (SumField.Count > 0)
             {
-                groupPart = " GROUP BY " + GetGroupFileds();
+                groupPart = GetGroupFileds();
+                if (groupPart.Length > 0) groupPart = " GROUP BY " + groupPart;
             }
             Query = mainQuery + Query + groupPart + extra;
             if (Type == 0)
@@ -119,7 +120,7 @@ namespace ZalneLia
                 Query = Query + " WHERE " + Firstquery.Substring(0, Firstquery.Length - 5);
 
             }
-            if (filedname != "*")
+            if (filedname != "*" && Type != 0)
             {
                 int pos = Query.IndexOf("*");
                 if (pos > 0)
@@ -154,18 +155,19 @@ namespace ZalneLia
 
                 Alias = "";
 
-                if (fieldelement.Attribute("Alias") != null)
+                if (fieldelement.Attribute("Alias") != null && fieldelement.Attribute("Alias").Value.Trim().Length > 0)
                     Alias = fieldelement.Attribute("Alias").Value + ".";
 
                 if (fieldelement.Attribute("Custom") != null && fieldelement.Attribute("Custom").Value.Length > 0)
                 {
                     Alias = "";
-                    txt = fieldelement.Attribute("Custom").Value;
+                    txt = "(" + fieldelement.Attribute("Custom").Value + ")";
                 }
+                else txt = "[" + txt + "]";
 
                 if (SumField.Contains(item))
                 {
-                    exp = exp + " SUM(" + Alias + "[" + txt + "]) <> 0 OR ";
+                    exp = exp + " SUM(" + Alias + txt + ") <> 0 OR ";
 
                 }
 
@@ -249,7 +251,7 @@ namespace ZalneLia
                 }
                 string Alias = "";
 
-                if (fieldelement.Attribute("Alias") != null)
+                if (fieldelement.Attribute("Alias") != null && fieldelement.Attribute("Alias").Value.Trim().Length > 0)
                     Alias = fieldelement.Attribute("Alias").Value + ".";
 
                 if (!SumField.Contains(item))
@@ -265,7 +267,8 @@ namespace ZalneLia
                         foreach (var myitem in myStringItems)
                         {
                             fieldelement = xmlbuilder.GetFieldElement(myitem.Value);
-                            if (fieldelement.Attribute("Alias") != null)
+                            Alias = "";
+                            if (fieldelement.Attribute("Alias") != null && fieldelement.Attribute("Alias").Value.Trim().Length > 0)
                                 Alias = fieldelement.Attribute("Alias").Value + ".";
 
                             if (!groupFields.Any(gr => gr == Alias + "[" + myitem.Value + "]"))
@@ -346,7 +349,7 @@ namespace ZalneLia
             XElement fieldelement = xmlbuilder.GetFieldElement(txt);
             string Alias = "";
 
-            if (fieldelement.Attribute("Alias") != null)
+            if (fieldelement.Attribute("Alias") != null && fieldelement.Attribute("Alias").Value.Trim().Length > 0)
                 Alias = fieldelement.Attribute("Alias").Value + ".";
             Firstquery += Alias + "[" + txt + "] between '" + val.Date.Year + (val.Date.Month < 10 ? "0" + val.Date.Month.ToString() : val.Date.Month.ToString()) + (val.Date.Day < 10 ? "0" + val.Date.Day.ToString() : val.Date.Day.ToString()) + "' ";
             val = ((DateTimePicker)NextControl).Value;
@@ -368,7 +371,7 @@ namespace ZalneLia
             XElement fieldelement = xmlbuilder.GetFieldElement(txt);
             string Alias = "";
 
-            if (fieldelement.Attribute("Alias") != null)
+            if (fieldelement.Attribute("Alias") != null && fieldelement.Attribute("Alias").Value.Trim().Length > 0)
                 Alias = fieldelement.Attribute("Alias").Value + ".";
 
             string exp = "(";
@@ -383,7 +386,7 @@ namespace ZalneLia
                 else
                     exp = exp + Alias + "[" + txt + "]='" + EscapeQuotes(item.Value) + "' \nOR";
             }
-            if (ListBoxSelections.SelectedItems.Count > 0)
+            if (exp.Length > 1)
                 exp = exp.Substring(0, exp.Length - 2);
             exp = exp + ")";
             if (exp != "()")
@@ -410,7 +413,7 @@ namespace ZalneLia
             XElement fieldelement = xmlbuilder.GetFieldElement(txt);
             string Alias = "";
 
-            if (fieldelement.Attribute("Alias") != null)
+            if (fieldelement.Attribute("Alias") != null && fieldelement.Attribute("Alias").Value.Trim().Length > 0)
                 Alias = fieldelement.Attribute("Alias").Value + ".";
 
             if (Data.IndexOf("..") > 0)
@@ -658,7 +661,7 @@ namespace ZalneLia
 
                                         stroupdates.AppendLine("Set " + controlname + "=" + singlequato + param + singlequato + ";");
 
-                                        if (wdhthdl.Text.IndexOf("*") > 0)
+                                        if (wdhthdl.Text.IndexOf("*") >= 0)
                                         {
                                             string paramword = QuoteValue(inputText.Replace("*", "%"), singlequato);
                                             if (mainQuery.IndexOf("in(" + controlname + ")") > 0)

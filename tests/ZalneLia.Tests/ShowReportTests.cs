@@ -222,12 +222,15 @@ namespace ZalneLia.Tests
 
             // A list filled from a dataset of the view, its default from another
             Assert.Empty(Open(QueryView("select * from Members",
-                Par("Towns", 2, "System.String", "multiple", 2, 2, FromDataSet("AvaiableFields", "Cities", "City") + FromDataSet("DefaultFields", "Home", "City")),
+                Par("Towns", 2, "System.String", "multiple", 2, 2, FromDataSet("AvaiableFields", "Cities", "City") + FromDataSet("DefaultFields", "Home", "City"))
+                + Par("Ids", 0, "System.Int32", "multiple", 1, 0, Labels("AvaiableFields", "2", "none")),
                 DataSet("Cities", "select distinct City from Members where City is not null order by City") + DataSet("Home", "select 'Odense' as City"))));
             Click("btnRightAll");
             var towns = (ListBox)P("Towns");
             Assert.Equal(new[] { "Aalborg", "Aarhus", "Odense" }, towns.Items.Cast<MainData>().Select(m => m.Name));
             Assert.Equal(new[] { "Odense" }, towns.SelectedItems.Cast<MainData>().Select(m => m.Value));
+            Assert.Equal("2,5", Preview());
+            Select((ListBox)P("Ids"), "none");
             Assert.Equal("2,5", Preview());
             Select(towns, "Aarhus", "Aalborg");
             Assert.Equal("1,3,4", Preview());
@@ -252,10 +255,44 @@ namespace ZalneLia.Tests
             Assert.Equal("2", Preview());
             P("Town").Text = "A*";
             Assert.Equal("4", Preview());
+            P("Town").Text = "*se";
+            Assert.Equal("2", Preview());
             P("Town").Text = "Odense";
             P("MinFee").Text = "300";
             Select((ListBox)P("Ids"), "5");
             Assert.Equal("5", Preview());
+        }
+
+        /// <summary>
+        /// Fields as the admin saves them: an empty or no Alias, custom expressions over columns of both tables.
+        /// </summary>
+        [Fact]
+        public void J18_SumsAndGroupsOfCustomAndAliasedFields_AndACountOverAFieldList()
+        {
+            Assert.Empty(Open("<Data><DataSet Name=\"Pays\" IsText=\"True\"><Query>select * from Members m join Payments p on p.MemberId = m.MemberId</Query>"
+                + "<StoredProcedure Name=\"\" /><DataSource /><DataFields><City Name=\"City\" Alias=\"\">System.String</City><Fee Name=\"Fee\" Alias=\"m\">System.Decimal</Fee>"
+                + "<Amount Name=\"Amount\">System.Decimal</Amount><Balance Name=\"Balance\" Custom=\"Fee - Amount\" Alias=\"\">System.String</Balance>"
+                + "<Twice Name=\"Twice\" Custom=\"Amount * 2\" Alias=\"\">System.String</Twice></DataFields></DataSet>" + Par("City", 0, "System.String") + "</Data>"));
+            var selected = F<ListBox>("lstSelected");
+            Select(F<ListBox>("cbMasterBase"), "City", "Balance", "Twice");
+            Click("btnRight");
+            Select(selected, "Twice");
+            Click("Add");
+            P("City").Text = "Odense";
+            Assert.Equal("200,601,900", Preview("Twice"));
+            foreach (string field in new[] { "City", "Balance" })
+            {
+                Select(selected, field);
+                Click("button2");
+            }
+            P("City").Text = "";
+            Assert.Equal("5302", Preview("Twice"));
+
+            var s = Properties.Settings.Default;
+            var count = new QueryBuilder("select City, Fee from Members m") { Type = 0 };
+            count.Selections.Add("City");
+            DataTable total = Database.SqlCommandDataReader(Helper.GetConnectionStringReader(s.ServerName, s.DatabaseName, s.Trusted, s.DBUname, s.DBPwd), count.GetCreatedQuery(0, false));
+            Assert.Equal(6, Convert.ToInt32(total.Rows[0]["Total"]));
         }
 
         [Fact]
