@@ -66,21 +66,22 @@ namespace ZalneLia.Classes
             foreach (var item in xb.ParamList)
             {
                 string pVal = ParamList.Single(pa => pa.ParamName == item.ParamName).ParamValue;
-                if (pVal.Length > 0)
-                    item.ParamValue = pVal;
+                if (pVal.Length == 0)
+                    pVal = item.ParamValue;
                 //DateTime is configured differently 
-                if (item.ParamType.Equals("Date/Time") && item.ParamValue.Length > 0)
+                if (item.ParamType.Equals("Date/Time") && pVal.Length > 0 && pVal.ToLower() != "null")
                 {
                     //20130401'
-                    DateTime dt = Convert.ToDateTime(item.ParamValue);
-                    item.ParamValue = dt.Year.ToString() + ((dt.Month > 9) ? dt.Month.ToString() : "0" + dt.Month.ToString()) + ((dt.Day > 9) ? dt.Day.ToString() : "0" + dt.Day.ToString());
+                    DateTime dt = Convert.ToDateTime(pVal);
+                    pVal = dt.Year.ToString() + ((dt.Month > 9) ? dt.Month.ToString() : "0" + dt.Month.ToString()) + ((dt.Day > 9) ? dt.Day.ToString() : "0" + dt.Day.ToString());
                 }
-                if (item.ParamType.Equals("Number") || item.ParamValue.ToLower() == "null")
-                    buildParam += item.ParamValue.ToLower() + ",";
+                if (item.ParamType.Equals("Number") || pVal.ToLower() == "null")
+                    buildParam += pVal.ToLower() + ",";
                 else
-                    buildParam += "'" + item.ParamValue.Replace("'", "''") + "',";
+                    buildParam += "'" + pVal.Replace("'", "''") + "',";
             }
-            buildParam = buildParam.Substring(0, buildParam.Length - 1);
+            if (buildParam.Length > 0)
+                buildParam = buildParam.Substring(0, buildParam.Length - 1);
 
             sb.Append(buildParam + ";");
             sb.AppendLine();

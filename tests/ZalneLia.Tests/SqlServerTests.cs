@@ -63,6 +63,16 @@ namespace ZalneLia.Tests
             DataTable dt = Database.SqlCommandDataReader(ConnectionString(), new spRecordSet().CreateSPQuery(parameters));
             Assert.Equal(new object[] { 1, 2, 3, 4 }, dt.Rows.Cast<DataRow>().Select(r => r["MemberId"]));
             Assert.Equal(new object[] { 450.0, 450.0, 300.5, 600.0 }, dt.Rows.Cast<DataRow>().Select(r => r["PaidTotal"]));
+
+            // Values left blank take the view's defaults again; a date may be null; a procedure may have no parameters
+            builder.ParamList = parameters.Select(p => new SpParameterList { ParamName = p.ParamName, ParamType = p.ParamType, ParamValue = p.ParamValue }).ToList();
+            string sql = new spRecordSet().CreateSPQuery(parameters);
+            var blank = parameters.Select(p => new SpParameterList { ParamName = p.ParamName, ParamValue = "" }).ToList();
+            Assert.Equal(sql, new spRecordSet().CreateSPQuery(blank));
+            blank[0].ParamValue = "null";
+            Assert.Contains("exec " + name + " null,0;", new spRecordSet().CreateSPQuery(blank));
+            builder.ParamList = new List<SpParameterList>();
+            Assert.Contains("exec " + name + " ;", new spRecordSet().CreateSPQuery(blank));
         }
 
         [Fact]
