@@ -17,7 +17,7 @@ namespace ZalneLia
         private static string RunSql(string sql,string SQLTXT)
         {
             var strbuilder = new StringBuilder();
-            string ConnectionString = Properties.Settings.Default.UseConncetionString ? Properties.Settings.Default.ConString : Helper.GetConnectionString(Properties.Settings.Default.ServerName , Properties.Settings.Default.DatabaseName , Properties.Settings.Default.Trusted , Properties.Settings.Default.DBUname , Properties.Settings.Default.DBPwd );
+            string ConnectionString = Properties.Settings.Default.UseConncetionString ? Properties.Settings.Default.ConString : Helper.GetConnectionStringReader(Properties.Settings.Default.ServerName , Properties.Settings.Default.DatabaseName , Properties.Settings.Default.Trusted , Properties.Settings.Default.DBUname , Properties.Settings.Default.DBPwd );
             using (var connection = new SqlConnection(ConnectionString))
             {
 
@@ -33,7 +33,7 @@ namespace ZalneLia
                 }
 
 
-                strbuilder.AppendLine(")");
+                strbuilder.Append(")");
                 reader.Close();
 
 
@@ -160,18 +160,18 @@ namespace ZalneLia
                     //Contract Code
                     if (item.Tag.ToString().Equals("1_CONTRACT"))
                     {
-                        strbuilder.AppendLine(" and Contract.CONTRACTNO Like '%" + item.Text.Replace("'", "''") + "%'");
+                        strbuilder.AppendLine(" and LedgerTrans.DIMENSION6_ Like '%" + item.Text.Replace("'", "''") + "%'");
                         continue;
                     }
 
                     //RegNo
-                    if (item.Tag.ToString() == "2_REGNO") item.Text = "BFORI";
+                    if (item.Tag.ToString() == "2_REGNO") strbuilder.AppendLine(" and LedgerTrans.DIMENSION2_ Like '%" + item.Text.Replace("'", "''") + "%'");
 
                     //Project
-                    if (item.Tag.ToString() == "3_Project") item.Text = "Project";
+                    if (item.Tag.ToString() == "3_Project") strbuilder.AppendLine(" and LedgerTrans.DIMENSION5_ Like '%" + item.Text.Replace("'", "''") + "%'");
 
                     //Real Estate
-                    else if (item.Tag.ToString() == "4_REALESTATE") item.Text = "Real Estate";
+                    else if (item.Tag.ToString() == "4_REALESTATE") strbuilder.AppendLine(" and LedgerTrans.DIMENSION4_ Like '%" + item.Text.Replace("'", "''") + "%'");
 
                     //Account
                     else if (item.Tag.ToString() == "5_ACCOUNTNUM")
@@ -181,7 +181,7 @@ namespace ZalneLia
                         if (test.Length > 0) strbuilder.AppendLine(" and " + test);
                     }
                     //Vendor
-                    else if (item.Tag.ToString() == "6_VENDOR") item.Text = "Vendor Account";
+                    else if (item.Tag.ToString() == "6_VENDOR") strbuilder.AppendLine(" and t2.[VENDOR ACCOUNT] Like '%" + item.Text.Replace("'", "''") + "%'");
                 }
 
             }
@@ -191,7 +191,6 @@ namespace ZalneLia
             if (Viewer.GroupBy.Count > 0)
             {
                 strbuilder.AppendLine(") ALLDATA ");
-                strbuilder.AppendLine(" GROUP BY ");
                 for (int i = 0; i < Viewer.SavedFields.Count; i++)
                 {
                     MainData data = Viewer.SavedFields[i];
@@ -201,8 +200,8 @@ namespace ZalneLia
                     }
 
                 }
-                GroupByText = GroupByText.Substring(0, GroupByText.Length - 1);
-                strbuilder.AppendLine(GroupByText);
+                if (GroupByText.Length > 0)
+                    strbuilder.AppendLine(" GROUP BY " + GroupByText.Substring(0, GroupByText.Length - 1));
 
 
             }

@@ -75,6 +75,33 @@ namespace ZalneLia.Tests
             Assert.Contains("exec " + name + " ;", new spRecordSet().CreateSPQuery(blank));
         }
 
+        /// <summary>
+        /// The ledger report's query: each of the user's filters adds its condition, an account whose lookup finds
+        /// nothing adds none, and summing every field groups by none.
+        /// </summary>
+        [Fact]
+        public void ExternalCostBuilder_FiltersAndAllSummedFields()
+        {
+            TestEnvironment.Reset();
+            TestEnvironment.LoadScript("CREATE PROCEDURE spo.SPOReportList @Filter NVARCHAR(200) AS SELECT Name FROM Members WHERE Name = @Filter");
+            var amount = new MainData("factLEDGERTRANS:AMOUNTMST", "Amount");
+            var view = new CurrentReportData { StartDate = new DateTime(2015, 1, 1), FinishDate = new DateTime(2015, 12, 31) };
+            view.SavedFields.Add(amount);
+            view.GroupBy.Add(amount);
+            string[] filters = { "1_CONTRACT:C-1", "2_REGNO:R-2", "3_Project:P-3", "4_REALESTATE:E-4", "5_ACCOUNTNUM:9999", "6_VENDOR:V-6" };
+            view.Filters.AddRange(filters.Select(f => new System.Windows.Forms.TextBox { Tag = f.Split(':')[0], Text = f.Split(':')[1] }));
+
+            string sql = ExternalCostBuilder.CreateSQL(false, view).ToString();
+
+            foreach (string condition in new[] { "LedgerTrans.DIMENSION6_ Like '%C-1%'", "LedgerTrans.DIMENSION2_ Like '%R-2%'", "LedgerTrans.DIMENSION5_ Like '%P-3%'",
+                "LedgerTrans.DIMENSION4_ Like '%E-4%'", "t2.[VENDOR ACCOUNT] Like '%V-6%'" })
+                Assert.Contains(" and " + condition, sql);
+            Assert.Equal(filters, view.Filters.Select(c => c.Tag + ":" + c.Text));
+            Assert.DoesNotContain("Contract.", sql);
+            Assert.DoesNotContain("()", sql);
+            Assert.DoesNotContain("GROUP BY", sql);
+        }
+
         [Fact]
         public void FailingStatement_RaisesTheServersMessage()
         {

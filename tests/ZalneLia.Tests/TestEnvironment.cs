@@ -60,6 +60,16 @@ namespace ZalneLia.Tests
         }
 
         /// <summary>
+        /// Runs a script of tables and procedures on the server, beside the sample database.
+        /// </summary>
+        public static void LoadScript(string script)
+        {
+            string path = Path.Combine(NewFolder("script"), "script.sql");
+            File.WriteAllText(path, script);
+            server.LoadScript(path);
+        }
+
+        /// <summary>
         /// A new empty folder under the temporary home folder.
         /// </summary>
         public static string NewFolder(string name)
