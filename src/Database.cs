@@ -27,7 +27,8 @@ namespace ZalneLia
                 
                 if (value.Length > 0) replacer1 = " top 1 (" + value + ") as[" + QuoteName(data.Name) + "]";
                 int Value1indexof = query.IndexOf("*");
-                query = query.Remove(Value1indexof, 1);
+                if (Value1indexof >= 0) query = query.Remove(Value1indexof, 1);
+                else { Value1indexof = query.ToLower().IndexOf("select") + 6; replacer1 += ","; }
                 query = query.Insert(Value1indexof, " " + replacer1 + " ");
 
                 string ConnectionString = Properties.Settings.Default.UseConncetionString ? Properties.Settings.Default.ConString : Helper.GetConnectionStringReader(Properties.Settings.Default.ServerName , Properties.Settings.Default.DatabaseName , Properties.Settings.Default.Trusted , Properties.Settings.Default.DBUname , Properties.Settings.Default.DBPwd );
@@ -42,6 +43,7 @@ namespace ZalneLia
                         Prep.ShowDialog();
                     }
                     PREP1 = Prep.Strbuild.ToString();
+                    Prep.Dispose();
 
 
                     string SQL = PREP1 + query;
