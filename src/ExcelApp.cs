@@ -315,19 +315,22 @@ namespace ZalneLia
                 // Both counts must be read before CopyFromRecordset runs, because the copy moves
                 // the recordset to its end.
                 int r = rs.RecordCount;
+                // The marker cells go in row 5000, or in the row below the data when the data
+                // reaches row 5000, so that no data row overwrites them.
+                int markerRow = Math.Max(5000, r + 2);
 
                 if (TempPath != "")
                 {
-                    // Row 5000 holds the report's metadata: column 1 is the template path, 2 is
+                    // The marker row holds the report's metadata: column 1 is the template path, 2 is
                     // the report name and 3 is the view name. RefreshAll reads these cells back to
                     // find the query to run again, so the positions must stay in step with it.
-                    newSheet.Cells[5000, 1] = TempPath;
+                    newSheet.Cells[markerRow, 1] = TempPath;
                 }
                 if (ViewName != "")
                 {
-                    newSheet.Cells[5000, 3] = ViewName;
+                    newSheet.Cells[markerRow, 3] = ViewName;
                 }
-                newSheet.Cells[5000, 2] = Name;
+                newSheet.Cells[markerRow, 2] = Name;
                 CreateHeaders(rs, newSheet);
                 // Data starts in row 2 because CreateHeaders writes the field names into row 1.
                 newSheet.get_Range("A2", Type.Missing).CopyFromRecordset(rs, Type.Missing, Type.Missing);
@@ -790,11 +793,14 @@ namespace ZalneLia
             for (int i = 1; i <= excelApp.Worksheets.Count; i++)
             {
                 Worksheet ws = (Worksheet)excelApp.Worksheets[i];
-                // Sheets that were not made by RunReport have empty marker cells. The values are
-                // then null, no template matches, and the sheet is skipped.
-                string TempPath = (string)((ws.Cells[5000, 1] as Microsoft.Office.Interop.Excel.Range).get_Value());
-                string NameValue = (string)((ws.Cells[5000, 2] as Microsoft.Office.Interop.Excel.Range).get_Value());
-                string ViewName = (string)((ws.Cells[5000, 3] as Microsoft.Office.Interop.Excel.Range).get_Value());
+                // RunReport writes the marker cells in row 5000, or below its data (the sheet's
+                // last used row) when the data reaches row 5000. Sheets that were not made by
+                // RunReport have other values there (read as text) or none; no template matches,
+                // and the sheet is skipped.
+                int markerRow = Math.Max(5000, ws.UsedRange.Row + ws.UsedRange.Rows.Count - 1);
+                string TempPath = Convert.ToString((ws.Cells[markerRow, 1] as Microsoft.Office.Interop.Excel.Range).get_Value());
+                string NameValue = Convert.ToString((ws.Cells[markerRow, 2] as Microsoft.Office.Interop.Excel.Range).get_Value());
+                string ViewName = Convert.ToString((ws.Cells[markerRow, 3] as Microsoft.Office.Interop.Excel.Range).get_Value());
 
                 var elements = TempElements.Elements().SingleOrDefault(el => el.Attribute("Name").Value == NameValue && el.Attribute("View").Value == ViewName);
                 if (elements != null)

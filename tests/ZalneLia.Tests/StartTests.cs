@@ -141,13 +141,21 @@ namespace ZalneLia.Tests
             Assert.Equal(new object[] { "Carl O'Neil", "Aarhus" }, Row("City", 3));
             Assert.Equal(new object[] { null, null }, Row("City", 4));
             Assert.Equal(new object[] { "Members.xml", "City", "Members" }, Row("City", 5000, 3));
+            // 7776 rows reach past row 5000: the marker cells go below them
+            app.UpdateRebonQuery("Members", "Big", "SELECT a.MemberId, b.Name, c.City FROM Members a, Members b, Members c, Members d, Members e", "Members.xml");
+            Assert.Empty(Click(Menu("CustomViews").Last()));
+            Assert.Equal(new object[] { "Members.xml", "Big", "Members" }, Row("Big", 7778, 3));
 
-            // The template is edited; Refresh runs the new query into the sheet and leaves other sheets alone
+            // The templates are edited; Refresh runs the new queries into their sheets and leaves other sheets alone,
+            // also one with a number in row 5000
             app.UpdateRebonQuery("Members", "City", "SELECT Name, City FROM Members WHERE City = 'Aalborg'", "Members.xml");
+            app.UpdateRebonQuery("Members", "Big", "SELECT Name FROM Members ORDER BY Name", "Members.xml");
             ((Excel.Worksheet)excel.Worksheets[1]).Cells[1, 1] = "kept";
+            ((Excel.Worksheet)excel.Worksheets[1]).Cells[5000, 2] = 7;
             Assert.Empty(Click(Control("RefreshAll")));
             Assert.Equal(new object[] { "Dorte Lund", "Aalborg" }, Row("City", 2));
             Assert.Equal(new object[] { null, null }, Row("City", 3));
+            Assert.Equal(new object[] { "Anna Holm", null, "Big" }, new[] { Row("Big", 2, 1)[0], Row("Big", 8, 1)[0], Row("Big", 5000)[1] });
             Assert.Equal("kept", Row("Sheet1", 1, 1)[0]);
         }
 
