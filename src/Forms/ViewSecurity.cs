@@ -45,6 +45,8 @@ namespace ZalneLia.Forms
 
         private void dataGridView1_DataBindingComplete(object sender, DataGridViewBindingCompleteEventArgs e)
         {
+            // FillGrid sets the data source to null before it binds again; that binding has no columns
+            if (this.dataGridView1.Columns.Count == 0) return;
             this.dataGridView1.Columns[0].HeaderText = "Report Name";
             this.dataGridView1.Columns[0].Width = 250;
 
