@@ -107,6 +107,10 @@ namespace ZalneLia
 
                         }
                     }
+                    //an optional list or date passes its value too, as above; left empty it keeps its text
+                    else if (control is ListBox && ((ListBox)control).SelectedIndex >= 0) ControlValue = (((ListBox)control).SelectedItem as MainData).Value;
+                    else if (control is ComboBox && ((ComboBox)control).SelectedIndex >= 0) ControlValue = (((ComboBox)control).SelectedItem as MainData).Value;
+                    else if (control is DateTimePicker) ControlValue = ((DateTimePicker)control).Value.Date.ToShortDateString();
                     if (property.Name.IndexOf("@") == 0)
                     {
                         if (property.DataType == "Date/Time" && !control.Enabled)
@@ -1499,7 +1503,7 @@ namespace ZalneLia
 
         private void btnDown_Click(object sender, EventArgs e)
         {
-            if (lstSelected.SelectedIndex < lstSelected.Items.Count - 1)
+            if (lstSelected.SelectedIndex > -1 && lstSelected.SelectedIndex < lstSelected.Items.Count - 1)
             {
                 UpandDown = true;
                 int i = lstSelected.SelectedIndex + 1;

@@ -162,6 +162,8 @@ namespace ZalneLia.Tests
             Click("btnUp");
             Select(selected, "Name");
             Click("btnDown");
+            Select(selected);
+            Click("btnDown");
             Assert.Equal(new[] { "City", "Name", "Fee", "Joined" }, Items("lstSelected"));
             Click("button1");
             Assert.Empty(Items("lstSelected"));
@@ -280,11 +282,11 @@ namespace ZalneLia.Tests
             // The DataSource as spRecordSet.RunSpShema builds it from SQL Server's schema of the procedure
             string source = "SET NOCOUNT ON;\nDeclare @tablevar1 TABLE (\nMemberId  Int,\nName  NVarChar (250),\nJoined  DateTime,\nFee  Decimal (18,5),\nPaidTotal  Decimal (18,5));";
             string fields = "MemberId:System.Int32 Name:System.String Joined:System.DateTime Fee:System.Decimal PaidTotal:System.Decimal";
-            Open("<Data><DataSet Name=\"Fees\" IsText=\"False\"><Query /><StoredProcedure Name=\"FSP_HentMedlemmerTilKontingentBeregning\">"
+            Func<string, string> fees = parameters => "<Data><DataSet Name=\"Fees\" IsText=\"False\"><Query /><StoredProcedure Name=\"FSP_HentMedlemmerTilKontingentBeregning\">"
                 + "<SpParams ParamName=\"Koerselsdato\" ParamType=\"Date/Time\" ParamValue=\"\" ParamOrder=\"0\" />"
                 + "<SpParams ParamName=\"PeriodeValg\" ParamType=\"Number\" ParamValue=\"0\" ParamOrder=\"1\" /></StoredProcedure>"
-                + "<DataSource><![CDATA[" + source + "]]></DataSource>" + Fields(fields) + "</DataSet>"
-                + Par("Koerselsdato", -1, "Date/Time") + Par("PeriodeValg", -1, "Number", "required") + "</Data>");
+                + "<DataSource><![CDATA[" + source + "]]></DataSource>" + Fields(fields) + "</DataSet>" + parameters + "</Data>";
+            Open(fees(Par("Koerselsdato", -1, "Date/Time") + Par("PeriodeValg", -1, "Number", "required")));
             Click("btnRightAll");
             P("PeriodeValg").Text = "0";
             Assert.Equal("", Preview());
@@ -294,6 +296,14 @@ namespace ZalneLia.Tests
             Assert.Equal(new[] { 450m, 450m, 300.5m, 600m }, Grid().Rows.Cast<DataRow>().Select(r => Convert.ToDecimal(r["PaidTotal"], CultureInfo.InvariantCulture)));
             P("PeriodeValg").Text = "1";
             Assert.Equal("1,2,4", Preview());
+
+            // An optional list passes its selected item's value, not its label
+            Open(fees(Par("Koerselsdato", -1, "Date/Time", "required") + Par("PeriodeValg", -1, "Number", "", 1, 0,
+                "<AvaiableFields Dataset=\"False\"><LableFields Value=\"0\" Label=\"Whole year\" /></AvaiableFields>")));
+            Click("btnRightAll");
+            ((DateTimePicker)P("Koerselsdato")).Value = new DateTime(2015, 9, 15);
+            ((ComboBox)P("PeriodeValg")).SelectedIndex = 0;
+            Assert.Equal("1,2,3,4", Preview());
         }
 
         [Fact]
