@@ -338,6 +338,7 @@ namespace ZalneLia
                 cn.Close();
 
                 //freeze header row
+                newSheet.Activate();
                 newSheet.Application.ActiveWindow.SplitRow = 1;
                 newSheet.Application.ActiveWindow.FreezePanes = true;
                 //set filter
@@ -630,6 +631,7 @@ namespace ZalneLia
                             break;
                     }
                 }
+                reader.Close();
                 OPenWebsite();
             }
             catch (Exception)

@@ -127,6 +127,7 @@ namespace ZalneLia
             }
             catch (Exception exitP)
             {
+                retVal = false;
                 MessageBox.Show(exitP.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             return retVal;
@@ -788,7 +789,7 @@ namespace ZalneLia
 
                     List<MainData> items = XmlBuilder.Instance().Fieldlist;
 
-                    if (noField || valuktr <= items.Count)
+                    if (noField || valuktr < items.Count)
                     {
                         string selected = !noField ? items[valuktr].Value : dataType;
                         string LocalName = (valuktr >= 0) ? items[valuktr].Name : "@" + item.Attribute("Name").Value;
@@ -1009,7 +1010,7 @@ namespace ZalneLia
                 lstSelected.Items.RemoveAt(index);
                 if (index < lstSelected.Items.Count)
                     lstSelected.SelectedIndex = index;
-                else if (lstSelected.Items.Count - 1 > 0) lstSelected.SelectedIndex = lstSelected.Items.Count - 1;
+                else if (lstSelected.Items.Count - 1 >= 0) lstSelected.SelectedIndex = lstSelected.Items.Count - 1;
 
 
             }
@@ -1271,6 +1272,7 @@ namespace ZalneLia
                             ((TextBox)item).Text = Value;
                             break;
                         case "System.Windows.Forms.ComboBox":
+                            if (!isNewControl) item = new ComboBox();
                             int i = -1;
                             foreach (MainData mdata in ((ComboBox)item).Items)
                             {
@@ -1284,6 +1286,7 @@ namespace ZalneLia
 
                             break;
                         case "System.Windows.Forms.ListBox":
+                            if (!isNewControl) item = new ListBox();
                             var vals = Value.Split(',');
                             ((ListBox)item).SelectionMode = SelectionMode.None;
                             ((ListBox)item).SelectionMode = SelectionMode.MultiSimple;

@@ -75,6 +75,8 @@ namespace Microsoft.Office.Interop.Excel
         public Range Cells { get { return new Range(this, 1, 1, 1048576, 16384, 0); } }
         public Range Rows { get { return new Range(this, 1, 1, 1048576, 16384, 1); } }
         public object PivotTables(object Index) { return pivots; }
+        /// <summary>Makes the sheet the active one; the stand-in has one window, so nothing changes.</summary>
+        public void Activate() { }
 
         /// <summary>The block from the first to the last cell that holds something (A1 when none does).</summary>
         public Range UsedRange
