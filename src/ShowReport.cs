@@ -107,6 +107,10 @@ namespace ZalneLia
 
                         }
                     }
+                    //an optional list or date passes its value too, as above; left empty it keeps its text
+                    else if (control is ListBox && ((ListBox)control).SelectedIndex >= 0) ControlValue = (((ListBox)control).SelectedItem as MainData).Value;
+                    else if (control is ComboBox && ((ComboBox)control).SelectedIndex >= 0) ControlValue = (((ComboBox)control).SelectedItem as MainData).Value;
+                    else if (control is DateTimePicker) ControlValue = ((DateTimePicker)control).Value.Date.ToShortDateString();
                     if (property.Name.IndexOf("@") == 0)
                     {
                         if (property.DataType == "Date/Time" && !control.Enabled)
@@ -123,6 +127,7 @@ namespace ZalneLia
             }
             catch (Exception exitP)
             {
+                retVal = false;
                 MessageBox.Show(exitP.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             return retVal;
@@ -784,7 +789,7 @@ namespace ZalneLia
 
                     List<MainData> items = XmlBuilder.Instance().Fieldlist;
 
-                    if (noField || valuktr <= items.Count)
+                    if (noField || valuktr < items.Count)
                     {
                         string selected = !noField ? items[valuktr].Value : dataType;
                         string LocalName = (valuktr >= 0) ? items[valuktr].Name : "@" + item.Attribute("Name").Value;
@@ -1005,7 +1010,7 @@ namespace ZalneLia
                 lstSelected.Items.RemoveAt(index);
                 if (index < lstSelected.Items.Count)
                     lstSelected.SelectedIndex = index;
-                else if (lstSelected.Items.Count - 1 > 0) lstSelected.SelectedIndex = lstSelected.Items.Count - 1;
+                else if (lstSelected.Items.Count - 1 >= 0) lstSelected.SelectedIndex = lstSelected.Items.Count - 1;
 
 
             }
@@ -1267,6 +1272,7 @@ namespace ZalneLia
                             ((TextBox)item).Text = Value;
                             break;
                         case "System.Windows.Forms.ComboBox":
+                            if (!isNewControl) item = new ComboBox();
                             int i = -1;
                             foreach (MainData mdata in ((ComboBox)item).Items)
                             {
@@ -1280,6 +1286,7 @@ namespace ZalneLia
 
                             break;
                         case "System.Windows.Forms.ListBox":
+                            if (!isNewControl) item = new ListBox();
                             var vals = Value.Split(',');
                             ((ListBox)item).SelectionMode = SelectionMode.None;
                             ((ListBox)item).SelectionMode = SelectionMode.MultiSimple;
@@ -1499,7 +1506,7 @@ namespace ZalneLia
 
         private void btnDown_Click(object sender, EventArgs e)
         {
-            if (lstSelected.SelectedIndex < lstSelected.Items.Count - 1)
+            if (lstSelected.SelectedIndex > -1 && lstSelected.SelectedIndex < lstSelected.Items.Count - 1)
             {
                 UpandDown = true;
                 int i = lstSelected.SelectedIndex + 1;
