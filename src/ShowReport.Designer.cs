@@ -34,21 +34,21 @@ namespace ZalneLia
             this.cbMasterBase = new System.Windows.Forms.ListBox();
             this.label1 = new System.Windows.Forms.Label();
             this.btnRight = new System.Windows.Forms.Button();
-            this.button2 = new System.Windows.Forms.Button();
+            this.btnLeft = new System.Windows.Forms.Button();
             this.btnImport = new System.Windows.Forms.Button();
-            this.button4 = new System.Windows.Forms.Button();
+            this.btnClose = new System.Windows.Forms.Button();
             this.btnExcelData = new System.Windows.Forms.Button();
             this.ttReportName = new System.Windows.Forms.TextBox();
             this.Savetm = new System.Windows.Forms.Button();
             this.cmbReport = new System.Windows.Forms.ComboBox();
-            this.button3 = new System.Windows.Forms.Button();
+            this.btnDeleteTemplate = new System.Windows.Forms.Button();
             this.dataGridView1 = new System.Windows.Forms.DataGridView();
             this.btnPreview = new System.Windows.Forms.Button();
             this.btnDown = new System.Windows.Forms.Button();
             this.btnUp = new System.Windows.Forms.Button();
             this.tableLayoutPanel1 = new System.Windows.Forms.TableLayoutPanel();
             this.btnSend = new System.Windows.Forms.Button();
-            this.button7 = new System.Windows.Forms.Button();
+            this.btnLoad = new System.Windows.Forms.Button();
             this.openFileDialog1 = new System.Windows.Forms.OpenFileDialog();
             this.lstSelected = new System.Windows.Forms.ListBox();
             this.btnCancel = new System.Windows.Forms.Button();
@@ -57,10 +57,10 @@ namespace ZalneLia
             this.Add = new System.Windows.Forms.Button();
             this.Rmv = new System.Windows.Forms.Button();
             this.btnRightAll = new System.Windows.Forms.Button();
-            this.button1 = new System.Windows.Forms.Button();
+            this.btnClear = new System.Windows.Forms.Button();
             this.label4 = new System.Windows.Forms.Label();
-            this.button5 = new System.Windows.Forms.Button();
-            this.checkBox1 = new System.Windows.Forms.CheckBox();
+            this.btnShowSql = new System.Windows.Forms.Button();
+            this.chkQuickList = new System.Windows.Forms.CheckBox();
             this.btnShortcut = new System.Windows.Forms.Button();
             this.toolTip1 = new System.Windows.Forms.ToolTip(this.components);
             this.RemoveDuplicates = new System.Windows.Forms.CheckBox();
@@ -68,9 +68,9 @@ namespace ZalneLia
             this.groupBox1 = new System.Windows.Forms.GroupBox();
             this.label5 = new System.Windows.Forms.Label();
             this.groupBox2 = new System.Windows.Forms.GroupBox();
-            this.label3 = new System.Windows.Forms.Label();
+            this.lblHint = new System.Windows.Forms.Label();
             this.label7 = new System.Windows.Forms.Label();
-            this.button6 = new System.Windows.Forms.Button();
+            this.btnParameters = new System.Windows.Forms.Button();
             this.imageList1 = new System.Windows.Forms.ImageList(this.components);
             ((System.ComponentModel.ISupportInitialize)(this.dataGridView1)).BeginInit();
             this.groupBox1.SuspendLayout();
@@ -105,26 +105,26 @@ namespace ZalneLia
             this.btnRight.UseVisualStyleBackColor = true;
             this.btnRight.Click += new System.EventHandler(this.btnRight_Click);
             // 
-            // button2
+            // btnLeft
             // 
-            resources.ApplyResources(this.button2, "button2");
-            this.button2.Name = "button2";
-            this.button2.UseVisualStyleBackColor = true;
-            this.button2.Click += new System.EventHandler(this.button2_Click);
+            resources.ApplyResources(this.btnLeft, "btnLeft");
+            this.btnLeft.Name = "btnLeft";
+            this.btnLeft.UseVisualStyleBackColor = true;
+            this.btnLeft.Click += new System.EventHandler(this.btnLeft_Click);
             // 
             // btnImport
             // 
             resources.ApplyResources(this.btnImport, "btnImport");
             this.btnImport.Name = "btnImport";
             this.btnImport.UseVisualStyleBackColor = true;
-            this.btnImport.Click += new System.EventHandler(this.button3_Click);
+            this.btnImport.Click += new System.EventHandler(this.btnImport_Click);
             // 
-            // button4
+            // btnClose
             // 
-            resources.ApplyResources(this.button4, "button4");
-            this.button4.Name = "button4";
-            this.button4.UseVisualStyleBackColor = true;
-            this.button4.Click += new System.EventHandler(this.button4_Click);
+            resources.ApplyResources(this.btnClose, "btnClose");
+            this.btnClose.Name = "btnClose";
+            this.btnClose.UseVisualStyleBackColor = true;
+            this.btnClose.Click += new System.EventHandler(this.btnClose_Click);
             // 
             // btnExcelData
             // 
@@ -143,21 +143,21 @@ namespace ZalneLia
             resources.ApplyResources(this.Savetm, "Savetm");
             this.Savetm.Name = "Savetm";
             this.Savetm.UseVisualStyleBackColor = true;
-            this.Savetm.Click += new System.EventHandler(this.button1_Click);
+            this.Savetm.Click += new System.EventHandler(this.Savetm_Click);
             // 
             // cmbReport
             // 
             this.cmbReport.FormattingEnabled = true;
             resources.ApplyResources(this.cmbReport, "cmbReport");
             this.cmbReport.Name = "cmbReport";
-            this.cmbReport.SelectedIndexChanged += new System.EventHandler(this.comboBox1_SelectedIndexChanged);
+            this.cmbReport.SelectedIndexChanged += new System.EventHandler(this.cmbReport_SelectedIndexChanged);
             // 
-            // button3
+            // btnDeleteTemplate
             // 
-            resources.ApplyResources(this.button3, "button3");
-            this.button3.Name = "button3";
-            this.button3.UseVisualStyleBackColor = true;
-            this.button3.Click += new System.EventHandler(this.button3_Click_1);
+            resources.ApplyResources(this.btnDeleteTemplate, "btnDeleteTemplate");
+            this.btnDeleteTemplate.Name = "btnDeleteTemplate";
+            this.btnDeleteTemplate.UseVisualStyleBackColor = true;
+            this.btnDeleteTemplate.Click += new System.EventHandler(this.btnDeleteTemplate_Click);
             // 
             // dataGridView1
             // 
@@ -173,7 +173,7 @@ namespace ZalneLia
             resources.ApplyResources(this.btnPreview, "btnPreview");
             this.btnPreview.Name = "btnPreview";
             this.btnPreview.UseVisualStyleBackColor = true;
-            this.btnPreview.Click += new System.EventHandler(this.button5_Click);
+            this.btnPreview.Click += new System.EventHandler(this.btnPreview_Click);
             // 
             // btnDown
             // 
@@ -199,14 +199,14 @@ namespace ZalneLia
             resources.ApplyResources(this.btnSend, "btnSend");
             this.btnSend.Name = "btnSend";
             this.btnSend.UseVisualStyleBackColor = true;
-            this.btnSend.Click += new System.EventHandler(this.button6_Click);
+            this.btnSend.Click += new System.EventHandler(this.btnSend_Click);
             // 
-            // button7
+            // btnLoad
             // 
-            resources.ApplyResources(this.button7, "button7");
-            this.button7.Name = "button7";
-            this.button7.UseVisualStyleBackColor = true;
-            this.button7.Click += new System.EventHandler(this.button7_Click);
+            resources.ApplyResources(this.btnLoad, "btnLoad");
+            this.btnLoad.Name = "btnLoad";
+            this.btnLoad.UseVisualStyleBackColor = true;
+            this.btnLoad.Click += new System.EventHandler(this.btnLoad_Click);
             // 
             // openFileDialog1
             // 
@@ -265,31 +265,31 @@ namespace ZalneLia
             this.btnRightAll.UseVisualStyleBackColor = true;
             this.btnRightAll.Click += new System.EventHandler(this.btnRightAll_Click);
             // 
-            // button1
+            // btnClear
             // 
-            resources.ApplyResources(this.button1, "button1");
-            this.button1.Name = "button1";
-            this.button1.UseVisualStyleBackColor = true;
-            this.button1.Click += new System.EventHandler(this.button1_Click_1);
+            resources.ApplyResources(this.btnClear, "btnClear");
+            this.btnClear.Name = "btnClear";
+            this.btnClear.UseVisualStyleBackColor = true;
+            this.btnClear.Click += new System.EventHandler(this.btnClear_Click);
             // 
             // label4
             // 
             resources.ApplyResources(this.label4, "label4");
             this.label4.Name = "label4";
             // 
-            // button5
+            // btnShowSql
             // 
-            resources.ApplyResources(this.button5, "button5");
-            this.button5.Name = "button5";
-            this.button5.UseVisualStyleBackColor = true;
-            this.button5.Click += new System.EventHandler(this.button5_Click_1);
+            resources.ApplyResources(this.btnShowSql, "btnShowSql");
+            this.btnShowSql.Name = "btnShowSql";
+            this.btnShowSql.UseVisualStyleBackColor = true;
+            this.btnShowSql.Click += new System.EventHandler(this.btnShowSql_Click);
             // 
-            // checkBox1
+            // chkQuickList
             // 
-            resources.ApplyResources(this.checkBox1, "checkBox1");
-            this.checkBox1.Name = "checkBox1";
-            this.checkBox1.UseVisualStyleBackColor = true;
-            this.checkBox1.CheckedChanged += new System.EventHandler(this.checkBox1_CheckedChanged);
+            resources.ApplyResources(this.chkQuickList, "chkQuickList");
+            this.chkQuickList.Name = "chkQuickList";
+            this.chkQuickList.UseVisualStyleBackColor = true;
+            this.chkQuickList.CheckedChanged += new System.EventHandler(this.chkQuickList_CheckedChanged);
             // 
             // btnShortcut
             // 
@@ -320,13 +320,13 @@ namespace ZalneLia
             // groupBox1
             // 
             this.groupBox1.Controls.Add(this.label5);
-            this.groupBox1.Controls.Add(this.button3);
+            this.groupBox1.Controls.Add(this.btnDeleteTemplate);
             this.groupBox1.Controls.Add(this.ttReportName);
             this.groupBox1.Controls.Add(this.btnShortcut);
             this.groupBox1.Controls.Add(this.Savetm);
             this.groupBox1.Controls.Add(this.cmbReport);
             this.groupBox1.Controls.Add(this.btnSend);
-            this.groupBox1.Controls.Add(this.button7);
+            this.groupBox1.Controls.Add(this.btnLoad);
             this.groupBox1.Controls.Add(this.label6);
             resources.ApplyResources(this.groupBox1, "groupBox1");
             this.groupBox1.Name = "groupBox1";
@@ -343,27 +343,27 @@ namespace ZalneLia
             this.groupBox2.Controls.Add(this.btnImport);
             this.groupBox2.Controls.Add(this.btnExcelData);
             this.groupBox2.Controls.Add(this.RemoveDuplicates);
-            this.groupBox2.Controls.Add(this.checkBox1);
+            this.groupBox2.Controls.Add(this.chkQuickList);
             resources.ApplyResources(this.groupBox2, "groupBox2");
             this.groupBox2.Name = "groupBox2";
             this.groupBox2.TabStop = false;
             // 
-            // label3
+            // lblHint
             // 
-            resources.ApplyResources(this.label3, "label3");
-            this.label3.Name = "label3";
+            resources.ApplyResources(this.lblHint, "lblHint");
+            this.lblHint.Name = "lblHint";
             // 
             // label7
             // 
             resources.ApplyResources(this.label7, "label7");
             this.label7.Name = "label7";
             // 
-            // button6
+            // btnParameters
             // 
-            resources.ApplyResources(this.button6, "button6");
-            this.button6.Name = "button6";
-            this.button6.UseVisualStyleBackColor = true;
-            this.button6.Click += new System.EventHandler(this.button6_Click_1);
+            resources.ApplyResources(this.btnParameters, "btnParameters");
+            this.btnParameters.Name = "btnParameters";
+            this.btnParameters.UseVisualStyleBackColor = true;
+            this.btnParameters.Click += new System.EventHandler(this.btnParameters_Click);
             // 
             // imageList1
             // 
@@ -375,14 +375,14 @@ namespace ZalneLia
             // 
             resources.ApplyResources(this, "$this");
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
-            this.Controls.Add(this.button6);
+            this.Controls.Add(this.btnParameters);
             this.Controls.Add(this.label7);
-            this.Controls.Add(this.label3);
+            this.Controls.Add(this.lblHint);
             this.Controls.Add(this.groupBox2);
             this.Controls.Add(this.groupBox1);
-            this.Controls.Add(this.button5);
+            this.Controls.Add(this.btnShowSql);
             this.Controls.Add(this.label4);
-            this.Controls.Add(this.button1);
+            this.Controls.Add(this.btnClear);
             this.Controls.Add(this.btnRightAll);
             this.Controls.Add(this.Rmv);
             this.Controls.Add(this.Add);
@@ -393,9 +393,9 @@ namespace ZalneLia
             this.Controls.Add(this.btnUp);
             this.Controls.Add(this.btnPreview);
             this.Controls.Add(this.dataGridView1);
-            this.Controls.Add(this.button4);
+            this.Controls.Add(this.btnClose);
             this.Controls.Add(this.tableLayoutPanel1);
-            this.Controls.Add(this.button2);
+            this.Controls.Add(this.btnLeft);
             this.Controls.Add(this.btnRight);
             this.Controls.Add(this.label1);
             this.Controls.Add(this.cbMasterBase);
@@ -418,21 +418,21 @@ namespace ZalneLia
         private System.Windows.Forms.ListBox cbMasterBase;
         private System.Windows.Forms.Label label1;
         private System.Windows.Forms.Button btnRight;
-        private System.Windows.Forms.Button button2;
+        private System.Windows.Forms.Button btnLeft;
         private System.Windows.Forms.Button btnImport;
-        private System.Windows.Forms.Button button4;
+        private System.Windows.Forms.Button btnClose;
         private System.Windows.Forms.Button btnExcelData;
         private System.Windows.Forms.TextBox ttReportName;
         private System.Windows.Forms.Button Savetm;
         private System.Windows.Forms.ComboBox cmbReport;
-        private System.Windows.Forms.Button button3;
+        private System.Windows.Forms.Button btnDeleteTemplate;
         private System.Windows.Forms.DataGridView dataGridView1;
         private System.Windows.Forms.Button btnPreview;
         private System.Windows.Forms.Button btnDown;
         private System.Windows.Forms.Button btnUp;
         private System.Windows.Forms.TableLayoutPanel tableLayoutPanel1;
         private System.Windows.Forms.Button btnSend;
-        private System.Windows.Forms.Button button7;
+        private System.Windows.Forms.Button btnLoad;
         private System.Windows.Forms.OpenFileDialog openFileDialog1;
         private System.Windows.Forms.ListBox lstSelected;
         private System.Windows.Forms.Button btnCancel;
@@ -440,11 +440,11 @@ namespace ZalneLia
         private System.Windows.Forms.Button Add;
         private System.Windows.Forms.Button Rmv;
         private System.Windows.Forms.Button btnRightAll;
-        private System.Windows.Forms.Button button1;
+        private System.Windows.Forms.Button btnClear;
         private System.Windows.Forms.ListBox combosum;
         private System.Windows.Forms.Label label4;
-        private System.Windows.Forms.Button button5;
-        private System.Windows.Forms.CheckBox checkBox1;
+        private System.Windows.Forms.Button btnShowSql;
+        private System.Windows.Forms.CheckBox chkQuickList;
         private System.Windows.Forms.Button btnShortcut;
         private System.Windows.Forms.ToolTip toolTip1;
         private System.Windows.Forms.Timer timer1;
@@ -452,9 +452,9 @@ namespace ZalneLia
         private System.Windows.Forms.GroupBox groupBox1;
         private System.Windows.Forms.Label label5;
         private System.Windows.Forms.GroupBox groupBox2;
-        private System.Windows.Forms.Label label3;
+        private System.Windows.Forms.Label lblHint;
         private System.Windows.Forms.Label label7;
-        private System.Windows.Forms.Button button6;
+        private System.Windows.Forms.Button btnParameters;
         private System.Windows.Forms.ImageList imageList1;
     }
 }

@@ -36,7 +36,7 @@ namespace ZalneLia
         int TotalCount = 0;
         int rowIndex = 0;
         List<Control> enteredValue = new List<Control>();
-        private void button4_Click(object sender, EventArgs e)
+        private void btnClose_Click(object sender, EventArgs e)
         {
             Close();
         }
@@ -134,7 +134,7 @@ namespace ZalneLia
 
         }
 
-        private void button3_Click(object sender, EventArgs e)
+        private void btnImport_Click(object sender, EventArgs e)
         {
             if (ValidateForm())
             {
@@ -210,7 +210,6 @@ namespace ZalneLia
                         (Settings.Default.UseConncetionString ? Settings.Default.ConString :
                          Helper.GetConnectionString(Settings.Default.ServerName, Settings.Default.DatabaseName,
                         Settings.Default.Trusted, Settings.Default.DBUname, Settings.Default.DBPwd));
-                object misValue = System.Reflection.Missing.Value;
                 Microsoft.Office.Interop.Excel.Worksheet myWorksheet = excelApp.ActiveWorkbook.Worksheets.get_Item(1) as Microsoft.Office.Interop.Excel.Worksheet;
                 object t1 = myWorksheet.Cells[1, 1];
                 Microsoft.Office.Interop.Excel.Range range1 = myWorksheet.get_Range(t1, t1);
@@ -245,15 +244,14 @@ namespace ZalneLia
             }
             catch (Exception exp)
             {
-                string dd = exp.Message;
                 MessageBox.Show(exp.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
-        private void CreateHelpQuery(int preview, int count)
+        private void CreateHelpQuery(int queryType, int count)
         {
             Qread.Firstquery = "";
-            Qread.Type = preview;
+            Qread.Type = queryType;
             for (int i = 0; i < Qread.FixedData.Count(); i++)
             {
                 KeyValuePair<string, Control> item = Qread.FixedData.ElementAt(i);
@@ -299,7 +297,7 @@ namespace ZalneLia
         }
 
 
-        private string CreateQ(bool preveiw, int Firstnumber, int Secondnumber, int TotalCount)
+        private string CreateQ(bool preveiw, int queryType, int Secondnumber, int TotalCount)
         {
             Qread = new QueryBuilder(MainQuery);
             XmlBuilder build = XmlBuilder.Instance();
@@ -324,7 +322,7 @@ namespace ZalneLia
                 Qread.Selections.Add(obj.ToString());
             }
 
-            CreateHelpQuery(Firstnumber, Secondnumber);
+            CreateHelpQuery(queryType, Secondnumber);
             return Qread.GetCreatedQuery(TotalCount, RemoveDuplicates.Checked);
         }
         private string CreateQueryString(bool preveiw)
@@ -332,8 +330,6 @@ namespace ZalneLia
             string SQLCommand = "";
             try
             {
-                List<string> aliasName = new List<string>();
-
                 if (preveiw)
                 {
                     Application.DoEvents();
@@ -355,9 +351,6 @@ namespace ZalneLia
                 SQLCommand = "";
                 MessageBox.Show(exp.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
-            finally
-            {
-            }
             return SQLCommand;
         }
         private void ImportSql(string SQLTXT, bool IsStoreProcedure)
@@ -367,17 +360,16 @@ namespace ZalneLia
                 btnPreview.Enabled =
                 btnImport.Enabled =
                  btnExcelData.Enabled =
-                button4.Enabled =
+                btnClose.Enabled =
                 btnSend.Enabled =
-                button7.Enabled =
-                button3.Enabled =
-                button2.Enabled =
+                btnLoad.Enabled =
+                btnDeleteTemplate.Enabled =
+                btnLeft.Enabled =
                 btnRight.Enabled =
                 btnDown.Enabled =
                 btnUp.Enabled =
                 Savetm.Enabled = false;
 
-                object missing = System.Reflection.Missing.Value;
                 string oleCs = Settings.Default.UseConncetionString ? Settings.Default.ConString :
                     Helper.GetConnectionStringReader(Settings.Default.ServerName, Settings.Default.DatabaseName,
                     Settings.Default.Trusted, Settings.Default.DBUname, Settings.Default.DBPwd);
@@ -418,19 +410,18 @@ namespace ZalneLia
             catch (Exception e)
 
             {
-                string exp = e.Message;
-                MessageBox.Show("Error:" + exp, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                MessageBox.Show("Error:" + e.Message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             finally
             {
                 btnPreview.Enabled =
                 btnImport.Enabled =
                  btnExcelData.Enabled =
-                button4.Enabled =
+                btnClose.Enabled =
                 btnSend.Enabled =
-                button7.Enabled =
-                button3.Enabled =
-                button2.Enabled =
+                btnLoad.Enabled =
+                btnDeleteTemplate.Enabled =
+                btnLeft.Enabled =
                 btnRight.Enabled =
                 btnDown.Enabled =
                 btnUp.Enabled =
@@ -470,10 +461,8 @@ namespace ZalneLia
                 {
                     var value = (TextBox)item.Value;
                     if (value.Text.Length == 0) continue;
-                    var name = value.Name;
                     var ctrname = ((ControlProperty)value.Tag).Name;
                     string datatype = GetDataType(ctrname);
-                    var key = item.Key;
                     if (value.Text.Length > 0)
                     {
 
@@ -764,7 +753,6 @@ namespace ZalneLia
 
                 var query = from c in xmlFile.Descendants("Parameter")
                             select c;
-                int ParamCount = xmlFile.Descendants("Parameter").Count();
                 int i = 0;
                 foreach (XElement item in query)
                 {
@@ -776,10 +764,9 @@ namespace ZalneLia
                     label1.Width = 200;
                     label1.TextAlign = ContentAlignment.MiddleRight;
                     XElement tableField = item.Element("TableField");
-                    string valu = tableField.Value.ToString();
                     bool isRange = false;
-                    int valuktr = int.Parse(valu);
-                    bool noField = valuktr == -1;
+                    int fieldIndex = int.Parse(tableField.Value);
+                    bool noField = fieldIndex == -1;
                     if (tableField.Attribute("Ranged") != null)
                         isRange = tableField.Attribute("Ranged").Value.ToLower().Equals("true");
                     if (tableField.Attribute("Name") != null)
@@ -789,10 +776,10 @@ namespace ZalneLia
 
                     List<MainData> items = XmlBuilder.Instance().Fieldlist;
 
-                    if (noField || valuktr < items.Count)
+                    if (noField || fieldIndex < items.Count)
                     {
-                        string selected = !noField ? items[valuktr].Value : dataType;
-                        string LocalName = (valuktr >= 0) ? items[valuktr].Name : "@" + item.Attribute("Name").Value;
+                        string selected = !noField ? items[fieldIndex].Value : dataType;
+                        string LocalName = (fieldIndex >= 0) ? items[fieldIndex].Name : "@" + item.Attribute("Name").Value;
                         Panel panel = new Panel();
                         Control locontrol = null;
                         Control control = GetControl(item, selected, LocalName, "");
@@ -906,10 +893,10 @@ namespace ZalneLia
                 toolTip1.SetToolTip(this.btnShortcut, "You can add the dataset into the Zalnelia Ribbon menu and run it");
                 toolTip1.SetToolTip(this.btnExcelData, "You can add the dataset into the Excel Data Connection and run it directly from Excel");
                 string msg = "Select fields by clicking from the availbale fields then click on (>) button";
-                checkBox1.Checked = Settings.Default.ShortCuts.Contains(Reportpath);
+                chkQuickList.Checked = Settings.Default.ShortCuts.Contains(Reportpath);
                 DataReportName = Reportpath.Substring(Reportpath.LastIndexOfAny(new[] { '\\', '/' }) + 1).Replace(".xml", "");
                 this.Text = DataReportName;
-                label3.Text = string.Format(msg, "("+DataReportName+")");
+                lblHint.Text = string.Format(msg, "("+DataReportName+")");
                 if (Settings.Default.CompanyName == "Demo")
                     this.Text += " This is a demo version only for partners";
                 excelApp = ExcelApp.GetExcelApplication();
@@ -978,14 +965,14 @@ namespace ZalneLia
 
         private void addToRight()
         {
-            label3.Text = "Select/unselect a field from selected fields to create parameters or to reorder by clicking Up and Down buttons";
+            lblHint.Text = "Select/unselect a field from selected fields to create parameters or to reorder by clicking Up and Down buttons";
             foreach (MainData md in cbMasterBase.SelectedItems)
             {
                 AddtoSelection(md);
             }
         }
 
-        private void button1_Click_1(object sender, EventArgs e)
+        private void btnClear_Click(object sender, EventArgs e)
         {
             cbMasterBase.SelectionMode = SelectionMode.None;
             cbMasterBase.SelectionMode = SelectionMode.MultiSimple; 
@@ -1015,7 +1002,7 @@ namespace ZalneLia
 
             }
         }
-        private void button2_Click(object sender, EventArgs e)
+        private void btnLeft_Click(object sender, EventArgs e)
         {
             RemoveFromRight();
         }
@@ -1087,8 +1074,6 @@ namespace ZalneLia
                         return;
                     }
                 }
-                var build = new StringBuilder();
-
                 List<string> selected = new List<string>();
                 var sel = new XDocument();
                 XElement root = new XElement("SavedReport");
@@ -1099,7 +1084,7 @@ namespace ZalneLia
                     selected.Add(obj.ToString());
                 }
 
-                XElement quries = new XElement("Fileds");
+                XElement fields = new XElement("Fileds");
                 foreach (var obj in lstSelected.Items)
                 {
                     XElement q1 = new XElement("Filed");
@@ -1107,18 +1092,18 @@ namespace ZalneLia
                     q1.Add(xatr);
                     XAttribute xatr1 = new XAttribute("Value", (selected.Contains(obj.ToString()).ToString()));
                     q1.Add(xatr1);
-                    quries.Add(q1);
+                    fields.Add(q1);
                 }
 
-                root.Add(quries);
+                root.Add(fields);
 
                 XElement dynamic = new XElement("Parameters");
                 foreach (Control item in enteredValue)
                 {
                     var q1 = new XElement("Parameter");
-                    var vlx = item.GetType().ToString();
+                    var controlType = item.GetType().ToString();
                     string Value = "";
-                    switch (vlx)
+                    switch (controlType)
                     {
                         case "System.Windows.Forms.DateTimePicker":
                             Value = ((DateTimePicker)item).Value.ToShortDateString();
@@ -1141,7 +1126,7 @@ namespace ZalneLia
 
                     }
                     XAttribute val = new XAttribute("Value", Value);
-                    XAttribute val2 = new XAttribute("ControlType", vlx);
+                    XAttribute val2 = new XAttribute("ControlType", controlType);
                     XAttribute val3 = new XAttribute("Name", item.Name);
                     XAttribute val4 = new XAttribute("IsEnabled", item.Enabled);
 
@@ -1182,7 +1167,7 @@ namespace ZalneLia
             }
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void Savetm_Click(object sender, EventArgs e)
         {
             if (ttReportName.Text.Length == 0)
             {
@@ -1198,10 +1183,10 @@ namespace ZalneLia
             }
         }
 
-        private void comboBox1_SelectedIndexChanged(object sender, EventArgs e)
+        private void cmbReport_SelectedIndexChanged(object sender, EventArgs e)
         {
             btnShortcut.Enabled = cmbReport.SelectedIndex != 0;
-            button3.Enabled = cmbReport.SelectedIndex != 0;
+            btnDeleteTemplate.Enabled = cmbReport.SelectedIndex != 0;
             btnSend.Enabled = cmbReport.SelectedIndex != 0;
             ReportPath = "";
             if (cmbReport.SelectedIndex != 0)
@@ -1209,9 +1194,7 @@ namespace ZalneLia
                 loading = true;
                 ttReportName.Text = cmbReport.SelectedItem.ToString();
                 ReportPath = Settings.Default.PrivateFolder + "\\" + docname + ttReportName.Text + ".lre";
-                XDocument quries = XDocument.Load(ReportPath);
-                var vars = from c in quries.Descendants("Fileds")
-                           select c;
+                XDocument template = XDocument.Load(ReportPath);
                 lstSelected.Items.Clear();
                 lstSelected.SelectionMode = SelectionMode.None;
                 lstSelected.SelectionMode = SelectionMode.MultiSimple;
@@ -1220,7 +1203,7 @@ namespace ZalneLia
 
                 var query = from c in xmlFile.Descendants("DataFields")
                             select c;
-                foreach (var qua in quries.Descendants("Fileds").Elements("Filed"))
+                foreach (var qua in template.Descendants("Fileds").Elements("Filed"))
                 {
                     var selitem = qua.Attribute("Name").Value.ToString();
                     var selva = qua.Attribute("Value").Value.ToString();
@@ -1236,7 +1219,7 @@ namespace ZalneLia
 
                 }
                 combosum.Items.Clear();
-                foreach (var qua in quries.Descendants("GroupBy").Elements("GROUP"))
+                foreach (var qua in template.Descendants("GroupBy").Elements("GROUP"))
                 {
                     var combocontrol = qua.Value;
                     bool isSelected = qua.Attribute("IsIselected").Value == "1";
@@ -1245,34 +1228,34 @@ namespace ZalneLia
                         
 
                 }
-                foreach (var qua in quries.Descendants("Parameters").Elements("Parameter"))
+                foreach (var qua in template.Descendants("Parameters").Elements("Parameter"))
                 {
                     var Name = qua.Attribute("Name").Value.ToString();
                     var Value = qua.Attribute("Value").Value.ToString();
-                    var tipe = qua.Attribute("ControlType").Value.ToString();
+                    var controlType = qua.Attribute("ControlType").Value.ToString();
                     Control item = enteredValue
                      .FirstOrDefault(dat => dat.Name == Name);
-                    bool isNewControl = true; ;
+                    bool controlExists = true;
                     if (item == null)
                     {
-                        isNewControl = false;
+                        controlExists = false;
                     }
                     else
-                        tipe = item.GetType().ToString();
-                    switch (tipe)
+                        controlType = item.GetType().ToString();
+                    switch (controlType)
                     {
                         case "System.Windows.Forms.DateTimePicker":
-                            if (!isNewControl) item = new DateTimePicker();
+                            if (!controlExists) item = new DateTimePicker();
                             ((DateTimePicker)item).Format = DateTimePickerFormat.Custom;
                             ((DateTimePicker)item).CustomFormat = "dd-MM-yyyy";
                             ((DateTimePicker)item).Value = Convert.ToDateTime(Value);
                             break;
                         case "System.Windows.Forms.TextBox":
-                            if (!isNewControl) item = new TextBox();
+                            if (!controlExists) item = new TextBox();
                             ((TextBox)item).Text = Value;
                             break;
                         case "System.Windows.Forms.ComboBox":
-                            if (!isNewControl) item = new ComboBox();
+                            if (!controlExists) item = new ComboBox();
                             int i = -1;
                             foreach (MainData mdata in ((ComboBox)item).Items)
                             {
@@ -1286,7 +1269,7 @@ namespace ZalneLia
 
                             break;
                         case "System.Windows.Forms.ListBox":
-                            if (!isNewControl) item = new ListBox();
+                            if (!controlExists) item = new ListBox();
                             var vals = Value.Split(',');
                             ((ListBox)item).SelectionMode = SelectionMode.None;
                             ((ListBox)item).SelectionMode = SelectionMode.MultiSimple;
@@ -1304,7 +1287,7 @@ namespace ZalneLia
                     }
                     if (qua.Attribute("IsEnabled") != null)
                         item.Enabled = qua.Attribute("IsEnabled").Value.ToString().ToLower().Equals("true");
-                    if (!isNewControl)
+                    if (!controlExists)
                     {
                         item.Name = Name;
                         enteredValue.Add(item);
@@ -1315,7 +1298,7 @@ namespace ZalneLia
             }
         }
 
-        private void button3_Click_1(object sender, EventArgs e)
+        private void btnDeleteTemplate_Click(object sender, EventArgs e)
         {
             if (cmbReport.SelectedIndex != 0)
             {
@@ -1339,25 +1322,24 @@ namespace ZalneLia
             sql.AppendLine();
             sql.AppendLine("insert into @tablevar1");
             sql.Append("exec " + builder.StoreProcedure + " ");
-            spRecordSet record = new spRecordSet();
-            string seach = "";
+            string arguments = "";
             foreach (SpParameterList item in builder.ParamList)
             {
                 string value = ParamList.Single(pa => pa.ParamName == item.ParamName).ParamValue;
                 if (value.Length == 0) value = item.ParamValue;
-                if ((item.ParamType.Equals("Number") && (value.Length == 0 || Helper.IsNumeric(value))) || value.ToLower() == "null") seach += value.ToLower() + ",";
+                if ((item.ParamType.Equals("Number") && (value.Length == 0 || Helper.IsNumeric(value))) || value.ToLower() == "null") arguments += value.ToLower() + ",";
                 else if (item.ParamType.Equals("Date/Time") && value.Length>0)
                 {
                     var date = Convert.ToDateTime(value);
                     value = date.Year.ToString() + ((date.Month>9)?date.Month.ToString():"0"+date.Month.ToString()) 
                             + ((date.Day > 9) ? date.Day.ToString()  : "0" + date.Day.ToString());
-                        seach += "'" + value + "',";
+                        arguments += "'" + value + "',";
                 }
-                else seach += "'" + value.Replace("'", "''") + "',";
+                else arguments += "'" + value.Replace("'", "''") + "',";
             }
-            if (seach.Length > 0)
-                seach = seach.Substring(0, seach.Length - 1);
-            sql.Append(seach + ";");
+            if (arguments.Length > 0)
+                arguments = arguments.Substring(0, arguments.Length - 1);
+            sql.Append(arguments + ";");
             sql.AppendLine();
             sql.AppendLine();
             string csQuery = CreateQueryString(Preview);
@@ -1365,7 +1347,7 @@ namespace ZalneLia
 
             return sql.ToString();
         }
-        private void button5_Click(object sender, EventArgs e)
+        private void btnPreview_Click(object sender, EventArgs e)
         {
 
 
@@ -1385,7 +1367,7 @@ namespace ZalneLia
             }
         }
 
-        string GetType(string Name, ref int pos)
+        string GetFieldType(string Name, ref int pos)
         {
             List<MainData> items = XmlBuilder.Instance().Fieldlist;
             string retVal = "";
@@ -1437,7 +1419,7 @@ namespace ZalneLia
                 param1.Add(atrname);
 
                 int valpos = 0;
-                string valtype = GetType(param, ref valpos);
+                GetFieldType(param, ref valpos);
 
                 XElement element = new XElement("TableField", valpos.ToString());
                 atrname = new XAttribute("Name", param);
@@ -1518,7 +1500,7 @@ namespace ZalneLia
             }
         }
 
-        private void button6_Click(object sender, EventArgs e)
+        private void btnSend_Click(object sender, EventArgs e)
         {
             if (Parent.LicenseType() != LicenseType.Gold)
             {
@@ -1553,7 +1535,7 @@ namespace ZalneLia
                 MessageBox.Show("Please select a userdefined Excel Report from the list", "Userdefined Excel Report", MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
 
-        private void button7_Click(object sender, EventArgs e)
+        private void btnLoad_Click(object sender, EventArgs e)
         {
             openFileDialog1.Filter = "ZalneLia Template files|*.lre";
             openFileDialog1.FileName = "";
@@ -1579,7 +1561,7 @@ namespace ZalneLia
 
         private void lstSelected_SelectedIndexChanged(object sender, EventArgs e)
         {
-            label3.Text = "Reorder by up/down buttons, make your search params and save the selection or just click on import to excel";
+            lblHint.Text = "Reorder by up/down buttons, make your search params and save the selection or just click on import to excel";
             if (loading || UpandDown) return;
         }
         private void btnCancel_Click(object sender, EventArgs e)
@@ -1630,7 +1612,7 @@ namespace ZalneLia
         private void ResizeMe()
         {
             dataGridView1.Width = this.Width - 80;
-            RemoveDuplicates.Top = btnPreview.Top = btnCancel.Top = button4.Top = this.Height - (btnImport.Height + 90);
+            RemoveDuplicates.Top = btnPreview.Top = btnCancel.Top = btnClose.Top = this.Height - (btnImport.Height + 90);
             dataGridView1.Height = this.Height - (dataGridView1.Top + btnImport.Height + 100);
         }
         private void ShowReport_Resize(object sender, EventArgs e)
@@ -1641,23 +1623,23 @@ namespace ZalneLia
         private void alwaysontop_CheckedChanged(object sender, EventArgs e)
         {
         }
-        private void button5_Click_1(object sender, EventArgs e)
+        private void btnShowSql_Click(object sender, EventArgs e)
         {
             if (ValidateForm())
             {
                 string SQLCommand = CreateQueryString(false);
-                SqlText gridcont = new SqlText
+                SqlText sqlText = new SqlText
                 {
                     SqlQuery = SQLCommand
                 };
-                gridcont.ShowDialog(this);
+                sqlText.ShowDialog(this);
             }
         }
 
-        private void checkBox1_CheckedChanged(object sender, EventArgs e)
+        private void chkQuickList_CheckedChanged(object sender, EventArgs e)
         {
             if (!isLoaded) return;
-            Parent.DeletTemplate(Reportpath, checkBox1.Checked, "Select");
+            Parent.DeletTemplate(Reportpath, chkQuickList.Checked, "Select");
         }
 
 
@@ -1726,7 +1708,7 @@ namespace ZalneLia
 
 
                 cmbReport.SelectedItem = TempName;
-                button3.Enabled = button7.Enabled =
+                btnDeleteTemplate.Enabled = btnLoad.Enabled =
                     btnShortcut.Enabled = btnImport.Enabled = ttReportName.Enabled = cmbReport.Enabled = false;
 
             }
@@ -1753,7 +1735,7 @@ namespace ZalneLia
             UpdateParams();
         }
 
-        private void button6_Click_1(object sender, EventArgs e)
+        private void btnParameters_Click(object sender, EventArgs e)
         {
             updateParameters();
 

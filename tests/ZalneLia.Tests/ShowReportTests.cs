@@ -157,7 +157,7 @@ namespace ZalneLia.Tests
             Click("btnRightAll");
             Assert.Equal(new[] { "Name", "City", "MemberId", "Joined", "Fee" }, Items("lstSelected"));
             Select(selected, "MemberId");
-            Click("button2");
+            Click("btnLeft");
             Select(selected, "Fee");
             Click("btnUp");
             Select(selected, "Name");
@@ -165,14 +165,14 @@ namespace ZalneLia.Tests
             Select(selected);
             Click("btnDown");
             Assert.Equal(new[] { "City", "Name", "Fee", "Joined" }, Items("lstSelected"));
-            Click("button1");
+            Click("btnClear");
             Assert.Empty(Items("lstSelected"));
             Select(master, "Joined");
             typeof(Control).GetMethod("OnDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(master, new object[] { EventArgs.Empty });
             Assert.Equal(new[] { "Joined" }, Items("lstSelected"));
 
             // Fee summed per City
-            Click("button1");
+            Click("btnClear");
             Select(master, "City", "Fee");
             Click("btnRight");
             Select(selected, "Fee");
@@ -202,7 +202,7 @@ namespace ZalneLia.Tests
             Assert.Equal("2,5", Preview());
 
             string sql = null;
-            Assert.Empty(Click("button5", f => { sql = ((SqlText)f).SqlQuery; return DialogResult.OK; }));
+            Assert.Empty(Click("btnShowSql", f => { sql = ((SqlText)f).SqlQuery; return DialogResult.OK; }));
             Assert.Contains("Select * From (", sql);
             Assert.Contains("[City] = 'Odense'", sql);
             Assert.Contains("[Joined] between '20100101'  AND '20201231'", sql);
@@ -285,7 +285,7 @@ namespace ZalneLia.Tests
             foreach (string field in new[] { "City", "Balance" })
             {
                 Select(selected, field);
-                Click("button2");
+                Click("btnLeft");
             }
             P("City").Text = "";
             Assert.Equal("5302", Preview("Twice"));
@@ -303,7 +303,7 @@ namespace ZalneLia.Tests
             Assert.Empty(Open(QueryView("select * from Members", "")));
             Click("btnRightAll");
             Select(F<ListBox>("lstSelected"), "City");
-            Click("button6");
+            Click("btnParameters");
             P("Dynamic_1").Text = "Odense";
             Assert.Equal("2,5", Preview());
             Button remove = F<TableLayoutPanel>("tableLayoutPanel1").Controls.OfType<Button>().Single();
@@ -381,7 +381,7 @@ namespace ZalneLia.Tests
             Assert.False(File.Exists(Path.Combine(folder, "Members_C.lre")));
 
             // Selecting a template restores its fields and values
-            Click("button1");
+            Click("btnClear");
             P("Name").Text = "";
             list.SelectedIndex = 0;
             list.SelectedItem = "A";
@@ -389,13 +389,13 @@ namespace ZalneLia.Tests
             Assert.Equal("Bo Jensen", P("Name").Text);
 
             list.SelectedItem = "B";
-            Assert.Empty(Click("button3"));
+            Assert.Empty(Click("btnDeleteTemplate"));
             Assert.False(File.Exists(Path.Combine(folder, "Members_B.lre")));
             Assert.Equal(new[] { "Select", "A" }, Items("cmbReport"));
 
             string mailed = Path.Combine(TestEnvironment.NewFolder("mail"), "Members_Mailed.lre");
             File.Copy(Path.Combine(folder, "Members_A.lre"), mailed);
-            var messages = Click("button7", dialog =>
+            var messages = Click("btnLoad", dialog =>
             {
                 dialog.Controls.OfType<ComboBox>().Last(c => c.GetType() == typeof(ComboBox)).Text = mailed;
                 dialog.Controls.OfType<Button>().First(b => b.Text == "Open").PerformClick();
@@ -405,9 +405,9 @@ namespace ZalneLia.Tests
             Assert.Equal(new[] { "A", "Mailed", "Select" }, Items("cmbReport").OrderBy(t => t));
 
             // J25: the quick list and the Custom views shortcut
-            F<CheckBox>("checkBox1").Checked = true;
+            F<CheckBox>("chkQuickList").Checked = true;
             Assert.Equal(view + ";", Properties.Settings.Default.ShortCuts);
-            F<CheckBox>("checkBox1").Checked = false;
+            F<CheckBox>("chkQuickList").Checked = false;
             Assert.Equal("", Properties.Settings.Default.ShortCuts);
             list.SelectedItem = "A";
             Assert.Equal(new[] { "Save: Template Saved in Custom view on ZalneLia Start Menu" }, Click("btnShortcut"));
