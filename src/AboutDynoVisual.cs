@@ -11,7 +11,7 @@ namespace ZalneLia
         private System.Windows.Forms.Label lblProduct;
         private System.Windows.Forms.Label lblCompany;
         private System.Windows.Forms.TextBox txtHowTo;
-        private System.Windows.Forms.Button button1;
+        private System.Windows.Forms.Button btnOK;
 
         /// <summary>
         /// Required designer variable.
@@ -36,7 +36,7 @@ namespace ZalneLia
                 "5. Save the selection as a template and add it to Custom views; Refresh runs them again." };
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void btnOK_Click(object sender, EventArgs e)
         {
             this.Close();
         }
@@ -67,7 +67,7 @@ namespace ZalneLia
             this.lblProduct = new System.Windows.Forms.Label();
             this.lblCompany = new System.Windows.Forms.Label();
             this.txtHowTo = new System.Windows.Forms.TextBox();
-            this.button1 = new System.Windows.Forms.Button();
+            this.btnOK = new System.Windows.Forms.Button();
             this.SuspendLayout();
             // 
             // lblProduct
@@ -92,23 +92,23 @@ namespace ZalneLia
             this.txtHowTo.Size = new System.Drawing.Size(520, 100);
             this.txtHowTo.TabIndex = 1;
             // 
-            // button1
+            // btnOK
             // 
-            this.button1.Location = new System.Drawing.Point(457, 172);
-            this.button1.Name = "button1";
-            this.button1.Size = new System.Drawing.Size(75, 23);
-            this.button1.TabIndex = 0;
-            this.button1.Text = "OK";
-            this.button1.UseVisualStyleBackColor = true;
-            this.button1.Click += new System.EventHandler(this.button1_Click);
+            this.btnOK.Location = new System.Drawing.Point(457, 172);
+            this.btnOK.Name = "btnOK";
+            this.btnOK.Size = new System.Drawing.Size(75, 23);
+            this.btnOK.TabIndex = 0;
+            this.btnOK.Text = "OK";
+            this.btnOK.UseVisualStyleBackColor = true;
+            this.btnOK.Click += new System.EventHandler(this.btnOK_Click);
             // 
             // AboutDynoVisual
             // 
-            this.AcceptButton = this.button1;
+            this.AcceptButton = this.btnOK;
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(544, 207);
-            this.Controls.Add(this.button1);
+            this.Controls.Add(this.btnOK);
             this.Controls.Add(this.txtHowTo);
             this.Controls.Add(this.lblCompany);
             this.Controls.Add(this.lblProduct);

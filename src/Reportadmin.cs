@@ -103,17 +103,17 @@ namespace ZalneLia
 
         private void btnNew_Click(object sender, EventArgs e)
         {
-            NewName n = new NewName();
-            n.Text = "New View";
-            if (n.ShowDialog() != DialogResult.OK) return;
-            string message = XMLDataObject.SaveReport(Settings.Default.SharedFolder, n.ReportName);
+            NewName newName = new NewName();
+            newName.Text = "New View";
+            if (newName.ShowDialog() != DialogResult.OK) return;
+            string message = XMLDataObject.SaveReport(Settings.Default.SharedFolder, newName.ReportName);
             if (message.Length > 0)
             {
                 MessageBox.Show(message, "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return;
             }
             LoadViews();
-            lstViews.SelectedItem = lstViews.Items.Cast<MainData>().FirstOrDefault(v => v.Name == n.ReportName);
+            lstViews.SelectedItem = lstViews.Items.Cast<MainData>().FirstOrDefault(v => v.Name == newName.ReportName);
             tabControl1.SelectedTab = tabDataSet;
         }
         #endregion

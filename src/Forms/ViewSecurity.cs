@@ -13,11 +13,11 @@ namespace ZalneLia.Forms
         private System.Windows.Forms.ListBox lstViews;
         private System.Windows.Forms.Label label2;
         private System.Windows.Forms.TextBox txtSearch;
-        private System.Windows.Forms.Button button1;
+        private System.Windows.Forms.Button btnAssign;
         private System.Windows.Forms.DataGridView dataGridView1;
-        private System.Windows.Forms.Button button2;
-        private System.Windows.Forms.Button button3;
-        private System.Windows.Forms.Button button4;
+        private System.Windows.Forms.Button btnSave;
+        private System.Windows.Forms.Button btnClose;
+        private System.Windows.Forms.Button btnFind;
 
         Security sec = null;
 
@@ -31,13 +31,13 @@ namespace ZalneLia.Forms
             InitializeComponent();
         }
 
-        private void button3_Click(object sender, EventArgs e)
+        private void btnClose_Click(object sender, EventArgs e)
         {
            this.Close();
 
         }
 
-        private void button2_Click(object sender, EventArgs e)
+        private void btnSave_Click(object sender, EventArgs e)
         {
             sec.SaveUsersAndSettings();
             MessageBox.Show("Saved", "", MessageBoxButtons.OK, MessageBoxIcon.Information);
@@ -65,9 +65,7 @@ namespace ZalneLia.Forms
 
             for (int i = 0; i < filelist.Count; i++)
             {
-                string item = filelist[i];
-                item = item.Replace(".xml", "").Replace(Properties.Settings.Default.SharedFolder + @"\", "").Replace(Properties.Settings.Default.SharedFolder + "/", "");
-                filelist[i] = item;
+                filelist[i] = filelist[i].Replace(".xml", "").Replace(Properties.Settings.Default.SharedFolder + @"\", "").Replace(Properties.Settings.Default.SharedFolder + "/", "");
             }
             lstViews.DataSource = filelist;
 
@@ -99,7 +97,7 @@ namespace ZalneLia.Forms
             this.dataGridView1.DataSource = bs;
         }
 
-        private void button1_Click(object sender, EventArgs e)
+        private void btnAssign_Click(object sender, EventArgs e)
         {
             foreach (var item in lstUsers.SelectedItems)
             {
@@ -109,15 +107,14 @@ namespace ZalneLia.Forms
                 {
                     if (!sec.ViewUserList.Any(lstv => lstv.Value.Equals(viewitem) && lstv.Name.Equals(ud.Value)))
                     {
-                        MainData md = new MainData(viewitem, ud.Value);
-                        sec.ViewUserList.Add(md);
+                        sec.ViewUserList.Add(new MainData(viewitem, ud.Value));
                     }
                 }
             }
             FillGrid();
         }
 
-        private void button4_Click(object sender, EventArgs e)
+        private void btnFind_Click(object sender, EventArgs e)
         {
            
 
@@ -180,11 +177,11 @@ namespace ZalneLia.Forms
             this.lstViews = new System.Windows.Forms.ListBox();
             this.label2 = new System.Windows.Forms.Label();
             this.txtSearch = new System.Windows.Forms.TextBox();
-            this.button1 = new System.Windows.Forms.Button();
+            this.btnAssign = new System.Windows.Forms.Button();
             this.dataGridView1 = new System.Windows.Forms.DataGridView();
-            this.button2 = new System.Windows.Forms.Button();
-            this.button3 = new System.Windows.Forms.Button();
-            this.button4 = new System.Windows.Forms.Button();
+            this.btnSave = new System.Windows.Forms.Button();
+            this.btnClose = new System.Windows.Forms.Button();
+            this.btnFind = new System.Windows.Forms.Button();
             ((System.ComponentModel.ISupportInitialize)(this.dataGridView1)).BeginInit();
             this.SuspendLayout();
             // 
@@ -232,15 +229,15 @@ namespace ZalneLia.Forms
             this.txtSearch.TabIndex = 4;
             this.txtSearch.TextChanged += new System.EventHandler(this.txtSearch_TextChanged);
             // 
-            // button1
+            // btnAssign
             // 
-            this.button1.Location = new System.Drawing.Point(32, 203);
-            this.button1.Name = "button1";
-            this.button1.Size = new System.Drawing.Size(75, 23);
-            this.button1.TabIndex = 5;
-            this.button1.Text = "Assign";
-            this.button1.UseVisualStyleBackColor = true;
-            this.button1.Click += new System.EventHandler(this.button1_Click);
+            this.btnAssign.Location = new System.Drawing.Point(32, 203);
+            this.btnAssign.Name = "btnAssign";
+            this.btnAssign.Size = new System.Drawing.Size(75, 23);
+            this.btnAssign.TabIndex = 5;
+            this.btnAssign.Text = "Assign";
+            this.btnAssign.UseVisualStyleBackColor = true;
+            this.btnAssign.Click += new System.EventHandler(this.btnAssign_Click);
             // 
             // dataGridView1
             // 
@@ -253,46 +250,46 @@ namespace ZalneLia.Forms
             this.dataGridView1.Size = new System.Drawing.Size(468, 181);
             this.dataGridView1.TabIndex = 16;
             // 
-            // button2
+            // btnSave
             // 
-            this.button2.Location = new System.Drawing.Point(326, 430);
-            this.button2.Name = "button2";
-            this.button2.Size = new System.Drawing.Size(75, 23);
-            this.button2.TabIndex = 17;
-            this.button2.Text = "Save";
-            this.button2.UseVisualStyleBackColor = true;
-            this.button2.Click += new System.EventHandler(this.button2_Click);
+            this.btnSave.Location = new System.Drawing.Point(326, 430);
+            this.btnSave.Name = "btnSave";
+            this.btnSave.Size = new System.Drawing.Size(75, 23);
+            this.btnSave.TabIndex = 17;
+            this.btnSave.Text = "Save";
+            this.btnSave.UseVisualStyleBackColor = true;
+            this.btnSave.Click += new System.EventHandler(this.btnSave_Click);
             // 
-            // button3
+            // btnClose
             // 
-            this.button3.Location = new System.Drawing.Point(407, 430);
-            this.button3.Name = "button3";
-            this.button3.Size = new System.Drawing.Size(75, 23);
-            this.button3.TabIndex = 18;
-            this.button3.Text = "Close";
-            this.button3.UseVisualStyleBackColor = true;
-            this.button3.Click += new System.EventHandler(this.button3_Click);
+            this.btnClose.Location = new System.Drawing.Point(407, 430);
+            this.btnClose.Name = "btnClose";
+            this.btnClose.Size = new System.Drawing.Size(75, 23);
+            this.btnClose.TabIndex = 18;
+            this.btnClose.Text = "Close";
+            this.btnClose.UseVisualStyleBackColor = true;
+            this.btnClose.Click += new System.EventHandler(this.btnClose_Click);
             // 
-            // button4
+            // btnFind
             // 
-            this.button4.Location = new System.Drawing.Point(344, 202);
-            this.button4.Name = "button4";
-            this.button4.Size = new System.Drawing.Size(75, 23);
-            this.button4.TabIndex = 19;
-            this.button4.Text = "Find";
-            this.button4.UseVisualStyleBackColor = true;
-            this.button4.Click += new System.EventHandler(this.button4_Click);
+            this.btnFind.Location = new System.Drawing.Point(344, 202);
+            this.btnFind.Name = "btnFind";
+            this.btnFind.Size = new System.Drawing.Size(75, 23);
+            this.btnFind.TabIndex = 19;
+            this.btnFind.Text = "Find";
+            this.btnFind.UseVisualStyleBackColor = true;
+            this.btnFind.Click += new System.EventHandler(this.btnFind_Click);
             // 
             // ViewSecurity
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(523, 465);
-            this.Controls.Add(this.button4);
-            this.Controls.Add(this.button3);
-            this.Controls.Add(this.button2);
+            this.Controls.Add(this.btnFind);
+            this.Controls.Add(this.btnClose);
+            this.Controls.Add(this.btnSave);
             this.Controls.Add(this.dataGridView1);
-            this.Controls.Add(this.button1);
+            this.Controls.Add(this.btnAssign);
             this.Controls.Add(this.txtSearch);
             this.Controls.Add(this.label2);
             this.Controls.Add(this.lstViews);

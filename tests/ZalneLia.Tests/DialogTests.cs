@@ -75,11 +75,11 @@ namespace ZalneLia.Tests
                     var list = Get<ListView>(form, "lstShortCuts");
                     form.BeginInvoke((Action)(() =>
                     {
-                        Get<Button>(form, "button2").PerformClick();
+                        Get<Button>(form, "btnDelete").PerformClick();
                         list.Items[0].Selected = true;
-                        Get<Button>(form, "button1").PerformClick();
+                        Get<Button>(form, "btnModify").PerformClick();
                         list.Items[0].Selected = true;
-                        Get<Button>(form, "button2").PerformClick();
+                        Get<Button>(form, "btnDelete").PerformClick();
                         done = list.Items.Count == 0;
                     }));
                 }
@@ -118,7 +118,7 @@ namespace ZalneLia.Tests
                     Set(form, "txtSharedFolder", shared);
                     Set(form, "txtConString", "Data Source=x;a:b");
                     Get<NumericUpDown>(form, "numViewType").Value = 2;
-                    Click(form, "button1");
+                    Click(form, "btnSave");
                 }
                 return null;
             });

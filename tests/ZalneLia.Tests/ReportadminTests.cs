@@ -296,7 +296,7 @@ namespace ZalneLia.Tests
                 Assert.Equal(new[] { ": Saved" }, SaveQuery(admin, "select * from Members m where m.Joined >= @Since", f =>
                 {
                     asked = f is ParamaterSqlRun;
-                    Field<Button>(f, "button1").PerformClick();
+                    Field<Button>(f, "btnOK").PerformClick();
                     return DialogResult.OK;
                 }));
                 Assert.True(asked);
@@ -381,8 +381,8 @@ namespace ZalneLia.Tests
                     Field<ListBox>(f, "lstUsers").SetSelected(0, true);
                     saved = Dialogs.Answer(() =>
                     {
-                        Field<Button>(f, "button1").PerformClick();
-                        Field<Button>(f, "button2").PerformClick();
+                        Field<Button>(f, "btnAssign").PerformClick();
+                        Field<Button>(f, "btnSave").PerformClick();
                     });
                     return DialogResult.Cancel;
                 });

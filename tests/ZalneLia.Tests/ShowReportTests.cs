@@ -455,7 +455,7 @@ namespace ZalneLia.Tests
             var messages = Dialogs.Answer(() => result = Database.TestQuery("Members", "Name", "", "m"), dialog =>
             {
                 var panel = (Panel)dialog.GetType().GetField("panel1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
-                var ok = (Button)dialog.GetType().GetField("button1", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
+                var ok = (Button)dialog.GetType().GetField("btnOK", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(dialog);
                 if (calls++ == 0)
                 {
                     asked = panel.Controls.Cast<Control>().Where(c => !(c is Label)).Select(c => c.Name).ToList();
