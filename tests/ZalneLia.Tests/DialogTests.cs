@@ -8,7 +8,7 @@ using Xunit;
 namespace ZalneLia.Tests
 {
     /// <summary>
-    /// The ribbon's dialogs run through ExcelApp: Modify (J6), Settings (J7), Enter key (J8), Register (J9), About (J11).
+    /// The ribbon's dialogs run through ExcelApp: Modify, Settings, Enter key, Register, About.
     /// </summary>
     public class DialogTests
     {
@@ -43,7 +43,7 @@ namespace ZalneLia.Tests
         }
 
         [Fact]
-        public void J6_ModifyOpensTheTemplateAndDeleteKeepsItsFile()
+        public void ModifyOpensTheTemplateAndDeleteKeepsItsFile()
         {
             ExcelApp app = Start();
             int shortcuts = -1;
@@ -96,7 +96,7 @@ namespace ZalneLia.Tests
         }
 
         [Fact]
-        public void J7_SettingsAreSavedAndReadBackAndCancelKeepsThem()
+        public void SettingsAreSavedAndReadBackAndCancelKeepsThem()
         {
             ExcelApp app = Start();
             var set = Properties.Settings.Default;
@@ -133,7 +133,7 @@ namespace ZalneLia.Tests
         }
 
         [Fact]
-        public void J8_EnterKeyKeepsTheKeyAndTheLicenceAndRefusesAnEmptyKey()
+        public void EnterKeyKeepsTheKeyAndTheLicenceAndRefusesAnEmptyKey()
         {
             ExcelApp app = Start();
             int step = 0;
@@ -152,7 +152,7 @@ namespace ZalneLia.Tests
         }
 
         [Fact]
-        public void J9_RegisterNeedsNameAndEmailAndKeepsTheLicence()
+        public void RegisterNeedsNameAndEmailAndKeepsTheLicence()
         {
             ExcelApp app = Start();
             int step = 0;
@@ -170,7 +170,7 @@ namespace ZalneLia.Tests
         }
 
         [Fact]
-        public void J11_AboutShowsVersionCompanyAndLicence()
+        public void AboutShowsVersionCompanyAndLicence()
         {
             ExcelApp app = Start();
             string product = null, company = null;

@@ -13,7 +13,7 @@ using ZalneLia.Properties;
 namespace ZalneLia.Tests
 {
     /// <summary>
-    /// Report admin (J12-J17): ExcelApp.MyReports over the SQL Server stand-in, the form filled as a user would.
+    /// Report admin: ExcelApp.MyReports over the SQL Server stand-in, the form filled as a user would.
     /// </summary>
     public class ReportadminTests
     {
@@ -123,7 +123,7 @@ namespace ZalneLia.Tests
         }
 
         [Fact]
-        public void J12_ViewsOfTheLoginUnlessAdminPasswordGiven_OpenOne()
+        public void ViewsOfTheLoginUnlessAdminPasswordGiven_OpenOne()
         {
             ExcelApp app = Start();
             string shared = Settings.Default.SharedFolder;
@@ -160,7 +160,7 @@ namespace ZalneLia.Tests
         }
 
         [Fact]
-        public void J13_NewViewWithQueryDataset_OpensAndPreviews()
+        public void NewViewWithQueryDataset_OpensAndPreviews()
         {
             ExcelApp app = Start();
             Admin(app, admin =>
@@ -197,7 +197,7 @@ namespace ZalneLia.Tests
         }
 
         [Fact]
-        public void J14_StoredProcedureDatasetWithParameters()
+        public void StoredProcedureDatasetWithParameters()
         {
             ExcelApp app = Start();
             Admin(app, admin =>
@@ -225,7 +225,7 @@ namespace ZalneLia.Tests
         }
 
         [Fact]
-        public void J15_FieldsRenameCustomAliasHideAddAndTest()
+        public void FieldsRenameCustomAliasHideAddAndTest()
         {
             ExcelApp app = Start();
             Admin(app, admin =>
@@ -259,7 +259,7 @@ namespace ZalneLia.Tests
         }
 
         [Fact]
-        public void J16_ParametersAddExistsAndEdit_ListValuesLoadedByTheViewWindow()
+        public void ParametersAddExistsAndEdit_ListValuesLoadedByTheViewWindow()
         {
             ExcelApp app = Start();
             Admin(app, admin =>
@@ -354,7 +354,7 @@ namespace ZalneLia.Tests
         }
 
         [Fact]
-        public void J17_SecurityPasswordUsersOnOffAndViewsAssigned()
+        public void SecurityPasswordUsersOnOffAndViewsAssigned()
         {
             ExcelApp app = Start();
             XMLDataObject.SaveReport(Settings.Default.SharedFolder, "Members");

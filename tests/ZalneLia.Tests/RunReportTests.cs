@@ -7,7 +7,7 @@ namespace ZalneLia.Tests
     public class RunReportTests
     {
         /// <summary>
-        /// J23: a query is imported into a new sheet with headers, rows, marker cells, frozen header and table style.
+        /// a query is imported into a new sheet with headers, rows, marker cells, frozen header and table style.
         /// </summary>
         [Fact]
         public void RunReport_FillsSheetAsTable()

@@ -14,7 +14,7 @@ using Excel = Microsoft.Office.Interop.Excel;
 namespace ZalneLia.Tests
 {
     /// <summary>
-    /// The view window (J18-J28): a view opened through ExcelApp.OpenReport, its controls filled and its buttons clicked.
+    /// The view window: a view opened through ExcelApp.OpenReport, its controls filled and its buttons clicked.
     /// </summary>
     public class ShowReportTests : IDisposable
     {
@@ -91,28 +91,28 @@ namespace ZalneLia.Tests
             TestEnvironment.WaitForBackground();
         }
 
-        T F<T>(string name)
+        T Field<T>(string name)
         {
             return (T)typeof(ShowReport).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
         }
 
         List<string> Click(string button, Func<Form, DialogResult?> handler = null, DialogResult answer = DialogResult.No)
         {
-            return Dialogs.Answer(() => F<Button>(button).PerformClick(), handler, answer);
+            return Dialogs.Answer(() => Field<Button>(button).PerformClick(), handler, answer);
         }
 
         /// <summary>
         /// The control ParametersAdd made for a parameter (to: the second of a range).
         /// </summary>
-        Control P(string name, bool to = false)
+        Control ParameterControl(string name, bool to = false)
         {
-            return F<TableLayoutPanel>("tableLayoutPanel1").Controls.Cast<Control>()
+            return Field<TableLayoutPanel>("tableLayoutPanel1").Controls.Cast<Control>()
                 .FirstOrDefault(c => c.Name.StartsWith(name + "_CTRL_" + (to ? "_1" : "")) && (to || !c.Name.Contains("_CTRL__1")));
         }
 
         string[] Items(string list)
         {
-            var control = F<Control>(list);
+            var control = Field<Control>(list);
             IEnumerable<object> items = control is ListBox ? ((ListBox)control).Items.Cast<object>() : ((ComboBox)control).Items.Cast<object>();
             return items.Select(item => item is MainData ? ((MainData)item).Name : item.ToString()).ToArray();
         }
@@ -139,17 +139,17 @@ namespace ZalneLia.Tests
 
         DataTable Grid()
         {
-            return (DataTable)F<DataGridView>("dataGridView1").DataSource;
+            return (DataTable)Field<DataGridView>("dataGridView1").DataSource;
         }
 
         [Fact]
-        public void J18_PickFieldsAndSumFields()
+        public void PickFieldsAndSumFields()
         {
             Assert.Empty(Open(QueryView("select * from Members", "")));
             Assert.Equal("Members", form.Text);
             Assert.Equal(new[] { "MemberId", "Name", "City", "Joined", "Fee" }, Items("cbMasterBase"));
-            var master = F<ListBox>("cbMasterBase");
-            var selected = F<ListBox>("lstSelected");
+            var master = Field<ListBox>("cbMasterBase");
+            var selected = Field<ListBox>("lstSelected");
 
             Select(master, "Name", "City");
             Click("btnRight");
@@ -181,24 +181,24 @@ namespace ZalneLia.Tests
             Assert.Equal(",Aalborg,Aarhus,Odense", Preview("City"));
             var sums = Grid().Rows.Cast<DataRow>().ToDictionary(r => r["City"].ToString(), r => Convert.ToDecimal(r["Fee"]));
             Assert.Equal(new Dictionary<string, decimal> { { "Aarhus", 750.5m }, { "Odense", 750.5m }, { "Aalborg", 600m }, { "", 450m } }, sums);
-            Select(F<ListBox>("combosum"), "Fee");
+            Select(Field<ListBox>("combosum"), "Fee");
             Click("Rmv");
             Assert.Empty(Items("combosum"));
             Assert.Equal(",Aalborg,Aarhus,Aarhus,Odense,Odense", Preview("City"));
         }
 
         [Fact]
-        public void J19_FieldParameters_TextFormsNumberDateRangeLists_Defaults_AndJ22ShowSql()
+        public void FieldParameters_TextFormsNumberDateRangeLists_Defaults_AndShowSql()
         {
             Assert.Empty(Open(QueryView("select * from Members", Par("Name", 1, "System.String") + Par("MemberId", 0, "System.Int32")
                 + Par("Joined", 3, "System.DateTime", "range required")
                 + Par("City", 2, "System.String", "", 1, 1, Labels("AvaiableFields", "Aarhus", "Odense", "Aalborg") + Labels("DefaultFields", "Odense")))));
             Click("btnRightAll");
-            var city = (ComboBox)P("City");
+            var city = (ComboBox)ParameterControl("City");
             Assert.Equal("Odense", ((MainData)city.SelectedItem).Value);
-            Assert.IsType<DateTimePicker>(P("Joined", true));
-            ((DateTimePicker)P("Joined")).Value = new DateTime(2010, 1, 1);
-            ((DateTimePicker)P("Joined", true)).Value = new DateTime(2020, 12, 31);
+            Assert.IsType<DateTimePicker>(ParameterControl("Joined", true));
+            ((DateTimePicker)ParameterControl("Joined")).Value = new DateTime(2010, 1, 1);
+            ((DateTimePicker)ParameterControl("Joined", true)).Value = new DateTime(2020, 12, 31);
             Assert.Equal("2,5", Preview());
 
             string sql = null;
@@ -210,15 +210,15 @@ namespace ZalneLia.Tests
             city.SelectedIndex = 0;
             Assert.Equal("1,3", Preview());
             city.SelectedIndex = -1;
-            ((DateTimePicker)P("Joined")).Value = new DateTime(2014, 1, 1);
+            ((DateTimePicker)ParameterControl("Joined")).Value = new DateTime(2014, 1, 1);
             Assert.Equal("3,4,5,6", Preview());
-            ((DateTimePicker)P("Joined")).Value = new DateTime(2010, 1, 1);
+            ((DateTimePicker)ParameterControl("Joined")).Value = new DateTime(2010, 1, 1);
             foreach (var test in new[] { "Name=Bo Jensen=2", "Name=!Bo Jensen=1,3,4,5,6", "Name=E*=5", "Name=Anna Holm,Dorte Lund=1,4",
                 "Name=Carl O'Neil=3", "MemberId=<3=1,2", "MemberId=>4=5,6", "MemberId=2..4=2,3,4", "MemberId=1,6=1,6" })
             {
                 string[] parts = test.Split('=');
-                P("Name").Text = P("MemberId").Text = "";
-                P(parts[0]).Text = parts[1];
+                ParameterControl("Name").Text = ParameterControl("MemberId").Text = "";
+                ParameterControl(parts[0]).Text = parts[1];
                 Assert.Equal(parts[2], Preview());
             }
 
@@ -228,40 +228,40 @@ namespace ZalneLia.Tests
                 + Par("Ids", 0, "System.Int32", "multiple", 1, 0, Labels("AvaiableFields", "2", "none")),
                 DataSet("Cities", "select distinct City from Members where City is not null order by City") + DataSet("Home", "select 'Odense' as City"))));
             Click("btnRightAll");
-            var towns = (ListBox)P("Towns");
+            var towns = (ListBox)ParameterControl("Towns");
             Assert.Equal(new[] { "Aalborg", "Aarhus", "Odense" }, towns.Items.Cast<MainData>().Select(m => m.Name));
             Assert.Equal(new[] { "Odense" }, towns.SelectedItems.Cast<MainData>().Select(m => m.Value));
             Assert.Equal("2,5", Preview());
-            Select((ListBox)P("Ids"), "none");
+            Select((ListBox)ParameterControl("Ids"), "none");
             Assert.Equal("2,5", Preview());
             Select(towns, "Aarhus", "Aalborg");
             Assert.Equal("1,3,4", Preview());
         }
 
         [Fact]
-        public void J19_SqlVariables_NumberTextDateWithIsNullAndList()
+        public void SqlVariables_NumberTextDateWithIsNullAndList()
         {
             Assert.Empty(Open(QueryView("select * from Members where Fee >= @MinFee and City in (@Town) and (@Since = '' or Joined >= @Since) and MemberId in (@Ids)",
                 Par("MinFee", -1, "Number") + Par("Town", -1, "Text") + Par("Since", -1, "Date/Time")
                 + Par("Ids", -1, "Number", "multiple", 1, 0, Labels("AvaiableFields", "1", "2", "3", "4", "5")))));
             Click("btnRightAll");
-            var since = (DateTimePicker)P("Since");
-            var isNull = F<TableLayoutPanel>("tableLayoutPanel1").Controls.OfType<CheckBox>().Single();
+            var since = (DateTimePicker)ParameterControl("Since");
+            var isNull = Field<TableLayoutPanel>("tableLayoutPanel1").Controls.OfType<CheckBox>().Single();
             Assert.Equal(new object[] { "IsNull", true, false }, new object[] { isNull.Text, isNull.Checked, since.Enabled });
-            P("MinFee").Text = "450";
-            P("Town").Text = "Aarhus,Odense";
-            Select((ListBox)P("Ids"), "1", "2", "3", "4", "5");
+            ParameterControl("MinFee").Text = "450";
+            ParameterControl("Town").Text = "Aarhus,Odense";
+            Select((ListBox)ParameterControl("Ids"), "1", "2", "3", "4", "5");
             Assert.Equal("1,2", Preview());
             isNull.Checked = false;
             since.Value = new DateTime(2013, 1, 1);
             Assert.Equal("2", Preview());
-            P("Town").Text = "A*";
+            ParameterControl("Town").Text = "A*";
             Assert.Equal("4", Preview());
-            P("Town").Text = "*se";
+            ParameterControl("Town").Text = "*se";
             Assert.Equal("2", Preview());
-            P("Town").Text = "Odense";
-            P("MinFee").Text = "300";
-            Select((ListBox)P("Ids"), "5");
+            ParameterControl("Town").Text = "Odense";
+            ParameterControl("MinFee").Text = "300";
+            Select((ListBox)ParameterControl("Ids"), "5");
             Assert.Equal("5", Preview());
         }
 
@@ -269,25 +269,25 @@ namespace ZalneLia.Tests
         /// Fields as the admin saves them: an empty or no Alias, custom expressions over columns of both tables.
         /// </summary>
         [Fact]
-        public void J18_SumsAndGroupsOfCustomAndAliasedFields_AndACountOverAFieldList()
+        public void SumsAndGroupsOfCustomAndAliasedFields_AndACountOverAFieldList()
         {
             Assert.Empty(Open("<Data><DataSet Name=\"Pays\" IsText=\"True\"><Query>select * from Members m join Payments p on p.MemberId = m.MemberId</Query>"
                 + "<StoredProcedure Name=\"\" /><DataSource /><DataFields><City Name=\"City\" Alias=\"\">System.String</City><Fee Name=\"Fee\" Alias=\"m\">System.Decimal</Fee>"
                 + "<Amount Name=\"Amount\">System.Decimal</Amount><Balance Name=\"Balance\" Custom=\"Fee - Amount\" Alias=\"\">System.String</Balance>"
                 + "<Twice Name=\"Twice\" Custom=\"Amount * 2\" Alias=\"\">System.String</Twice></DataFields></DataSet>" + Par("City", 0, "System.String") + "</Data>"));
-            var selected = F<ListBox>("lstSelected");
-            Select(F<ListBox>("cbMasterBase"), "City", "Balance", "Twice");
+            var selected = Field<ListBox>("lstSelected");
+            Select(Field<ListBox>("cbMasterBase"), "City", "Balance", "Twice");
             Click("btnRight");
             Select(selected, "Twice");
             Click("Add");
-            P("City").Text = "Odense";
+            ParameterControl("City").Text = "Odense";
             Assert.Equal("200,601,900", Preview("Twice"));
             foreach (string field in new[] { "City", "Balance" })
             {
                 Select(selected, field);
                 Click("btnLeft");
             }
-            P("City").Text = "";
+            ParameterControl("City").Text = "";
             Assert.Equal("5302", Preview("Twice"));
 
             var s = Properties.Settings.Default;
@@ -298,23 +298,23 @@ namespace ZalneLia.Tests
         }
 
         [Fact]
-        public void J20_ParametersFromSelectedFields_AndTheirRemoval()
+        public void ParametersFromSelectedFields_AndTheirRemoval()
         {
             Assert.Empty(Open(QueryView("select * from Members", "")));
             Click("btnRightAll");
-            Select(F<ListBox>("lstSelected"), "City");
+            Select(Field<ListBox>("lstSelected"), "City");
             Click("btnParameters");
-            P("Dynamic_1").Text = "Odense";
+            ParameterControl("Dynamic_1").Text = "Odense";
             Assert.Equal("2,5", Preview());
-            Button remove = F<TableLayoutPanel>("tableLayoutPanel1").Controls.OfType<Button>().Single();
+            Button remove = Field<TableLayoutPanel>("tableLayoutPanel1").Controls.OfType<Button>().Single();
             Assert.Equal(new[] { "Remove Parameter: Are you sure you want to remove the parameter (City)" },
                 Dialogs.Answer(() => remove.PerformClick(), null, DialogResult.Yes));
-            Assert.Null(P("Dynamic_1"));
+            Assert.Null(ParameterControl("Dynamic_1"));
             Assert.Equal("1,2,3,4,5,6", Preview());
         }
 
         [Fact]
-        public void J21_PreviewOfAStoredProcedureView_WithIsNullDate()
+        public void PreviewOfAStoredProcedureView_WithIsNullDate()
         {
             // The DataSource as spRecordSet.RunSpShema builds it from SQL Server's schema of the procedure
             string source = "SET NOCOUNT ON;\nDeclare @tablevar1 TABLE (\nMemberId  Int,\nName  NVarChar (250),\nJoined  DateTime,\nFee  Decimal (18,5),\nPaidTotal  Decimal (18,5));";
@@ -325,31 +325,31 @@ namespace ZalneLia.Tests
                 + "<DataSource><![CDATA[" + source + "]]></DataSource>" + Fields(fields) + "</DataSet>" + parameters + "</Data>";
             Open(fees(Par("Koerselsdato", -1, "Date/Time") + Par("PeriodeValg", -1, "Number", "required")));
             Click("btnRightAll");
-            P("PeriodeValg").Text = "0";
+            ParameterControl("PeriodeValg").Text = "0";
             Assert.Equal("", Preview());
-            F<TableLayoutPanel>("tableLayoutPanel1").Controls.OfType<CheckBox>().Single().Checked = false;
-            ((DateTimePicker)P("Koerselsdato")).Value = new DateTime(2015, 9, 15);
+            Field<TableLayoutPanel>("tableLayoutPanel1").Controls.OfType<CheckBox>().Single().Checked = false;
+            ((DateTimePicker)ParameterControl("Koerselsdato")).Value = new DateTime(2015, 9, 15);
             Assert.Equal("1,2,3,4", Preview());
             Assert.Equal(new[] { 450m, 450m, 300.5m, 600m }, Grid().Rows.Cast<DataRow>().Select(r => Convert.ToDecimal(r["PaidTotal"], CultureInfo.InvariantCulture)));
-            P("PeriodeValg").Text = "1";
+            ParameterControl("PeriodeValg").Text = "1";
             Assert.Equal("1,2,4", Preview());
 
             // An optional list passes its selected item's value, not its label
             Open(fees(Par("Koerselsdato", -1, "Date/Time", "required") + Par("PeriodeValg", -1, "Number", "", 1, 0,
                 "<AvaiableFields Dataset=\"False\"><LableFields Value=\"0\" Label=\"Whole year\" /></AvaiableFields>")));
             Click("btnRightAll");
-            ((DateTimePicker)P("Koerselsdato")).Value = new DateTime(2015, 9, 15);
-            ((ComboBox)P("PeriodeValg")).SelectedIndex = 0;
+            ((DateTimePicker)ParameterControl("Koerselsdato")).Value = new DateTime(2015, 9, 15);
+            ((ComboBox)ParameterControl("PeriodeValg")).SelectedIndex = 0;
             Assert.Equal("1,2,3,4", Preview());
         }
 
         [Fact]
-        public void J23_ImportIntoASheet()
+        public void ImportIntoASheet()
         {
             Assert.Empty(Open(QueryView("select * from Members", Par("City", 2, "System.String"))));
-            Select(F<ListBox>("cbMasterBase"), "Name", "City");
+            Select(Field<ListBox>("cbMasterBase"), "Name", "City");
             Click("btnRight");
-            P("City").Text = "Odense";
+            ParameterControl("City").Text = "Odense";
             Assert.Empty(Click("btnImport"));
             Assert.True(form.IsDisposed);
             var ws = (Excel.Worksheet)excel.Worksheets[2];
@@ -362,13 +362,13 @@ namespace ZalneLia.Tests
         }
 
         [Fact]
-        public void J24_Templates_J25_QuickListAndShortcut_J26_J27_GoldAndSilverJobsUnderBronze()
+        public void Templates_QuickListAndShortcut_GoldAndSilverFeaturesRefusedUnderBronze()
         {
             Assert.Empty(Open(QueryView("select * from Members", Par("Name", 1, "System.String"))));
             Click("btnRightAll");
-            P("Name").Text = "Bo Jensen";
-            var name = F<TextBox>("ttReportName");
-            var list = F<ComboBox>("cmbReport");
+            ParameterControl("Name").Text = "Bo Jensen";
+            var name = Field<TextBox>("ttReportName");
+            var list = Field<ComboBox>("cmbReport");
             foreach (string template in new[] { "A", "B" })
             {
                 name.Text = template;
@@ -382,11 +382,11 @@ namespace ZalneLia.Tests
 
             // Selecting a template restores its fields and values
             Click("btnClear");
-            P("Name").Text = "";
+            ParameterControl("Name").Text = "";
             list.SelectedIndex = 0;
             list.SelectedItem = "A";
             Assert.Equal(new[] { "MemberId", "Name", "City", "Joined", "Fee" }, Items("lstSelected"));
-            Assert.Equal("Bo Jensen", P("Name").Text);
+            Assert.Equal("Bo Jensen", ParameterControl("Name").Text);
 
             list.SelectedItem = "B";
             Assert.Empty(Click("btnDeleteTemplate"));
@@ -404,10 +404,10 @@ namespace ZalneLia.Tests
             Assert.Equal(new[] { "Template Loaded: Template (" + mailed + ") is loaded and is now in the list" }, messages);
             Assert.Equal(new[] { "A", "Mailed", "Select" }, Items("cmbReport").OrderBy(t => t));
 
-            // J25: the quick list and the Custom views shortcut
-            F<CheckBox>("chkQuickList").Checked = true;
+            // the quick list and the Custom views shortcut
+            Field<CheckBox>("chkQuickList").Checked = true;
             Assert.Equal(view + ";", Properties.Settings.Default.ShortCuts);
-            F<CheckBox>("chkQuickList").Checked = false;
+            Field<CheckBox>("chkQuickList").Checked = false;
             Assert.Equal("", Properties.Settings.Default.ShortCuts);
             list.SelectedItem = "A";
             Assert.Equal(new[] { "Save: Template Saved in Custom view on ZalneLia Start Menu" }, Click("btnShortcut"));
@@ -416,30 +416,30 @@ namespace ZalneLia.Tests
             Assert.Contains("[Name] = 'Bo Jensen'", (string)shortcut.Element("Query"));
             Assert.Equal(new[] { view + ";", "", "TempShortCuts" }, ribbon);
 
-            // J26, J27: sending a template (Gold) and an Excel data connection (not Bronze) end at the licence check
+            // sending a template (Gold) and an Excel data connection (not Bronze) end at the licence check
             Assert.Equal(new[] { "Upgrade: In Bronze version you can not share userdefined reports. Upgrade ?" }, Click("btnSend"));
             Assert.Equal(new[] { "Upgrade: In Bronze version you can not save to Excel data connection. Upgrade ?" }, Click("btnExcelData"));
             Assert.Equal(0, excel.ActiveWorkbook.Connections.Count);
         }
 
         [Fact]
-        public void J28_MistakesTheWindowChecks()
+        public void MistakesTheWindowChecks()
         {
             Assert.Empty(Open(QueryView("select * from Members", Par("Name", 1, "System.String", "required") + Par("MemberId", 0, "System.Int32", "required"))));
             Assert.Equal(new[] { "Error: Please select some fields" }, Click("btnPreview"));
             Click("btnRightAll");
             Assert.Equal(new[] { "Error: The field must not be empty" }, Click("btnPreview"));
-            Assert.Equal(Color.Red, P("Name").BackColor);
-            P("Name").Text = "Bo Jensen";
-            P("MemberId").Text = "two";
+            Assert.Equal(Color.Red, ParameterControl("Name").BackColor);
+            ParameterControl("Name").Text = "Bo Jensen";
+            ParameterControl("MemberId").Text = "two";
             Assert.Equal(new[] { "Error: The field must be Numeric" }, Click("btnImport"));
-            Assert.Equal(Color.Red, P("MemberId").BackColor);
-            P("MemberId").Text = "2";
+            Assert.Equal(Color.Red, ParameterControl("MemberId").BackColor);
+            ParameterControl("MemberId").Text = "2";
             Assert.Equal("2", Preview());
         }
 
         /// <summary>
-        /// Testing a field (J15) on a query with SQL variables asks for the values of those the query uses.
+        /// Testing a field on a query with SQL variables asks for the values of those the query uses.
         /// </summary>
         [Fact]
         public void TestQuery_AsksForTheSqlVariablesTheQueryUses()

@@ -12,7 +12,7 @@ using Excel = Microsoft.Office.Interop.Excel;
 namespace ZalneLia.Tests
 {
     /// <summary>
-    /// The start and the ribbon (J1, J3, J4, J5, J10) and ExcelApp's calls (J29, J30), driven through SharedAddin as Excel's host does.
+    /// The start and the ribbon and ExcelApp's calls, driven through SharedAddin as Excel's host does.
     /// </summary>
     public class StartTests
     {
@@ -75,7 +75,7 @@ namespace ZalneLia.Tests
         }
 
         [Fact]
-        public void J1_StartMakesFirstRunFilesAndShowsRibbon_AndKeepsWhatAnEarlierStartLeft()
+        public void StartMakesFirstRunFilesAndShowsRibbon_AndKeepsWhatAnEarlierStartLeft()
         {
             TestEnvironment.Reset();
             Directory.Delete(TestEnvironment.AppData, true);
@@ -112,7 +112,7 @@ namespace ZalneLia.Tests
         }
 
         [Fact]
-        public void J3_ViewsMenuOpensAQuickListedView()
+        public void ViewsMenuOpensAQuickListedView()
         {
             TestEnvironment.Reset();
             Start();
@@ -130,7 +130,7 @@ namespace ZalneLia.Tests
         }
 
         [Fact]
-        public void J4_J5_CustomViewRunsIntoItsSheet_AndRefreshRunsItAgainFromTheSettings()
+        public void CustomViewRunsIntoItsSheet_AndRefreshRunsItAgainFromTheSettings()
         {
             TestEnvironment.Reset();
             Start();
@@ -160,7 +160,7 @@ namespace ZalneLia.Tests
         }
 
         [Fact]
-        public void J10_HelpSaysTheHelpFileIsMissing()
+        public void HelpSaysTheHelpFileIsMissing()
         {
             TestEnvironment.Reset();
             Start();
@@ -170,7 +170,7 @@ namespace ZalneLia.Tests
         }
 
         [Fact]
-        public void J29_RunReportSpPassesTheValuesToTheProcedure_AndShowsAFailure()
+        public void RunReportSpPassesTheValuesToTheProcedure_AndShowsAFailure()
         {
             TestEnvironment.Reset();
             Start();
@@ -191,7 +191,7 @@ namespace ZalneLia.Tests
         }
 
         [Fact]
-        public void J30_SettingsCallsUpdateTheRibbon()
+        public void SettingsCallsUpdateTheRibbon()
         {
             TestEnvironment.Reset();
             Start();
