@@ -14,21 +14,21 @@ namespace ZalneLia
 
         #region Functions
 
-        private static string RunSql(string sql,string SQLTXT)
+        private static string RunSql(string column, string query)
         {
             var strbuilder = new StringBuilder();
             string ConnectionString = Properties.Settings.Default.UseConncetionString ? Properties.Settings.Default.ConString : Helper.GetConnectionStringReader(Properties.Settings.Default.ServerName , Properties.Settings.Default.DatabaseName , Properties.Settings.Default.Trusted , Properties.Settings.Default.DBUname , Properties.Settings.Default.DBPwd );
             using (var connection = new SqlConnection(ConnectionString))
             {
 
-                var cmd = new SqlCommand(SQLTXT, connection);
+                var cmd = new SqlCommand(query, connection);
                 cmd.CommandType = CommandType.Text;
                 connection.Open();
                 var reader = cmd.ExecuteReader(CommandBehavior.CloseConnection);
                 strbuilder.Append("(");
                 while (reader.Read() == true)
                 {
-                    strbuilder.Append(" " + sql + "='" + reader[0].ToString().Replace("'", "''") + "' OR");
+                    strbuilder.Append(" " + column + "='" + reader[0].ToString().Replace("'", "''") + "' OR");
 
                 }
 
@@ -92,10 +92,10 @@ namespace ZalneLia
             foreach (var item in Viewer.SavedFields.Where(val => val.Value.StartsWith("dim")).OrderBy(val => val.Value))
             {
 
-                var typee = item.Value.Substring(0, item.Value.IndexOf(":"));
-                if (typee != previous)
+                var dimension = item.Value.Substring(0, item.Value.IndexOf(":"));
+                if (dimension != previous)
                 {
-                    previous = typee;
+                    previous = dimension;
                     strbuilder.AppendLine(BuildJoin(item));
                 }
             }
@@ -127,10 +127,10 @@ namespace ZalneLia
             foreach (var item in Viewer.SavedFields.Where(val => val.Value.StartsWith("dim")).OrderBy(val => val.Value))
             {
 
-                var typee = item.Value.Substring(0, item.Value.IndexOf(":"));
-                if (typee != previous)
+                var dimension = item.Value.Substring(0, item.Value.IndexOf(":"));
+                if (dimension != previous)
                 {
-                    previous = typee;
+                    previous = dimension;
                     strbuilder.AppendLine(BuildWhereClause(item));
                 }
             }
@@ -177,8 +177,8 @@ namespace ZalneLia
                     else if (item.Tag.ToString() == "5_ACCOUNTNUM")
                     {
                         Querybuild = "exec spo.SPOReportList '" + item.Text.Replace("'", "''") + ";spo.dimAccount;ACCOUNTNUM;;1'";
-                        var test = RunSql("LedgerTrans.ACCOUNTNUM", Querybuild);
-                        if (test.Length > 0) strbuilder.AppendLine(" and " + test);
+                        var condition = RunSql("LedgerTrans.ACCOUNTNUM", Querybuild);
+                        if (condition.Length > 0) strbuilder.AppendLine(" and " + condition);
                     }
                     //Vendor
                     else if (item.Tag.ToString() == "6_VENDOR") strbuilder.AppendLine(" and t2.[VENDOR ACCOUNT] Like '%" + item.Text.Replace("'", "''") + "%'");
@@ -213,8 +213,7 @@ namespace ZalneLia
 
         private static string BuildWhereClause(MainData data)
         {
-            string cc = "";
-            return cc;
+            return "";
         }
 
         private static string BuildJoin(MainData data)
@@ -253,10 +252,10 @@ namespace ZalneLia
 
         private static string BuildInvoiceJoin()
         {
-            string stringbuilder = "\nleft outer join (select distinct voucher as voucherWF, companykey, [VENDOR ACCOUNT], [VENDOR NAME], INVOICE from spo.factWORKFLOWTABLE where STATE_TASK_NAME in (\n";
-            stringbuilder += "'Approved', 'Final', 'Payment', 'Payment journal')) as t2 \n";
-            stringbuilder += " on t2.VOUCHERWF = LedgerTrans.VOUCHER and t2.CompanyKEY = LedgerTrans.CompanyKEY\n";
-            return stringbuilder;
+            string join = "\nleft outer join (select distinct voucher as voucherWF, companykey, [VENDOR ACCOUNT], [VENDOR NAME], INVOICE from spo.factWORKFLOWTABLE where STATE_TASK_NAME in (\n";
+            join += "'Approved', 'Final', 'Payment', 'Payment journal')) as t2 \n";
+            join += " on t2.VOUCHERWF = LedgerTrans.VOUCHER and t2.CompanyKEY = LedgerTrans.CompanyKEY\n";
+            return join;
         }
 
         private static string GetField(MainData data)
@@ -311,8 +310,7 @@ namespace ZalneLia
                 objectname = "coalesce(t2.INVOICE, LedgerTrans.VOUCHER)";
             }
 
-            string objectbuild = objectname + field + " as [" + QuoteName(data.Name) + "]";
-            return objectbuild;
+            return objectname + field + " as [" + QuoteName(data.Name) + "]";
         }
 
         private static string QuoteName(string name)

@@ -149,7 +149,7 @@ namespace ZalneLia
 
             foreach (var item in selections)
             {
-                txt = xmlbuilder.OriginalMapper.First(dwh => dwh.Name.Equals(item)).Value;
+                txt = xmlbuilder.OriginalMapper.First(field => field.Name.Equals(item)).Value;
 
                 fieldelement = xmlbuilder.GetFieldElement(txt);
 
@@ -192,9 +192,9 @@ namespace ZalneLia
             foreach (var item in selections)
             {
 
-                string freeChar = "]";
-                string freeChar1 = "[";
-                string txt = xmlbuilder.OriginalMapper.First(dwh => dwh.Name.Equals(item)).Value;
+                string closeBracket = "]";
+                string openBracket = "[";
+                string txt = xmlbuilder.OriginalMapper.First(field => field.Name.Equals(item)).Value;
 
 
                 XElement fieldelement = xmlbuilder.GetFieldElement(txt);
@@ -207,17 +207,17 @@ namespace ZalneLia
                 if (fieldelement.Attribute("Custom") != null && fieldelement.Attribute("Custom").Value.Trim().Length > 0)
                 {
                     Alias = "";
-                    freeChar = "";
-                    freeChar1 = "";
+                    closeBracket = "";
+                    openBracket = "";
                     txt = "(" + fieldelement.Attribute("Custom").Value + ")";
                 }
                 if (SumField.Contains(item))
                 {
-                    extraQuery = extraQuery + " SUM(" + Alias + freeChar1 + txt + freeChar + ") as " +" ["+ item +"] \n,";
+                    extraQuery = extraQuery + " SUM(" + Alias + openBracket + txt + closeBracket + ") as " +" ["+ item +"] \n,";
 
                 }
                 else
-                    extraQuery = extraQuery + " " + Alias + freeChar1 + txt + freeChar + " as " + " [" + item + "] \n,";
+                    extraQuery = extraQuery + " " + Alias + openBracket + txt + closeBracket + " as " + " [" + item + "] \n,";
 
             }
             if (extraQuery.Length > 0)
@@ -241,7 +241,7 @@ namespace ZalneLia
 
             foreach (var item in selections)
             {
-                string originalitem = XmlBuilder.Instance().OriginalMapper.First(dwh => dwh.Name.Equals(item)).Value;
+                string originalitem = XmlBuilder.Instance().OriginalMapper.First(field => field.Name.Equals(item)).Value;
                 XElement fieldelement = xmlbuilder.GetFieldElement(originalitem);
                 string custom = "";
 
@@ -340,11 +340,10 @@ namespace ZalneLia
         internal void CreateParameter(DateTimePicker dtimepicker, Control NextControl, string FieldName)
         {
             DateTime val = dtimepicker.Value;
-            string Controlname = NextControl != null ? NextControl.Name.Replace("_1", "") : "";
 
             XmlBuilder xmlbuilder = XmlBuilder.Instance();
 
-            string txt = xmlbuilder.OriginalMapper.First(dwh => dwh.Name.Equals(FieldName.Replace("_7_", " "))).Value;
+            string txt = xmlbuilder.OriginalMapper.First(field => field.Name.Equals(FieldName.Replace("_7_", " "))).Value;
 
             XElement fieldelement = xmlbuilder.GetFieldElement(txt);
             string Alias = "";
@@ -366,7 +365,7 @@ namespace ZalneLia
 
             XmlBuilder xmlbuilder = XmlBuilder.Instance();
 
-            string txt = xmlbuilder.OriginalMapper.First(dwh => dwh.Name.Equals(FieldName.Replace("_7_", " "))).Value;
+            string txt = xmlbuilder.OriginalMapper.First(field => field.Name.Equals(FieldName.Replace("_7_", " "))).Value;
 
             XElement fieldelement = xmlbuilder.GetFieldElement(txt);
             string Alias = "";
@@ -408,7 +407,7 @@ namespace ZalneLia
 
             XmlBuilder xmlbuilder = XmlBuilder.Instance();
 
-            string txt = xmlbuilder.OriginalMapper.First(dwh => dwh.Name.Equals(FieldName.Replace("_7_", " "))).Value;
+            string txt = xmlbuilder.OriginalMapper.First(field => field.Name.Equals(FieldName.Replace("_7_", " "))).Value;
 
             XElement fieldelement = xmlbuilder.GetFieldElement(txt);
             string Alias = "";
@@ -461,18 +460,14 @@ namespace ZalneLia
         }
         internal void CreateParameterQuery(TableLayoutPanel tableLayoutPanel1, int rowIndex, bool Preview)
         {
-            StringBuilder stroupdates = new StringBuilder();
+            StringBuilder declarations = new StringBuilder();
             dynamicvar.Clear();
             fixedData.Clear();
             string headerpart = "";
             if (tableLayoutPanel1.Controls.Count > 0)
             {
-                int counter = -1;
-                foreach (Control item in tableLayoutPanel1.Controls)
+                foreach (Control ic in tableLayoutPanel1.Controls)
                 {
-                    counter++;
-                    counter++;
-                    Control ic = item;
                     if (!(ic.Tag != null && !(ic.Tag is Control)) || ic.Name.StartsWith("Flexbtn_"))
                     {
 
@@ -502,153 +497,153 @@ namespace ZalneLia
                             else
                             {
                                 ic.Name = ic.Name.Replace("Number", "Int");
-                                List<int> tpmInt = new List<int>();
-                                List<string> tpm = new List<string>();
+                                List<int> intValues = new List<int>();
+                                List<string> values = new List<string>();
                                 if (ic.GetType().ToString().ToLower().EndsWith("picker"))
                                 {
-                                    stroupdates.Append("Declare " + controlname + " ");
-                                    stroupdates.AppendLine(" varchar(10);");
+                                    declarations.Append("Declare " + controlname + " ");
+                                    declarations.AppendLine(" varchar(10);");
                                     DateTime val = ((DateTimePicker)ic).Value;
 
-                                    string dummy = val.Date.Year + (val.Date.Month < 10 ? "0" + val.Date.Month.ToString() : val.Date.Month.ToString()) + (val.Date.Day < 10 ? "0" + val.Date.Day.ToString() : val.Date.Day.ToString());
+                                    string dateText = val.Date.Year + (val.Date.Month < 10 ? "0" + val.Date.Month.ToString() : val.Date.Month.ToString()) + (val.Date.Day < 10 ? "0" + val.Date.Day.ToString() : val.Date.Day.ToString());
                                     if (!((DateTimePicker)ic).Enabled)
-                                        dummy = "";
-                                    stroupdates.AppendLine("Set " + controlname + "='" + dummy + "';");
+                                        dateText = "";
+                                    declarations.AppendLine("Set " + controlname + "='" + dateText + "';");
                                 }
                                 else if (controlTYpe.ToLower().EndsWith("listbox") || controlTYpe.ToLower().EndsWith("combobox"))
                                 {
-                                    Control wdhthdl = null;
+                                    Control listControl = null;
                                     if (controlTYpe.ToLower().EndsWith("listbox"))
-                                        wdhthdl = (ListBox)ic;
+                                        listControl = (ListBox)ic;
                                     else
-                                        wdhthdl = (ComboBox)ic;
+                                        listControl = (ComboBox)ic;
 
                                     if (controlTYpe.ToLower().EndsWith("listbox"))
                                     {
-                                        foreach (var selectedItem in ((ListBox)wdhthdl).SelectedItems)
+                                        foreach (var selectedItem in ((ListBox)listControl).SelectedItems)
                                         {
                                             MainData entry = selectedItem as MainData;
 
-                                            if (wdhthdl.Name.IndexOf("Int") > 0)
+                                            if (listControl.Name.IndexOf("Int") > 0)
                                             {
                                                 if (Helper.IsNumeric(entry.Value))
-                                                    tpmInt.Add(Convert.ToInt32(entry.Value.Replace(",", ".")));
+                                                    intValues.Add(Convert.ToInt32(entry.Value.Replace(",", ".")));
                                             }
                                             else
-                                                tpm.Add(entry.Value);
+                                                values.Add(entry.Value);
                                         }
 
-                                        if (wdhthdl.Name.IndexOf("Int") > 0)
+                                        if (listControl.Name.IndexOf("Int") > 0)
                                         {
-                                            stroupdates.AppendLine(XMLDataObject.CreateTsqlParam(tpmInt, controlname));
+                                            declarations.AppendLine(XMLDataObject.CreateTsqlParam(intValues, controlname));
                                         }
                                         else
                                         {
-                                            stroupdates.AppendLine(XMLDataObject.CreateTsqlParam(tpm, controlname));
+                                            declarations.AppendLine(XMLDataObject.CreateTsqlParam(values, controlname));
                                         }
-                                        if (tpm.Count > 0 || tpmInt.Count > 0)
+                                        if (values.Count > 0 || intValues.Count > 0)
                                             mainQuery = mainQuery.Replace("in (" + controlname, "in (Select Value from " + controlname + "_tmp");
                                     }
                                     else
                                     {
                                         MainData comboItem = new MainData("", "");
 
-                                        if (((ComboBox)wdhthdl).SelectedItem != null)
-                                            comboItem = ((ComboBox)wdhthdl).SelectedItem as MainData;
-                                        if (wdhthdl.Name.IndexOf("Int") > 0)
+                                        if (((ComboBox)listControl).SelectedItem != null)
+                                            comboItem = ((ComboBox)listControl).SelectedItem as MainData;
+                                        if (listControl.Name.IndexOf("Int") > 0)
                                         {
                                             if (Helper.IsNumeric(comboItem.Value))
                                             {
-                                                stroupdates.Append("Declare " + controlname + " ");
-                                                stroupdates.AppendLine(" int;");
-                                                stroupdates.AppendLine("Set " + controlname + "=" + comboItem.Value + ";");
+                                                declarations.Append("Declare " + controlname + " ");
+                                                declarations.AppendLine(" int;");
+                                                declarations.AppendLine("Set " + controlname + "=" + comboItem.Value + ";");
                                             }
 
                                         }
                                         else
                                         {
-                                            stroupdates.Append("Declare " + controlname + " ");
-                                            stroupdates.AppendLine(" varchar(max);");
-                                            stroupdates.AppendLine("Set " + controlname + "='" + EscapeQuotes(comboItem.Value) + "';");
+                                            declarations.Append("Declare " + controlname + " ");
+                                            declarations.AppendLine(" varchar(max);");
+                                            declarations.AppendLine("Set " + controlname + "='" + EscapeQuotes(comboItem.Value) + "';");
                                         }
                                     }
                                 }
                                 else
                                 {
-                                    TextBox wdhthdl = (TextBox)ic;
+                                    TextBox textBox = (TextBox)ic;
 
                                     string singlequato = "'";
-                                    if (wdhthdl.Name.IndexOf("Int") > 0)
+                                    if (textBox.Name.IndexOf("Int") > 0)
                                         singlequato = "";
-                                    string inputText = singlequato.Length > 0 ? EscapeQuotes(wdhthdl.Text) : wdhthdl.Text;
+                                    string inputText = singlequato.Length > 0 ? EscapeQuotes(textBox.Text) : textBox.Text;
 
-                                    string tttt = "";
-                                    if (wdhthdl.Text.IndexOf("..") > 0 || wdhthdl.Text.StartsWith("!\"") || wdhthdl.Text.StartsWith("<") || wdhthdl.Text.StartsWith(">"))
+                                    string condition = "";
+                                    if (textBox.Text.IndexOf("..") > 0 || textBox.Text.StartsWith("!\"") || textBox.Text.StartsWith("<") || textBox.Text.StartsWith(">"))
                                     {
-                                        stroupdates.AppendLine("DECLARE " + controlname + (wdhthdl.Name.IndexOf("Int") > 0 ? " int;" : " varchar(MAX);"));
-                                        stroupdates.AppendLine("Set " + controlname + " = " + ((wdhthdl.Name.IndexOf("Int") > 0) ? " 0;" : "'----';"));
-                                        if (wdhthdl.Text.IndexOf("..") > 0)
-                                            tttt = " between " + RangeValues(inputText, singlequato) + " ";
-                                        else if (wdhthdl.Text.StartsWith("!\""))
+                                        declarations.AppendLine("DECLARE " + controlname + (textBox.Name.IndexOf("Int") > 0 ? " int;" : " varchar(MAX);"));
+                                        declarations.AppendLine("Set " + controlname + " = " + ((textBox.Name.IndexOf("Int") > 0) ? " 0;" : "'----';"));
+                                        if (textBox.Text.IndexOf("..") > 0)
+                                            condition = " between " + RangeValues(inputText, singlequato) + " ";
+                                        else if (textBox.Text.StartsWith("!\""))
                                         {
                                             string Exp = inputText.Replace("!", "").Replace("\"", "");
-                                            tttt = " <> " + QuoteValue(Exp, singlequato);
+                                            condition = " <> " + QuoteValue(Exp, singlequato);
                                         }
-                                        else if (wdhthdl.Text.StartsWith("<"))
+                                        else if (textBox.Text.StartsWith("<"))
                                         {
                                             string Exp = inputText.Replace("<", "");
-                                            tttt = " < " + QuoteValue(Exp, singlequato);
+                                            condition = " < " + QuoteValue(Exp, singlequato);
                                         }
-                                        else if (wdhthdl.Text.StartsWith(">"))
+                                        else if (textBox.Text.StartsWith(">"))
                                         {
                                             string Exp = inputText.Replace(">", "");
-                                            tttt = " > " + QuoteValue(Exp, singlequato);
+                                            condition = " > " + QuoteValue(Exp, singlequato);
                                         }
                                         if (mainQuery.IndexOf("in(" + controlname + ")") > 0)
-                                            mainQuery = mainQuery.Replace("in(" + controlname + ")", tttt);
+                                            mainQuery = mainQuery.Replace("in(" + controlname + ")", condition);
                                         else
                                             if (mainQuery.IndexOf("in (" + controlname + ")") > 0)
-                                            mainQuery = mainQuery.Replace("in (" + controlname + ")", tttt);
+                                            mainQuery = mainQuery.Replace("in (" + controlname + ")", condition);
                                         else
                                             MessageBox.Show("Please in the main query, write the in clause with no spaces see below\n IN(" + controlname + ") \n ", "Cannot parse SQL", MessageBoxButtons.OK, MessageBoxIcon.Error);
                                     }
-                                    else if (wdhthdl.Text.IndexOf(",") > 0)
+                                    else if (textBox.Text.IndexOf(",") > 0)
                                     {
-                                        tttt = "";
+                                        condition = "";
 
-                                        string[] test = wdhthdl.Text.Split(',');
+                                        string[] parts = textBox.Text.Split(',');
 
-                                        foreach (var part in test)
+                                        foreach (var part in parts)
                                         {
                                             if (part.Trim() == "")
                                                 continue;
-                                            if (wdhthdl.Name.IndexOf("Int") > 0)
+                                            if (textBox.Name.IndexOf("Int") > 0)
                                             {
                                                 if (Helper.IsNumeric(part))
-                                                    tpmInt.Add(Convert.ToInt32(part));
+                                                    intValues.Add(Convert.ToInt32(part));
                                             }
                                             else
-                                                tpm.Add(part);
+                                                values.Add(part);
                                         }
 
-                                        if (wdhthdl.Name.IndexOf("Int") > 0)
+                                        if (textBox.Name.IndexOf("Int") > 0)
                                         {
-                                            stroupdates.AppendLine(XMLDataObject.CreateTsqlParam(tpmInt, controlname));
+                                            declarations.AppendLine(XMLDataObject.CreateTsqlParam(intValues, controlname));
                                         }
                                         else
                                         {
-                                            stroupdates.AppendLine(XMLDataObject.CreateTsqlParam(tpm, controlname));
+                                            declarations.AppendLine(XMLDataObject.CreateTsqlParam(values, controlname));
                                         }
-                                        if (tpm.Count > 0 || tpmInt.Count > 0)
+                                        if (values.Count > 0 || intValues.Count > 0)
                                             mainQuery = mainQuery.Replace("in (" + controlname, "in (Select Value from " + controlname + "_tmp");
                                     }
                                     else
                                     {
                                         string param = inputText;
-                                        stroupdates.Append("Declare " + controlname + " ");
-                                        if (wdhthdl.Name.IndexOf("Int") > 0)
+                                        declarations.Append("Declare " + controlname + " ");
+                                        if (textBox.Name.IndexOf("Int") > 0)
                                         {
-                                            stroupdates.AppendLine(" int");
+                                            declarations.AppendLine(" int");
                                             if (param == "")
                                                 param = "null";
                                             else
@@ -656,12 +651,12 @@ namespace ZalneLia
                                         }
                                         else
                                         {
-                                            stroupdates.AppendLine(" varchar(max);");
+                                            declarations.AppendLine(" varchar(max);");
                                         }
 
-                                        stroupdates.AppendLine("Set " + controlname + "=" + singlequato + param + singlequato + ";");
+                                        declarations.AppendLine("Set " + controlname + "=" + singlequato + param + singlequato + ";");
 
-                                        if (wdhthdl.Text.IndexOf("*") >= 0)
+                                        if (textBox.Text.IndexOf("*") >= 0)
                                         {
                                             string paramword = QuoteValue(inputText.Replace("*", "%"), singlequato);
                                             if (mainQuery.IndexOf("in(" + controlname + ")") > 0)
@@ -679,7 +674,7 @@ namespace ZalneLia
                     }
                 }
 
-                headerpart = stroupdates.ToString();
+                headerpart = declarations.ToString();
             }
 
             sqlHeader = headerpart;

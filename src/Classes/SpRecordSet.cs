@@ -87,13 +87,12 @@ namespace ZalneLia.Classes
             sb.AppendLine();
             sb.AppendLine();
 
-            string query = sb.ToString();
-            return query;
+            return sb.ToString();
         }
 
-        internal DataTable RunSpShema(string spName, IEnumerable<SpParameterList> ParamList, out string Dataset)
+        internal DataTable RunSpShema(string spName, IEnumerable<SpParameterList> ParamList, out string dataSource)
         {
-            Dataset = "";
+            dataSource = "";
             StringBuilder sb = new StringBuilder();
             sb.AppendLine("SET NOCOUNT ON;");
             sb.AppendLine("Declare @tablevar1 TABLE (");
@@ -106,13 +105,12 @@ namespace ZalneLia.Classes
                 Properties.Settings.Default.DBUname,
                 Properties.Settings.Default.DBPwd);
 
-                string tempSpName = spName;
-                string spout = tempSpName.Trim();
+                string procedureName = spName.Trim();
 
                 using (SqlConnection scon = new SqlConnection(con))
                 {
                     scon.Open();
-                    SqlCommand comm = new SqlCommand(spout, scon);
+                    SqlCommand comm = new SqlCommand(procedureName, scon);
                     comm.CommandTimeout = 100;
                     comm.CommandType = CommandType.StoredProcedure;
                     foreach (var item in ParamList)
@@ -138,7 +136,6 @@ namespace ZalneLia.Classes
                         comm.Parameters.AddWithValue("@" + item.ParamName, o);
 
                     }
-                    string s = "";
                     SqlDataReader reader = comm.ExecuteReader(CommandBehavior.SchemaOnly);
                     dt = reader.GetSchemaTable();
                     foreach (DataRow r in dt.Rows)
@@ -151,7 +148,6 @@ namespace ZalneLia.Classes
                                 colName = r[c].ToString();
                             else if (c.ColumnName == "DataType")
                                 type = (System.Type)r[c];
-                            s += c.ColumnName + " = " + r[c].ToString() + "\n";
                         }
 
                         System.Data.SqlDbType sqlType = GetDBType(type);
@@ -167,15 +163,15 @@ namespace ZalneLia.Classes
 
 
 
-                        string lie = string.Format("{0}  {1},", colName, toDisplayType.ToString());
-                        sb.AppendLine(lie);
+                        string line = string.Format("{0}  {1},", colName, toDisplayType);
+                        sb.AppendLine(line);
                     }
                     scon.Close();
                 }
-                string tis = sb.ToString();
-                tis = tis.Substring(0, tis.LastIndexOf(","));
-                tis += ");";
-                Dataset = tis;
+                string declaration = sb.ToString();
+                declaration = declaration.Substring(0, declaration.LastIndexOf(","));
+                declaration += ");";
+                dataSource = declaration;
 
             }
             catch (System.ApplicationException aex)
