@@ -33,7 +33,6 @@ namespace ZalneLia {
 
         internal void SaveFeildName(string DataSetName, string OriginalName, string NewName, string CustomField, string Alias, bool hide) {
             XElement sel = Instance().GetFeildName(DataSetName, OriginalName);
-            XNode node = sel.PreviousNode;
             // Spaces are not allowed in XML element names, so they are stored as "_7_";
             // GetMainFieldsName turns them back into spaces, e.g. "Order Date" becomes element
             // Order_7_Date.
@@ -177,7 +176,7 @@ namespace ZalneLia {
         /// unless dtable supplies them again. Returns false on any exception.
         /// </summary>
         internal bool SaveDataSet(string Name, string textname, string Query, bool isSp,
-            string storesp, IEnumerable<SpParameterList> SpParameter, string Dataset, DataTable dtable, bool CleanFields) {
+            string storesp, IEnumerable<SpParameterList> SpParameter, string dataSource, DataTable dtable, bool CleanFields) {
             bool retorno = false;
             try {
                 if (Name.Length == 0) Name = textname;
@@ -200,7 +199,7 @@ namespace ZalneLia {
                 }
                 dataset.Add(SqlQuery);
 
-                XElement querySrc = new XElement("DataSource", new XCData(Dataset));
+                XElement querySrc = new XElement("DataSource", new XCData(dataSource));
                 dataset.Add(querySrc);
 
 
@@ -220,7 +219,6 @@ namespace ZalneLia {
             return retorno;
         }
         private void SaveFeilds(DataTable dt, string DataSetName, bool CleanFields) {
-            string nameholder = "";
             try {
 
 
@@ -237,18 +235,17 @@ namespace ZalneLia {
 
                 foreach (DataRow r in dt.Rows) {
                     string strName = "";
-                    Type strType = null;
+                    Type columnType = null;
                     foreach (DataColumn c in dt.Columns) {
                         if (c.ColumnName == "ColumnName") strName = r[c].ToString();
-                        else if (c.ColumnName == "DataType") strType = (Type)r[c];
+                        else if (c.ColumnName == "DataType") columnType = (Type)r[c];
                     }
-                    string StrValue = strType.ToString();
-                    nameholder = strName;
-                    XElement test = GetFeildName(DataSetName, strName);
+                    string typeName = columnType.ToString();
+                    XElement existing = GetFeildName(DataSetName, strName);
                     // Only columns not already present are added, so existing renames and Hide
                     // settings survive unless CleanFields emptied the list first.
-                    if (test == null) {
-                        XElement fields = new XElement(strName.Replace(" ", "_7_"), StrValue);
+                    if (existing == null) {
+                        XElement fields = new XElement(strName.Replace(" ", "_7_"), typeName);
                         XAttribute fieldAttribute = new XAttribute("Name", strName);
                         fields.Add(fieldAttribute);
                         fieldAttribute = new XAttribute("Hide", "false");
@@ -271,14 +268,14 @@ namespace ZalneLia {
         }
 
         internal void AddFeild(string DataSetName, string Name) {
-            XElement dataset = xmlFile.Element("Data").Elements("DataSet").First(att => att.Attribute("Name").Value == DataSetName).Element("DataFields");
+            XElement dataFields = xmlFile.Element("Data").Elements("DataSet").First(att => att.Attribute("Name").Value == DataSetName).Element("DataFields");
 
             XElement fields = new XElement(Name.Replace(" ", "_7_"), "System.String");
             XAttribute fieldAttribute = new XAttribute("Hide", "false");
             fields.Add(fieldAttribute);
             fieldAttribute = new XAttribute("Name", Name);
             fields.Add(fieldAttribute);
-            dataset.Add(fields);
+            dataFields.Add(fields);
 
             Save();
         }
@@ -297,11 +294,11 @@ namespace ZalneLia {
         internal void HideFeildName(string DataSetName, string Name, bool hide) {
             // Matches by element name, i.e. the space-encoded current name, not the Name
             // attribute.
-            XElement dataset = xmlFile.Element("Data").Elements("DataSet").First(att => att.Attribute("Name").Value == DataSetName).Elements("DataFields").Elements().First(eb => eb.Name.LocalName.Equals(Name));
-            XAttribute fieldAttribute = dataset.Attribute("Hide");
+            XElement field = xmlFile.Element("Data").Elements("DataSet").First(att => att.Attribute("Name").Value == DataSetName).Elements("DataFields").Elements().First(eb => eb.Name.LocalName.Equals(Name));
+            XAttribute fieldAttribute = field.Attribute("Hide");
             if (fieldAttribute == null) {
                 fieldAttribute = new XAttribute("Hide", hide.ToString());
-                dataset.Add(fieldAttribute);
+                field.Add(fieldAttribute);
             }
             else fieldAttribute.Value = hide.ToString();
             Save();
@@ -309,10 +306,9 @@ namespace ZalneLia {
 
         internal XElement GetFieldElement(string FiledOriginlaName) {
             // Searches only the first DataSet in the document.
-            XElement primaria = xmlFile.Descendants("DataSet").First();
-            IEnumerable<XElement> ds = from c in primaria.Elements("DataFields") select c;
-            XElement element = ds.Elements().FirstOrDefault(ele => ele.Attribute("Name").Value==FiledOriginlaName);
-            return element;
+            XElement firstDataSet = xmlFile.Descendants("DataSet").First();
+            IEnumerable<XElement> ds = from c in firstDataSet.Elements("DataFields") select c;
+            return ds.Elements().FirstOrDefault(ele => ele.Attribute("Name").Value==FiledOriginlaName);
         }
 
         List<MainData> filteredlist = new List<MainData>();
@@ -352,24 +348,24 @@ namespace ZalneLia {
                 }
                 ParamList = splist.OrderBy(pa => Convert.ToInt32(pa.ParamOrder));
             }
-            IEnumerable<XElement> primaria = from c in xmlFile.Descendants("DataSet") select c;
-            foreach (XElement c in primaria) {
+            IEnumerable<XElement> dataSets = from c in xmlFile.Descendants("DataSet") select c;
+            foreach (XElement c in dataSets) {
                IEnumerable<XElement> ds = from Q in c.Elements("DataFields") select Q;
-                XElement ss = c.Element("Query");
-                if (ss!=null) { mainQuery = ss.Value; }
+                XElement query = c.Element("Query");
+                if (query!=null) { mainQuery = query.Value; }
 
                 if (ds != null) {
-                    foreach (XElement cc in ds.Elements()) {
-                        MainData a1 = new MainData(cc.Value, cc.Name.LocalName.Replace("_7_", " "));
-                        fieldlist.Add(a1);
-                        a1 = new MainData(cc.Attribute("Name").Value, cc.Name.LocalName.Replace("_7_", " "));
-                        originalMapper.Add(a1);
-                        XAttribute attm = cc.Attribute("Hide");
+                    foreach (XElement fieldElement in ds.Elements()) {
+                        MainData field = new MainData(fieldElement.Value, fieldElement.Name.LocalName.Replace("_7_", " "));
+                        fieldlist.Add(field);
+                        field = new MainData(fieldElement.Attribute("Name").Value, fieldElement.Name.LocalName.Replace("_7_", " "));
+                        originalMapper.Add(field);
+                        XAttribute hide = fieldElement.Attribute("Hide");
                         // Hidden fields stay in fieldlist and originalMapper and are only left out
                         // of filteredlist.
-                        if (attm != null)
-                            if (attm.Value.ToLower() == "true") { continue; }
-                        filteredlist.Add(a1);
+                        if (hide != null)
+                            if (hide.Value.ToLower() == "true") { continue; }
+                        filteredlist.Add(field);
                     }
                 }
                 // The loop ends after the first DataSet, so all three lists describe only that
