@@ -104,11 +104,11 @@ namespace ZalneLia
 
             if (ZalneLia.Properties.Settings.Default.PrivateFolder.Length == 0)
             {
-                string s1 = System.Windows.Forms.Application.UserAppDataPath;
+                string privateFolder = System.Windows.Forms.Application.UserAppDataPath;
                 // UserAppDataPath ends in a version folder. Dropping the last segment gives a
                 // private folder that stays the same across versions.
-                s1 = s1.Substring(0, s1.LastIndexOfAny(new char[] { '\\', '/' }));
-                ZalneLia.Properties.Settings.Default.PrivateFolder = s1;
+                privateFolder = privateFolder.Substring(0, privateFolder.LastIndexOfAny(new char[] { '\\', '/' }));
+                ZalneLia.Properties.Settings.Default.PrivateFolder = privateFolder;
                 ZalneLia.Properties.Settings.Default.Save();
             }
 
@@ -271,7 +271,7 @@ namespace ZalneLia
         /// </summary>
         private bool RunReport(string Query, string Name, string TempPath, string ViewName, Dictionary<string, object> SpParams)
         {
-            bool ok = false;
+            bool failed = false;
             try
             {
                 runBackground();
@@ -311,13 +311,13 @@ namespace ZalneLia
                 }
 
 
-                int f = rs.Fields.Count;
+                int fieldCount = rs.Fields.Count;
                 // Both counts must be read before CopyFromRecordset runs, because the copy moves
                 // the recordset to its end.
-                int r = rs.RecordCount;
+                int recordCount = rs.RecordCount;
                 // The marker cells go in row 5000, or in the row below the data when the data
                 // reaches row 5000, so that no data row overwrites them.
-                int markerRow = Math.Max(5000, r + 2);
+                int markerRow = Math.Max(5000, recordCount + 2);
 
                 if (TempPath != "")
                 {
@@ -345,7 +345,7 @@ namespace ZalneLia
                 Range FilterRange = newSheet.get_Range("A1");
                 // The range covers the header row plus the data rows. For example, 10 records with
                 // 4 fields give A1:D11.
-                FilterRange = FilterRange.get_Resize(r + 1, f);
+                FilterRange = FilterRange.get_Resize(recordCount + 1, fieldCount);
                 // Spaces are removed because Excel table names cannot contain them.
                 FormatAsTable(FilterRange, Name.Replace(" ", ""), "TableStyleLight2");
 
@@ -353,12 +353,11 @@ namespace ZalneLia
             }
             catch (Exception ex)
             {
-                // The return value is inverted: true means the query or formatting failed. The
-                // error text is shown to the user and not rethrown.
-                ok = true;
+                // The error text is shown to the user and not rethrown.
+                failed = true;
                 System.Windows.Forms.MessageBox.Show(ex.Message, "Database Error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
             }
-            return ok;
+            return failed;
         }
         /// <summary>
         /// Create headers in sheet
@@ -370,11 +369,6 @@ namespace ZalneLia
 
             int cols = rsPubs.Fields.Count;
 
-            int rows = rsPubs.RecordCount;
-
-            // Columns are addressed by index below.
-            string endCol = Helper.ColToLetter(cols);
-
             //format headercolor
             object start = worksheet.Cells[1, 1];
             // The header fill and bold font cover exactly one cell per field in row 1.
@@ -385,15 +379,12 @@ namespace ZalneLia
             worksheet.get_Range(start, end).Cells.Font.Bold = true;
 
             //get names of the fields
-            object[,] fieldsArray = new object[rows, cols];
             for (int f = 0; f < cols; f++)
             {
                 string NameOfField = rsPubs.Fields[f].Name;
 
                 //set header row
                 worksheet.Cells[1, f + 1] = NameOfField;
-
-                start = worksheet.Cells[1, 1 + f];
             }
         }
 
@@ -478,10 +469,10 @@ namespace ZalneLia
             var TempElements = AppSettings.Element("Settings").Element("TempShortCuts");
             ChangeRebQuery(TempElements);
 
-            Dictionary<string, object> dic1 = new Dictionary<string, object>();
-            dic1.Add("@Koerselsdato", new DateTime(2015, 9, 15));
-            dic1.Add("@PeriodeValg",0);
-            RunReportSp("Test", "FSP_HentMedlemmerTilKontingentBeregning", dic1);
+            Dictionary<string, object> spParams = new Dictionary<string, object>();
+            spParams.Add("@Koerselsdato", new DateTime(2015, 9, 15));
+            spParams.Add("@PeriodeValg",0);
+            RunReportSp("Test", "FSP_HentMedlemmerTilKontingentBeregning", spParams);
 
 
         }
@@ -505,14 +496,14 @@ namespace ZalneLia
             var TempElements = AppSettings.Element("Settings").Element("TempShortCuts");
             // A template is identified by its Name and View pair. SingleOrDefault throws if two
             // entries share the pair. It also fails if an entry lacks either attribute.
-            var elements = TempElements.Elements().SingleOrDefault(el => el.Attribute("Name").Value == Name
+            var element = TempElements.Elements().SingleOrDefault(el => el.Attribute("Name").Value == Name
                                                                        && el.Attribute("View").Value == View);
             // The old entry is removed and a new one appended, which moves an edited template to
             // the end of the list.
-            if (elements != null)
-                elements.Remove();
+            if (element != null)
+                element.Remove();
 
-            elements = new System.Xml.Linq.XElement(
+            element = new System.Xml.Linq.XElement(
                                     "TempShortCut",
                                         new System.Xml.Linq.XElement("Query", new System.Xml.Linq.XCData(Query)),
                                         new System.Xml.Linq.XElement("ReportPath", new System.Xml.Linq.XCData(ReportPath)),
@@ -521,7 +512,7 @@ namespace ZalneLia
                                         );
 
 
-            TempElements.Add(elements);
+            TempElements.Add(element);
             // The file is saved before the event fires, so handlers that reload settings see the
             // new entry.
             AppSettings.Save(XmlSettingsPath);
@@ -568,7 +559,7 @@ namespace ZalneLia
 
             }
         }
-        private static void OPenWebsite()
+        private static void OpenWebsite()
         {
             //just to count downloads and opening due to reports made by other programs like SAP or Jeeves.
             try
@@ -632,7 +623,7 @@ namespace ZalneLia
                     }
                 }
                 reader.Close();
-                OPenWebsite();
+                OpenWebsite();
             }
             catch (Exception)
             {
@@ -691,8 +682,8 @@ namespace ZalneLia
         public void OpenHelp()
         {
             runBackground();
-            string CommonAppServ = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
-            string helpFilePath = CommonAppServ + @"\ZalneLia\Zalnelia.chm";
+            string appDataPath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData);
+            string helpFilePath = appDataPath + @"\ZalneLia\Zalnelia.chm";
             //check if help file is there
             if (System.IO.File.Exists(helpFilePath))
                 System.Diagnostics.Process.Start(helpFilePath);
@@ -763,12 +754,12 @@ namespace ZalneLia
         internal void DeleteTemplate(string Name, string View, bool DeleteOriginal = true)
         {
             var TempElements = AppSettings.Element("Settings").Element("TempShortCuts");
-            var elements = TempElements.Elements().SingleOrDefault(el => el.Attribute("Name").Value == Name && el.Attribute("View").Value == View);
+            var element = TempElements.Elements().SingleOrDefault(el => el.Attribute("Name").Value == Name && el.Attribute("View").Value == View);
             // The settings file is only rewritten, and the ribbon only told, when an entry was
             // actually removed.
-            if (elements != null)
+            if (element != null)
             {
-                elements.Remove();
+                element.Remove();
 
                 AppSettings.Save(XmlSettingsPath);
                 ChangeRebQuery(TempElements);
@@ -804,14 +795,14 @@ namespace ZalneLia
                 string NameValue = Convert.ToString((ws.Cells[markerRow, 2] as Microsoft.Office.Interop.Excel.Range).get_Value());
                 string ViewName = Convert.ToString((ws.Cells[markerRow, 3] as Microsoft.Office.Interop.Excel.Range).get_Value());
 
-                var elements = TempElements.Elements().SingleOrDefault(el => el.Attribute("Name").Value == NameValue && el.Attribute("View").Value == ViewName);
-                if (elements != null)
+                var element = TempElements.Elements().SingleOrDefault(el => el.Attribute("Name").Value == NameValue && el.Attribute("View").Value == ViewName);
+                if (element != null)
                 {
-                    string Query = elements.Element("Query").Value;
-                    string Tempath = elements.Element("ReportPath").Value;
+                    string Query = element.Element("Query").Value;
+                    string ReportPath = element.Element("ReportPath").Value;
                     // The query and path come from the settings file, not from the sheet, so later
                     // edits to a template apply on refresh.
-                    RunReport(Query, NameValue, Tempath, ViewName);
+                    RunReport(Query, NameValue, ReportPath, ViewName);
                 }
 
 
@@ -821,12 +812,12 @@ namespace ZalneLia
         /// <summary>
         /// Runs a stored procedure with the values as its parameters and fills in the sheet as RunReport does
         /// </summary>
-        /// <param name="p1">name of the sheet</param>
-        /// <param name="p2">the stored procedure</param>
-        /// <param name="dat">parameter names and values</param>
-        public void RunReportSp(string p1, string p2, Dictionary<string, object> dat)
+        /// <param name="SheetName">name of the sheet</param>
+        /// <param name="Procedure">the stored procedure</param>
+        /// <param name="Values">parameter names and values</param>
+        public void RunReportSp(string SheetName, string Procedure, Dictionary<string, object> Values)
         {
-            RunReport(p2, p1, "", "", dat);
+            RunReport(Procedure, SheetName, "", "", Values);
         }
     }
 }
