@@ -12,48 +12,46 @@ namespace ZalneLia
 
         public static string TestQuery(string dataSetName, string OriginalFieldName, string value, string Alias)
         {
-            string TestQueryStore = "";
+            string error = "";
             try
             {
 
 
-                var strbuilder = new System.Text.StringBuilder();
                 XmlBuilder builder = XmlBuilder.Instance();
                 MainData data = builder.OriginalMapper.First(tvr => tvr.Value == OriginalFieldName);
-                System.Xml.Linq.XElement datasets = builder.GetDataSet("DataSet", dataSetName);
-                string query = datasets.Element("Query").Value;
+                System.Xml.Linq.XElement dataset = builder.GetDataSet("DataSet", dataSetName);
+                string query = dataset.Element("Query").Value;
               
-                string replacer1 = "top 1 " + Alias + "." + OriginalFieldName + " as[" + QuoteName(data.Name) + "]";
+                string fieldSelect = "top 1 " + Alias + "." + OriginalFieldName + " as[" + QuoteName(data.Name) + "]";
                 
-                if (value.Length > 0) replacer1 = " top 1 (" + value + ") as[" + QuoteName(data.Name) + "]";
-                int Value1indexof = query.IndexOf("*");
-                if (Value1indexof >= 0) query = query.Remove(Value1indexof, 1);
-                else { Value1indexof = query.ToLower().IndexOf("select") + 6; replacer1 += ","; }
-                query = query.Insert(Value1indexof, " " + replacer1 + " ");
+                if (value.Length > 0) fieldSelect = " top 1 (" + value + ") as[" + QuoteName(data.Name) + "]";
+                int insertAt = query.IndexOf("*");
+                if (insertAt >= 0) query = query.Remove(insertAt, 1);
+                else { insertAt = query.ToLower().IndexOf("select") + 6; fieldSelect += ","; }
+                query = query.Insert(insertAt, " " + fieldSelect + " ");
 
                 string ConnectionString = Properties.Settings.Default.UseConncetionString ? Properties.Settings.Default.ConString : Helper.GetConnectionStringReader(Properties.Settings.Default.ServerName , Properties.Settings.Default.DatabaseName , Properties.Settings.Default.Trusted , Properties.Settings.Default.DBUname , Properties.Settings.Default.DBPwd );
                 using (SqlConnection Con = new SqlConnection(ConnectionString))
                 {
-                    string PREP1 = "";
+                    string declarations = "";
 
-                    var Prep = new ParamaterSqlRun();
+                    var variables = new ParamaterSqlRun();
                     string Parameter = XmlBuilder.Instance().RName;
-                    if (Prep.HasParameter(Parameter, query, true))
+                    if (variables.HasParameter(Parameter, query, true))
                     {
-                        Prep.ShowDialog();
+                        variables.ShowDialog();
                     }
-                    PREP1 = Prep.Strbuild.ToString();
-                    Prep.Dispose();
+                    declarations = variables.Strbuild.ToString();
+                    variables.Dispose();
 
 
-                    string SQL = PREP1 + query;
+                    string SQL = declarations + query;
 
                     SqlCommand Command = new SqlCommand(SQL, Con);
                     Command.CommandType = CommandType.Text;
                     Con.Open();
-                    Command.CommandType = CommandType.Text;
-                    SqlDataReader Response = Command.ExecuteReader(CommandBehavior.CloseConnection);
-                    Response.Close();
+                    SqlDataReader reader = Command.ExecuteReader(CommandBehavior.CloseConnection);
+                    reader.Close();
 
 
                 }
@@ -61,10 +59,9 @@ namespace ZalneLia
 
             catch (Exception exp)
             {
-                TestQueryStore = exp.Message;
+                error = exp.Message;
             }
-            string test = TestQueryStore;
-            return test;
+            return error;
         }
 
         private static string QuoteName(string name)

@@ -33,15 +33,15 @@ namespace ZalneLia {
                 xel.Add(new XElement("DataFields"));
                 datafields = xel.Element("DataFields");
                 foreach (DataRow datar in dt.Rows) {
-                    string newvalue = datar["ColumnName"].ToString();
-                    string newtype = datar["DataType"].ToString();
+                    string columnName = datar["ColumnName"].ToString();
+                    string dataType = datar["DataType"].ToString();
                     string IsKey = datar["IsKey"].ToString();
                     if (IsKey.ToLower() == "true") continue;
 
-                    XElement fields = new XElement(newvalue.Replace(" ", "_7_"), newtype);
+                    XElement fields = new XElement(columnName.Replace(" ", "_7_"), dataType);
                     // Unlike XmlBuilder, the Name attribute stores the encoded name, e.g.
                     // "Order_7_Date".
-                    XAttribute fieldAttribute = new XAttribute("Name", newvalue.Replace(" ", "_7_"));
+                    XAttribute fieldAttribute = new XAttribute("Name", columnName.Replace(" ", "_7_"));
                     fields.Add(fieldAttribute);
                     datafields.Add(fields);
                 }

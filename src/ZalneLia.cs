@@ -174,7 +174,7 @@ namespace ZalneLia
                 stRet = Convert.ToChar(iTens).ToString() + Convert.ToChar(iOnes).ToString();
             }
             else
-                stRet = Convert.ToChar(iCol + 64).ToString() ?? "";
+                stRet = Convert.ToChar(iCol + 64).ToString();
             return stRet;
         }
         public static string XmlSerializeToString(this object objectInstance)
